@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ColliderManager : MonoBehaviour
+{
+    public static ColliderManager instance;
+    public static List<string> _playerIDs = new List<string>();
+    public static List<string> _holdableIDs = new List<string>();
+    public static List<bool> _collisionState = new List<bool>();
+    public static int currentIndex;
+
+    private void Awake()
+    {
+        if (instance == null)
+        {
+            instance = this;
+        }
+        else
+        {
+            Destroy(this.gameObject);
+        }
+    }
+
+    public static void SetColliderStateBetweenEntities(string playerID, string holdableID, bool collisionState)
+    {
+        Player p = GameManager.GetPlayer(playerID);
+        IHoldable h = GameManager.GetHoldableItem(holdableID);
+        if (p != null && h != null)
+        {
+
+            Collider[] p1 = p.GetComponentsInChildren<Collider>();
+
+            Collider[] p2 = p.PM.GetComponentsInChildren<Collider>();
+
+            Collider[] h1 = h.Tr.GetComponentsInChildren<Collider>();
+
+            foreach (Collider holdableCollider in h1)
+            {
+                foreach (Collider playerCollider in p1)
+                {
+                    Physics.IgnoreCollision(playerCollider, holdableCollider, collisionState);
+                }
+                foreach (Collider playerCollider in p2)
+                {
+                    Physics.IgnoreCollision(playerCollider, holdableCollider, collisionState);
+                }
+            }
+
+        }
+    }
+
+    #region Coroutine Collider Management
+    public void SetColliderStateBetweenEntitiesWithDelay(string playerID, string holdableID, bool collisionState, float delay)
+    {
+        _playerIDs.Add(playerID);
+        _holdableIDs.Add(holdableID);
+        _collisionState.Add(collisionState);
+        Invoke("Delay", delay);
+        CancelInvoke("ClearLogs");
+        Invoke("ClearLogs", 10);
+    }
+    void Delay()
+    {
+        Player p = GameManager.GetPlayer(_playerIDs[currentIndex]);
+        IHoldable h = GameManager.GetHoldableItem(_holdableIDs[currentIndex]);
+        if (p != null && h != null)
+        {
+
+            Collider[] p1 = p.GetComponentsInChildren<Collider>();
+
+            Collider[] p2 = p.PM.GetComponentsInChildren<Collider>();
+
+            Collider[] h1 = h.Tr.GetComponentsInChildren<Collider>();
+
+            if (h.Tr.childCount > 0)
+            {
+                foreach (Collider holdableCollider in h1)
+                {
+                    foreach (Collider playerCollider in p1)
+                    {
+                        Physics.IgnoreCollision(playerCollider, holdableCollider, _collisionState[currentIndex]);
+                    }
+                    foreach (Collider playerCollider in p2)
+                    {
+                        Physics.IgnoreCollision(playerCollider, holdableCollider, _collisionState[currentIndex]);
+                    }
+                }
+            }
+
+        }
+
+        currentIndex++;
+    }
+
+    void ClearLogs()
+    {
+        _playerIDs.Clear();
+        _holdableIDs.Clear();
+        _collisionState.Clear();
+        currentIndex = 0;
+    }
+    #endregion
+}

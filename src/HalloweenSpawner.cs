@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using Mirror;
+using UnityEngine;
+using UnityEngine.Events;
+
+public class HalloweenSpawner : NetworkBehaviour
+{
+	private void Start()
+	{
+		if (!base.isServer)
+		{
+			return;
+		}
+	
+		GameStartManager.instance.onGameStarted.AddListener(new UnityAction(this.OnGameStarted));
+	}
+
+	private void OnGameStarted()
+	{
+		this.SpawnHauntedDolls();
+	}
+
+	private List<GameObject> GetNewList(string childName)
+	{
+		List<GameObject> list = new List<GameObject>();
+		if (base.transform.Find(childName) == null)
+		{
+			return null;
+		}
+		foreach (object obj in base.transform.Find(childName))
+		{
+			Transform transform = (Transform)obj;
+			list.Add(transform.gameObject);
+			if (transform.transform.childCount > 0)
+			{
+				transform.transform.GetChild(0).gameObject.SetActive(false);
+			}
+		}
+		return list;
+	}
+
+	private void RemoveNullObjectsFromList(List<GameObject> objectList)
+	{
+		List<GameObject> list = new List<GameObject>();
+		foreach (GameObject gameObject in objectList)
+		{
+			list.Add(gameObject);
+		}
+		objectList = list;
+	}
+
+	private void SpawnHauntedDolls()
+	{
+		this.hauntedDollsSpawnPoints = this.GetNewList("HauntedDollsSpawnLocations");
+		for (int i = 0; i < this.hauntedDollsSpawnPoints.Count; i++)
+		{
+			Transform transform = this.hauntedDollsSpawnPoints[i].transform;
+			NetworkServer.Spawn(UnityEngine.Object.Instantiate<GameObject>(this.hauntedDolls[i], transform.position, transform.rotation), (NetworkConnection)null);
+		}
+	}
+
+	[Header("HauntedDolls")]
+	public GameObject[] hauntedDolls;
+
+	public List<GameObject> hauntedDollsSpawnPoints = new List<GameObject>();
+}
