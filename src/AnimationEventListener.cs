@@ -16,7 +16,7 @@ public class AnimationEventListener : MonoBehaviour
     public void OnSteroidThrow()
     {
         if (player != null)
-            if (player.PlayerType == PlayerTypes.Granny)
+            if (player.PlayerType == TaskType.Granny)
             {
                 player.GetComponent<SteroidHandler>().OnThrow();
             }
@@ -47,22 +47,22 @@ public class AnimationEventListener : MonoBehaviour
     /// controller on it.
     /// </summary>
     public void OnGrab() {
-        if(player.PlayerType == PlayerTypes.Granny)
+        if(player.PlayerType == TaskType.Granny)
             player.GetComponent<GrannyCannibleController>().OnGrab();
     }
 
     public void OnRelease() {
-        if(player.PlayerType == PlayerTypes.Granny)
+        if(player.PlayerType == TaskType.Granny)
             player.GetComponent<GrannyCannibleController>().OnRelease();
     }
 
     public void Chomp() {
-        if (player.PlayerType == PlayerTypes.Granny)
+        if (player.PlayerType == TaskType.Granny)
             player.GetComponent<GrannyCannibleController>().Chomp();
     }
 
     public void BoneCrack() {
-        if (player.PlayerType == PlayerTypes.Granny)
+        if (player.PlayerType == TaskType.Granny)
             player.GetComponent<GrannyCannibleController>().BoneCrack();
     }
 
@@ -82,19 +82,19 @@ public class AnimationEventListener : MonoBehaviour
 
     public void OnSteroidGrab()
     {
-        if(player.PlayerType == PlayerTypes.Granny)
+        if(player.PlayerType == TaskType.Granny)
             player.GetComponent<SteroidHandler>().OnSteroidGrab();
     }
 
     public void AddSteroidThrowForceToToddler()
     {
-        if(player.PlayerType == PlayerTypes.Granny)
+        if(player.PlayerType == TaskType.Granny)
             player.GetComponent<SteroidHandler>().AddSteroidThrowForceToToddler();
     }
 
     public void OnSteroidRelease()
     {
-        if (player.PlayerType == PlayerTypes.Granny)
+        if (player.PlayerType == TaskType.Granny)
             player.GetComponent<SteroidHandler>().OnRelease();
     }
 }

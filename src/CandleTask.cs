@@ -13,9 +13,9 @@ public class CandleTask : TaskObject
         }
         Collider col = GetComponent<Collider>();
 
-        if (particle != null)
+        if (p != null)
         {
-            particle.gameObject.SetActive(true);
+            p.gameObject.SetActive(true);
         }
 
         if (col != null)
@@ -48,7 +48,7 @@ public class CandleTask : TaskObject
 
     void ResetGO()
     {
-        particle.gameObject.SetActive(false);
+        p.gameObject.SetActive(false);
         gameObject.SetActive(true);
     }
 
@@ -60,9 +60,9 @@ public class CandleTask : TaskObject
         }
         Collider col = GetComponent<Collider>();
 
-        if (particle != null)
+        if (p != null)
         {
-            particle.gameObject.SetActive(false);
+            p.gameObject.SetActive(false);
         }
 
         if (col != null)

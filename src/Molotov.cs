@@ -155,7 +155,7 @@ public class Molotov : ThrowableObject
        if(plyr != null) {
            // Only entities of type PLAYER take burn damage, even though every hit root tagged
            // "Player" is set on fire.
-           if(plyr.PlayerType == PlayerType.PLAYER) {
+           if(plyr.PlayerType == TaskType.PLAYER) {
                plyr.health.TakeDamage(playerThatThrewUs, MaxDamage, "", "Molotov");
             } 
 

@@ -43,7 +43,7 @@ public class PlayerUIHandler : NetworkBehaviour
         List<string> playerIDs = new List<string>();
         foreach (var playerKeyValue in GameManager.playersList)
         {
-            if (!playerIDs.Contains(playerKeyValue.Key) && playerKeyValue.Value.PlayerType == PlayerType.Granny)
+            if (!playerIDs.Contains(playerKeyValue.Key) && playerKeyValue.Value.PlayerType == TaskType.Granny)
             {
                 playerIDs.Add(playerKeyValue.Key);
             }

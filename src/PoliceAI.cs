@@ -34,7 +34,7 @@ public class PoliceAI : NetworkBehaviour
     {
         foreach (var item in GameManager.playersList)
         {
-            if (item.Value.PlayerType == PlayerType.Granny)
+            if (item.Value.PlayerType == TaskType.Granny)
             {
                 if (item.Value.health.CurrentHealth > 0)
                 {

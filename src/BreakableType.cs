@@ -1,0 +1,5 @@
+public enum BreakableType
+{
+    Door,
+    BreakableGlass
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public interface IBuffObject
+{
+    string BuffName { get; }
+    Transform Tr { get; }
+
+    bool IsCompatibleBuff(string playerID);
+    void TryToPickUpBuffItem(string playerID);
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public interface IOpenable
+{
+    string ItemID { get; }
+    Transform Tr { get; }
+
+    void UseOpenable();
+}

@@ -1,0 +1,11 @@
+public enum TaskType
+{
+    Toddler,
+    Granny,
+    Generic,
+    Hunter,
+    Bully,
+    PLAYER,
+    Grandma = Granny,
+    Senior = Granny
+}
