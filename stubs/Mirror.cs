@@ -188,7 +188,11 @@ namespace Mirror
 
         void Awake()
         {
-            active = this;
+            // A copy arriving with a reloaded scene, whose manager destroys itself, leaves the first one.
+            if (active == null)
+            {
+                active = this;
+            }
         }
 
         /// <summary>Connects to the server at address, calling onConnected, or reports why it can't.</summary>

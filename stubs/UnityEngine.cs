@@ -532,6 +532,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Component c = (Component)Activator.CreateInstance(type, true);
+            EngineLoop.InitSerialized(c);
             c.m_GameObject = this;
             m_Components.Add(c);
             EngineLoop.ComponentAdded(c);
@@ -902,7 +903,12 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
+        public static T CreateInstance<T>() where T : ScriptableObject, new()
+        {
+            T instance = new T();
+            EngineLoop.InitSerialized(instance);
+            return instance;
+        }
     }
 
     public static class Time
@@ -1507,17 +1513,54 @@ namespace UnityEngine
         }
 
         /// <summary>Copies what Unity serializes: public and [SerializeField] fields of serializable
-        /// types; references into the cloned hierarchy point at the clones.</summary>
+        /// types, and all the settings of the engine's own components; references into the cloned
+        /// hierarchy point at the clones.</summary>
         static void CopyFields(object from, object to, Dictionary<object, object> map)
         {
             for (Type t = from.GetType(); t != null && t != typeof(Object); t = t.BaseType)
             {
+                if (t == typeof(Component) || t == typeof(MonoBehaviour))
+                {
+                    continue;
+                }
+                bool engine = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly;
+                    bool serialized = (engine || f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly;
                     if (serialized && Serializable(f.FieldType))
                     {
                         f.SetValue(to, CopyValue(f.GetValue(from), map));
+                    }
+                }
+            }
+        }
+
+        /// <summary>As Unity's serializer does for a new component, gives the serialized fields that are
+        /// null an empty value: "" for a string, an empty array or list, a new event or serializable
+        /// class.</summary>
+        internal static void InitSerialized(object target)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(Object) && t.Assembly != typeof(object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type ft = f.FieldType;
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.IsInitOnly || f.GetValue(target) != null ||
+                        typeof(Object).IsAssignableFrom(ft) || !Serializable(ft) || ft.IsValueType)
+                    {
+                        continue;
+                    }
+                    if (ft == typeof(string))
+                    {
+                        f.SetValue(target, "");
+                    }
+                    else if (ft.IsArray)
+                    {
+                        f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    }
+                    else if (ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        f.SetValue(target, Activator.CreateInstance(ft));
                     }
                 }
             }
@@ -1913,36 +1956,43 @@ namespace UnityEngine
                 Vector3 delta = rb.velocity * dt;
                 Vector3 offset = Vector3.zero;
                 bool[] blocked = new bool[3];
-                for (int axis = 0; axis < 3; axis++)
+                List<(Collider, Bounds)> ownBounds = own.Select(c => (c, c.bounds)).ToList();
+                List<(Collider, Bounds)> otherBounds = others.Select(c => (c, c.bounds)).ToList();
+                // Moved in short steps, so that a fast body can't pass through a thin collider.
+                int steps = Math.Min(100, Math.Max(1, (int)Math.Ceiling(delta.magnitude / 0.05f)));
+                for (int step = 0; step < steps; step++)
                 {
-                    int a = axis == 0 ? 1 : axis == 1 ? 0 : 2;
-                    float d = a == 0 ? delta.x : a == 1 ? delta.y : delta.z;
-                    if (d == 0)
+                    for (int axis = 0; axis < 3; axis++)
                     {
-                        continue;
-                    }
-                    Vector3 trial = offset + (a == 0 ? new Vector3(d, 0, 0) : a == 1 ? new Vector3(0, d, 0) : new Vector3(0, 0, d));
-                    foreach (Collider mine in own)
-                    {
-                        Bounds b = mine.bounds;
-                        b.min += trial;
-                        b.max += trial;
-                        foreach (Collider other in others)
+                        int a = axis == 0 ? 1 : axis == 1 ? 0 : 2;
+                        float d = (a == 0 ? delta.x : a == 1 ? delta.y : delta.z) / steps;
+                        if (d == 0 || blocked[a])
                         {
-                            if (!before.Contains(Pair(mine, other)) && Blocks(mine, other) && b.Intersects(other.bounds))
+                            continue;
+                        }
+                        Vector3 trial = offset + (a == 0 ? new Vector3(d, 0, 0) : a == 1 ? new Vector3(0, d, 0) : new Vector3(0, 0, d));
+                        foreach ((Collider mine, Bounds mineBounds) in ownBounds)
+                        {
+                            Bounds b = mineBounds;
+                            b.min += trial;
+                            b.max += trial;
+                            foreach ((Collider other, Bounds otherBox) in otherBounds)
                             {
-                                blocked[a] = true;
-                                touching.Add(Pair(mine, other));
-                                if (!contacts.Contains(Pair(mine, other)) && !entered.Any(e => Pair(e.Item1, e.Item2) == Pair(mine, other)))
+                                if (!before.Contains(Pair(mine, other)) && Blocks(mine, other) && b.Intersects(otherBox))
                                 {
-                                    entered.Add((mine, other, rb));
+                                    blocked[a] = true;
+                                    touching.Add(Pair(mine, other));
+                                    if (!contacts.Contains(Pair(mine, other)) && !entered.Any(e => Pair(e.Item1, e.Item2) == Pair(mine, other)))
+                                    {
+                                        entered.Add((mine, other, rb));
+                                    }
                                 }
                             }
                         }
-                    }
-                    if (!blocked[a])
-                    {
-                        offset = trial;
+                        if (!blocked[a])
+                        {
+                            offset = trial;
+                        }
                     }
                 }
                 rb.transform.position = start + offset;
@@ -2080,7 +2130,7 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> heldLastFrame = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> heldThisFrame = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
@@ -2107,22 +2157,22 @@ namespace UnityEngine
         {
             down.Clear();
             up.Clear();
-            down.UnionWith(held.Except(heldLastFrame));
-            up.UnionWith(heldLastFrame.Except(held));
-            heldLastFrame.Clear();
-            heldLastFrame.UnionWith(held);
+            down.UnionWith(held.Except(heldThisFrame));
+            up.UnionWith(heldThisFrame.Except(held));
+            heldThisFrame.Clear();
+            heldThisFrame.UnionWith(held);
         }
 
         internal static void ResetState()
         {
             held.Clear();
-            heldLastFrame.Clear();
+            heldThisFrame.Clear();
             down.Clear();
             up.Clear();
             axes.Clear();
         }
 
-        public static bool GetKey(KeyCode key) => heldLastFrame.Contains(key);
+        public static bool GetKey(KeyCode key) => heldThisFrame.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
@@ -2316,17 +2366,20 @@ namespace UnityEngine
     }
 
     /// <summary>An animator controller asset: states that bool parameters lead to, and clip events
-    /// (a method sent to the animator's object a delay after a parameter turns on or a state plays).</summary>
+    /// (a method sent to the animator's object a delay after a parameter turns on or a state plays,
+    /// again each delay for a looping clip, as long as the parameter or state holds).</summary>
     public class RuntimeAnimatorController : Object
     {
         internal readonly Dictionary<string, string> states = new Dictionary<string, string>();
-        internal readonly List<(string trigger, string method, float delay)> events = new List<(string, string, float)>();
+        internal readonly List<(string trigger, string method, float delay, bool loop)> events = new List<(string, string, float, bool)>();
 
         /// <summary>Not a Unity member: while the bool parameter is on, layer 0 is in this state.</summary>
         public void AddState(string boolParameter, string stateName) => states[boolParameter] = stateName;
 
-        /// <summary>Not a Unity member: the clip behind a parameter or state calls method after delay.</summary>
-        public void AddClipEvent(string parameterOrState, string method, float delay) => events.Add((parameterOrState, method, delay));
+        /// <summary>Not a Unity member: the clip behind a parameter (a bool turning on, a float rising
+        /// above 0.1) or a played state calls method after delay.</summary>
+        public void AddClipEvent(string parameterOrState, string method, float delay, bool loop = false) =>
+            events.Add((parameterOrState, method, delay, loop));
     }
 
     public struct AnimatorStateInfo
@@ -2359,7 +2412,15 @@ namespace UnityEngine
             }
         }
 
-        public void SetFloat(string name, float value) => parameters[name] = value;
+        public void SetFloat(string name, float value)
+        {
+            bool was = GetFloat(name) > 0.1f;
+            parameters[name] = value;
+            if (value > 0.1f && !was)
+            {
+                Fire(name);
+            }
+        }
 
         public void Play(string stateName, int layer)
         {
@@ -2382,26 +2443,38 @@ namespace UnityEngine
             return new AnimatorStateInfo { m_Name = played.TryGetValue(layerIndex, out string s) ? s : layerIndex == 0 ? defaultState : "" };
         }
 
+        bool Holds(string trigger) => GetBool(trigger) || GetFloat(trigger) > 0.1f || played.ContainsValue(trigger);
+
         void Fire(string trigger)
         {
             if (runtimeAnimatorController == null)
             {
                 return;
             }
-            foreach ((string t, string method, float delay) in runtimeAnimatorController.events)
+            RuntimeAnimatorController controller = runtimeAnimatorController;
+            foreach ((string t, string method, float delay, bool loop) in controller.events)
             {
                 if (t == trigger)
                 {
-                    GameObject target = gameObject;
-                    EngineLoop.Schedule(delay, this, () =>
-                    {
-                        if (enabled && target.activeInHierarchy)
-                        {
-                            EngineLoop.SendToObject(target, method);
-                        }
-                    });
+                    Schedule(controller, trigger, method, delay, loop);
                 }
             }
+        }
+
+        void Schedule(RuntimeAnimatorController controller, string trigger, string method, float delay, bool loop)
+        {
+            EngineLoop.Schedule(delay, this, () =>
+            {
+                if (runtimeAnimatorController != controller || !Holds(trigger) || !enabled || !gameObject.activeInHierarchy)
+                {
+                    return;
+                }
+                EngineLoop.SendToObject(gameObject, method);
+                if (loop)
+                {
+                    Schedule(controller, trigger, method, delay, loop);
+                }
+            });
         }
     }
 
