@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Mirror;
 using RayFire;
 using UnityEngine;
@@ -354,8 +353,8 @@ public static class ItemPrefabs
         go.tag = "BuffItem";
         Make.Add<NetworkIdentity>(go);
         BuffObject buff = Make.Add<BuffObject>(go);
-        SetInspector(buff, nameof(BuffObject.BuffName), buffName);
-        SetInspector(buff, nameof(BuffObject.BuffType), TaskType.Granny);
+        Make.Serialized(buff, nameof(BuffObject.BuffName), buffName);
+        Make.Serialized(buff, nameof(BuffObject.BuffType), TaskType.Granny);
         return go;
     }
 
@@ -420,7 +419,7 @@ public static class ItemPrefabs
             t.maxTimer = oneTime ? 0f : 2f;
             t.audioSound = "";
         });
-        SetInspector(task, nameof(TaskObject.TaskType), type);
+        Make.Serialized(task, nameof(TaskObject.TaskType), type);
         task.p = Marker("TaskMarker", go.transform, size.y + 0.4f);
         task.ui = Make.Ui("TaskUI", go.transform).gameObject;
         task.ui.transform.localPosition = new Vector3(0, size.y + 0.6f, 0);
@@ -470,20 +469,5 @@ public static class ItemPrefabs
         RuntimeAnimatorController controller = new RuntimeAnimatorController { name = name };
         controller.AddState("Open", "Open");
         return controller;
-    }
-
-    /// <summary>Sets a [field: SerializeField] property with a private setter, as the inspector does.</summary>
-    static void SetInspector(object target, string property, object value)
-    {
-        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField("<" + property + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, property);
     }
 }

@@ -77,15 +77,16 @@ public static class Make
         return new AudioClip { name = name, length = length };
     }
 
-    /// <summary>Sets an auto-property marked [field: SerializeField], as the serializer does from the
-    /// inspector.</summary>
-    public static void Serialized(object target, string property, object value)
+    /// <summary>Sets a serialized field, private or an auto-property's backing field, as the
+    /// serializer does from the inspector.</summary>
+    public static void Serialized(object target, string name, object value)
     {
         System.Reflection.FieldInfo field = null;
         for (Type t = target.GetType(); t != null && field == null; t = t.BaseType)
         {
-            field = t.GetField("<" + property + ">k__BackingField",
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+            field = t.GetField("<" + name + ">k__BackingField", flags) ?? t.GetField(name, flags);
         }
         field.SetValue(target, value);
     }

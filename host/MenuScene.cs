@@ -93,7 +93,7 @@ public static class MenuScene
         Transform root = canvas.transform;
 
         Transform main = Panel(root, "MainButtonsHolder", "MainButtons", true);
-        Make.Text("TitleText", main, "Granny Simulator");
+        Make.Text("TitleText", main, "Main menu");
         Button("SinglePlayerButton", main, "Single player", menu, "_SinglePlayerButton");
         Button("HostPublicButton", main, "Host public lobby", menu, "ZSetLobbyType", 0);
         Button("HostFriendsButton", main, "Host friends-only lobby", menu, "ZSetLobbyType", 1);
@@ -127,8 +127,8 @@ public static class MenuScene
         BuildLobbyScreen(Panel(root, "LobbyScreen", "LobbyScreenPanel"), menu);
 
         Transform credits = Panel(root, "Credits", "CreditsPanel");
-        Make.Text("CreditsText", credits, "Granny Simulator: made by its developers; art and sounds by their makers.");
-        HyperLink link = Make.Add<HyperLink>(Make.Text("CreditsLink", credits, "https://example.com/granny-simulator/credits").gameObject);
+        Make.Text("CreditsText", credits, "Made by the game's developers; art and sounds by their makers.");
+        HyperLink link = Make.Add<HyperLink>(Make.Text("CreditsLink", credits, "https://example.com/credits").gameObject);
         Button("CreditsLinkButton", credits, "Open link", link, "OpenLink");
         Button("CreditsBackButton", credits, "Back", menu, "_BackButton");
 

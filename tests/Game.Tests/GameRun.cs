@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game as the host does, with PlayerPrefs in a file of the test's own and the printed
+/// output kept, and plays it through the host's commands.
+/// </summary>
+public static class GameRun
+{
+    public static StringWriter Output { get; private set; }
+
+    public static void Start()
+    {
+        string prefs = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".json");
+        Output = new StringWriter();
+        GameHost.Out = Output;
+        UnityEngine.Random.InitState(7);
+        GameHost.Start(prefs);
+    }
+
+    /// <summary>From the menu to a single-player match of the level, waiting until the fade is over
+    /// and the players can move.</summary>
+    public static Player SinglePlayer(int level)
+    {
+        Start();
+        GameHost.Click("SinglePlayerButton");
+        GameHost.Click("Level Button (" + level + ")");
+        GameHost.Wait(3.2f);
+        WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
+        GameHost.Wait(1.2f);
+        return GameManager.GetLocalPlayer();
+    }
+
+    public static Player AiGranny => GameManager.playersList.Values.FirstOrDefault(p => p.IsAI);
+
+    /// <summary>Runs frames until the condition holds; fails after the given seconds.</summary>
+    public static void WaitUntil(Func<bool> condition, float seconds)
+    {
+        for (float t = 0; !condition(); t += EngineLoop.Step)
+        {
+            Assert.True(t < seconds, "timed out waiting");
+            GameHost.Frame();
+        }
+    }
+
+    public static void NoExceptions() => Assert.DoesNotContain("[exception]", Output.ToString());
+}

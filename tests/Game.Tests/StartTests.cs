@@ -1,0 +1,54 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void SinglePlayerLevelSpawnsToddlerAndAiGrannyFrozenUntilTheFadeEnds()
+    {
+        GameRun.Start();
+        GameHost.Click("SinglePlayerButton");
+        GameHost.Click("Level Button (1)");
+        GameHost.Wait(3.1f);
+
+        Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+        Player toddler = GameManager.GetLocalPlayer();
+        Assert.Equal(TaskType.Toddler, toddler.PlayerType);
+        Transform toddlerPoints = GameObject.Find("StartPositions").transform.Find("ToddlerSpawnPoints");
+        Assert.Equal(toddlerPoints.GetChild(0).position.x, toddler.transform.position.x, 3);
+        GameHost.Wait(1.1f);
+        Assert.True(toddler.CharacterMeleeDemo.GetComponent<Rigidbody>().isKinematic);
+        Assert.True(GameStartManager.instance.fadeScreen.gameObject.activeSelf);
+
+        Player granny = GameRun.AiGranny;
+        Assert.Equal(TaskType.Granny, granny.PlayerType);
+        Assert.True(granny.CharacterMeleeDemo.GetComponent<GrannyAI>().enabled);
+        Transform grannyPoint = GameObject.Find("StartPositions").transform.Find("GrannySpawnPoints").GetChild(0);
+        Assert.Equal(grannyPoint.position.z, granny.transform.position.z, 3);
+        Assert.All(SinglePlayerManager.instance.transform.Find("Grid").GetComponentsInChildren<MeshRenderer>(), r => Assert.False(r.enabled));
+
+        GameRun.WaitUntil(() => !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 10f);
+        Assert.True(toddler.UCTP.canMove);
+        Assert.False(toddler.CharacterMeleeDemo.GetComponent<Rigidbody>().isKinematic);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void RegistriesFindPlayersAndItemsByTheirKeysOnly()
+    {
+        Player toddler = GameRun.SinglePlayer(1);
+
+        Assert.StartsWith("Player ", toddler.name);
+        Assert.Same(toddler, GameManager.GetPlayer(toddler.name));
+        Assert.Null(GameManager.GetPlayer("Null"));
+        Assert.Null(GameManager.GetPlayer(""));
+        Assert.Null(GameManager.GetPlayer("Player 999"));
+        ITaskObject task = GameManager.taskObjects.Values.First();
+        Assert.StartsWith("TaskObject ", task.Tr.name);
+        Assert.Same(task, GameManager.GetTaskObject(task.Tr.name));
+        Assert.Null(GameManager.GetTaskObject("Null"));
+        Assert.Null(GameManager.GetTaskObject(null));
+    }
+}
