@@ -11,6 +11,7 @@ public static class GamePrefabs
         {
             PlayerPrefabs.Build();
             ItemPrefabs.Build();
+            NpcPrefabs.Build();
         }
         finally
         {

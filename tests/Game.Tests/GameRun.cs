@@ -48,5 +48,22 @@ public static class GameRun
         }
     }
 
+    /// <summary>Walks to the toddlers' enabled task object and interacts with it until it is done.</summary>
+    public static void DoCurrentToddlerTask()
+    {
+        ITaskObject task = GameManager.taskObjects.Values.First(t => t.TaskType == TaskType.Toddler && t.Tr.gameObject.activeInHierarchy &&
+            t.Tr.GetComponent<Collider>().enabled);
+        GameHost.GoTo(task.Tr.name);
+        if (task.OneTimeUse)
+        {
+            GameHost.Press(KeyCode.E);
+        }
+        else
+        {
+            GameHost.Hold(KeyCode.E, 2.5f);
+        }
+        GameHost.Wait(1.2f);
+    }
+
     public static void NoExceptions() => Assert.DoesNotContain("[exception]", Output.ToString());
 }

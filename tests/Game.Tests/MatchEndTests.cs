@@ -4,23 +4,6 @@ using Xunit;
 
 public class MatchEndTests
 {
-    /// <summary>Walks to the toddlers' enabled task object and interacts with it until it is done.</summary>
-    public static void DoCurrentToddlerTask()
-    {
-        ITaskObject task = GameManager.taskObjects.Values.First(t => t.TaskType == TaskType.Toddler && t.Tr.gameObject.activeInHierarchy &&
-            t.Tr.GetComponent<Collider>().enabled);
-        GameHost.GoTo(task.Tr.name);
-        if (task.OneTimeUse)
-        {
-            GameHost.Press(KeyCode.E);
-        }
-        else
-        {
-            GameHost.Hold(KeyCode.E, 2.5f);
-        }
-        GameHost.Wait(1.2f);
-    }
-
     [Fact]
     public void TheLastToddlerTaskEndsTheMatchForTheToddlers()
     {
@@ -28,7 +11,7 @@ public class MatchEndTests
         int tasks = TaskManager.instance.ToddlerTaskAmount;
         for (int i = 0; i < 4 && !GameEndManager.instance.isOnEndScreen; i++)
         {
-            DoCurrentToddlerTask();
+            GameRun.DoCurrentToddlerTask();
         }
 
         Assert.True(GameEndManager.instance.isOnEndScreen);
