@@ -171,8 +171,8 @@ public static class PlayerPrefabs
             Layers.TaskObject, Layers.Fire);
         player.PlayerHoldableItemController = Make.Add<PlayerHoldableItemController>(root, c =>
         {
-            c.throwMultiplier = 20f;
-            c.maxThrowPower = 25f;
+            c.throwMultiplier = 40f;
+            c.maxThrowPower = 50f;
             c.throwLayer = aimLayers;
             c.shootingLayer = aimLayers;
         });
@@ -185,6 +185,14 @@ public static class PlayerPrefabs
             b.leftBoot = animatorObject.transform.Find(granny ? "LeftBoot" : "LeftAnkle").gameObject;
             b.rightBoot = animatorObject.transform.Find(granny ? "RightBoot" : "RightAnkle").gameObject;
         });
+        if (!granny)
+        {
+            Make.Add<HauntedDollController>(root, d =>
+            {
+                d.interactDist = 7f;
+                d.dollLayer = Layers.Mask(Layers.Doll);
+            });
+        }
         player.health = Make.Add<Health>(root, h =>
         {
             h.skinUnlockedText = skinUnlocked;
