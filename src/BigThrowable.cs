@@ -23,7 +23,7 @@ public class BigThrowable : BreakableThrowable
     }
     public override void DropHoldableItem(string playerID)
     {
-        base.PickUpHoldableItem(playerID);
+        base.DropHoldableItem(playerID);
         gameObject.layer = 4;
         Tr.SetParent(null);
         RB.isKinematic = false;
