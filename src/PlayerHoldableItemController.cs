@@ -48,6 +48,7 @@ public class PlayerHoldableItemController : NetworkBehaviour
         player.animator.SetBool("IsThrowing", false);
         player.animator.SetFloat("AnimationSpeed", 1);
         throwPower = 0;
+        item = null;
     }
 
     private void Update()
