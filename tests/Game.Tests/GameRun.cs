@@ -51,7 +51,7 @@ public static class GameRun
     /// <summary>Walks to the toddlers' enabled task object and interacts with it until it is done.</summary>
     public static void DoCurrentToddlerTask()
     {
-        ITaskObject task = GameManager.taskObjects.Values.First(t => t.TaskType == TaskType.Toddler && t.Tr.gameObject.activeInHierarchy &&
+        ITaskObject task = GameManager.taskObjects.Values.First(t => t.TaskType == TaskType.Toddler && !(t is ToddlerKey) && t.Tr.gameObject.activeInHierarchy &&
             t.Tr.GetComponent<Collider>().enabled);
         GameHost.GoTo(task.Tr.name);
         if (task.OneTimeUse)
