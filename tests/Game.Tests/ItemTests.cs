@@ -1,0 +1,459 @@
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The item jobs J18-J25 in the level scenes, and the rules they rest on.</summary>
+public class ItemTests
+{
+    /// <summary>The host's side of a two-player match: the local player hosts the level as the given
+    /// side, as the lobby's last check starts it, and a player of the other side joins.</summary>
+    static Player Match(int level, TaskType side)
+    {
+        GameRun.Start();
+        bool granny = side == TaskType.Granny;
+        GSimNetworkManager manager = GSimNetworkManager.instance;
+        manager.characterType = granny ? GSimNetworkManager.CharacterType.Granny : GSimNetworkManager.CharacterType.Toddler;
+        manager.IsSinglePlayer = false;
+        manager.onlineScene = "Level" + level;
+        manager.StartHost();
+        GameHost.Frame();
+        Transform points = GameObject.Find("StartPositions").transform.Find(granny ? "ToddlerSpawnPoints" : "GrannySpawnPoints");
+        GameObject other = Object.Instantiate(granny ? PlayerPrefabs.Toddler : PlayerPrefabs.Granny, points.GetChild(1).position, Quaternion.identity);
+        NetworkServer.AddPlayerForConnection(new NetworkConnectionToClient(), other);
+        GameRun.WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
+        GameHost.Wait(1.2f);
+        return GameManager.GetLocalPlayer();
+    }
+
+    static Player Other => GameManager.playersList.Values.First(p => !p.isLocalPlayer);
+
+    static string Body(Player p) => p.name + "/Character Controller";
+
+    static T Item<T>(string weapon) where T : ThrowableObject =>
+        GameManager.holdables.Values.Select(h => h.Tr.GetComponent<T>()).First(t => t != null && t.weaponName == weapon);
+
+    static T Openable<T>(System.Func<T, bool> which) where T : Chest =>
+        GameManager.openables.Values.Select(o => o.Tr.GetComponent<T>()).First(c => c != null && which(c));
+
+    /// <summary>An item put down in front of the local player, who picks it up.</summary>
+    static T Take<T>(GameObject prefab) where T : ThrowableObject
+    {
+        Transform body = GameManager.GetLocalPlayer().CharacterMeleeDemo.transform;
+        GameObject go = Object.Instantiate(prefab, body.position + body.forward * 0.7f + Vector3.up * 0.3f, Quaternion.identity);
+        NetworkServer.Spawn(go);
+        GameHost.Wait(0.5f);
+        GameHost.Aim(go.name);
+        GameHost.Press(KeyCode.E);
+        return go.GetComponent<T>();
+    }
+
+    /// <summary>Walks back from the other player, facing them.</summary>
+    static void StandBackFrom(Player p, float seconds)
+    {
+        GameHost.GoTo(Body(p));
+        GameHost.Hold(KeyCode.S, seconds);
+        GameHost.Aim(Body(p));
+    }
+
+    static bool Played(AudioClip clip) => GenericAudioPlayer.instance.GetComponentsInChildren<AudioSource>().Any(a => a.lastPlayed == clip);
+
+    static void Shoot()
+    {
+        Input.SetKey(KeyCode.Mouse1, true);
+        GameHost.Frame();
+        GameHost.Press(KeyCode.Mouse0);
+        Input.SetKey(KeyCode.Mouse1, false);
+        GameHost.Frame();
+    }
+
+    [Fact]
+    public void InteractPicksUpAnItemIntoTheHandAndInteractAgainDropsIt()
+    {
+        Player toddler = GameRun.SinglePlayer(1);
+        ThrowableObject rock = Item<ThrowableObject>("Rock");
+
+        GameHost.GoTo(rock.name);
+        Assert.Equal(TextManager.InteractText, toddler.UIHandler.interactionText.text);
+        GameHost.Press(KeyCode.E);
+        Assert.Same(toddler.HoldableItemManager.rightHand, rock.transform.parent);
+        Assert.True(toddler.HoldableItemManager.IsHoldingObject);
+        Assert.True(rock.RB.isKinematic);
+
+        GameHost.Aim(rock.name);
+        GameHost.Press(KeyCode.E);
+        Assert.Null(rock.transform.parent);
+        Assert.False(toddler.HoldableItemManager.IsHoldingObject);
+        GameHost.Wait(1);
+        Assert.True(rock.transform.position.y < 0.2f);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void OtherSidesItemsAreNotTakenAndBigOnesOnlyByARoidRagingGranny()
+    {
+        Player granny = Match(1, TaskType.Granny);
+        PointyThrowables knife = Take<PointyThrowables>(ItemPrefabs.ThrowingKnife);
+        Assert.Null(knife.transform.parent);
+        Assert.Equal("", granny.UIHandler.interactionText.text);
+
+        BigThrowable couch = Item<BigThrowable>("Couch");
+        GameHost.GoTo(couch.name);
+        GameHost.Press(KeyCode.E);
+        Assert.Null(couch.transform.parent);
+
+        granny.GetComponent<SteroidHandler>().EngageRoidRage();
+        GameHost.Aim(couch.name);
+        Assert.Equal(TextManager.InteractText, granny.UIHandler.interactionText.text);
+        GameHost.Press(KeyCode.E);
+        Assert.Same(granny.HoldableItemManager.rightHand, couch.transform.parent);
+        Assert.Equal(Layers.HeldItem, couch.gameObject.layer);
+        GameHost.Wait(0.6f);
+        Assert.Null(couch.itemsToDrop.Find("Cushion"));
+
+        GameHost.Aim(Item<BigThrowable>("Console").name);
+        GameHost.Press(KeyCode.E);
+        Assert.Null(couch.transform.parent);
+        Assert.Equal(Layers.BigItem, couch.gameObject.layer);
+        GameHost.Hold(KeyCode.S, 2f);
+        GameHost.Hold(KeyCode.W, 2.4f);
+        Assert.True(granny.CharacterMeleeDemo.transform.position.z < couch.GetComponent<Collider>().bounds.min.z, "the dropped couch blocks its holder");
+
+        GameHost.Aim(couch.name);
+        GameHost.Press(KeyCode.E);
+        StandBackFrom(Other, 0.5f);
+        GameHost.Hold(KeyCode.Mouse0, 1.5f);
+        GameHost.Wait(0.5f);
+        Assert.True(couch.GetComponent<RayFire.RayfireRigid>().demolished);
+        Assert.Equal(1, couch.GetComponent<RayFire.RayfireDust>().emitCount);
+        Assert.True(couch.audioS.isPlaying);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void ChargingByEnergyCancelsOnTheCancelKeyAndAFastThrowDamagesThePlayerHit()
+    {
+        Player toddler = Match(1, TaskType.Toddler);
+        Player granny = Other;
+        ThrowableObject rock = Item<ThrowableObject>("Rock");
+        GameHost.GoTo(rock.name);
+        GameHost.Press(KeyCode.E);
+        GameHost.GoTo(Body(granny));
+
+        Input.SetKey(KeyCode.Mouse0, true);
+        GameHost.Wait(0.3f);
+        PlayerHoldableItemController thrower = toddler.PlayerHoldableItemController;
+        Assert.True(thrower.IsThrowing);
+        Assert.True(toddler.UIHandler.playersPowerBar.activeSelf);
+        Assert.InRange(thrower.throwPower, 1f, thrower.maxThrowPower - 1f);
+        GameHost.Press(KeyCode.Mouse1);
+        Assert.Equal(0f, thrower.throwPower);
+        Assert.False(thrower.IsThrowing);
+        Input.SetKey(KeyCode.Mouse0, false);
+        GameHost.Wait(1.1f);
+        Assert.Same(toddler.HoldableItemManager.rightHand, rock.transform.parent);
+
+        float health = granny.health.CurrentHealth;
+        GameHost.Hold(KeyCode.Mouse0, 1.5f);
+        Assert.Null(rock.transform.parent);
+        GameHost.Wait(0.3f);
+        Assert.Equal(health - rock.MaxDamage, granny.health.CurrentHealth, 2);
+        Assert.Contains(rock.GetComponent<AudioSource>().lastPlayed, rock.GetComponent<ItemAudioController>().defaultAudioClips);
+        Assert.InRange(toddler.energy.PlayersEnergy, 70f, 95f);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void AKnifeSticksInThePlayerItHitsAndAHardThrownBottleShatters()
+    {
+        Player toddler = Match(1, TaskType.Toddler);
+        Player granny = Other;
+        PointyThrowables knife = Take<PointyThrowables>(ItemPrefabs.ThrowingKnife);
+        StandBackFrom(granny, 1.5f);
+        Transform head = granny.PM.muscles[2].transform;
+        toddler.cam.transform.LookAt(head.position + Vector3.up * 0.1f + toddler.cam.transform.position - toddler.HoldableItemManager.rightHand.position);
+        float health = granny.health.CurrentHealth;
+        GameHost.Hold(KeyCode.Mouse0, 1.5f);
+        GameHost.Wait(0.3f);
+        Assert.Same(granny.PM.muscles[2].target, knife.transform.parent);
+        Assert.False(knife.CanBePickedUp);
+        Assert.False(knife.GetComponent<Collider>().enabled);
+        Assert.Equal(health - 2 * knife.MaxDamage, granny.health.CurrentHealth, 2);
+
+        BreakableThrowable bottle = Item<BreakableThrowable>("BeerBottle");
+        GameHost.GoTo(bottle.name);
+        GameHost.Press(KeyCode.E);
+        GameHost.Aim("WallNorth");
+        GameHost.Hold(KeyCode.Mouse0, 2.5f);
+        GameHost.Wait(1f);
+        Assert.True(bottle.GetComponent<RayFire.RayfireRigid>().demolished);
+        Assert.False(bottle.CanBePickedUp);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void AHitUnderTenMetresASecondSoundsButDoesNoDamage()
+    {
+        Player toddler = Match(1, TaskType.Toddler);
+        Player granny = Other;
+        ThrowableObject rock = Item<ThrowableObject>("Rock");
+        GameHost.GoTo(rock.name);
+        GameHost.Press(KeyCode.E);
+        GameHost.GoTo(Body(granny));
+        float health = granny.health.CurrentHealth;
+        GameHost.Hold(KeyCode.Mouse0, 0.14f);
+        GameHost.Wait(0.5f);
+        Assert.NotNull(rock.GetComponent<AudioSource>().lastPlayed);
+        Assert.Equal(health, granny.health.CurrentHealth);
+    }
+
+    [Fact]
+    public void TheEnergyGateFollowsTheItemInHandNotTheFirstOneThrown()
+    {
+        Player toddler = Match(1, TaskType.Toddler);
+        Take<ThrowableObject>(ItemPrefabs.Rock);
+        GameHost.Aim("WallNorth");
+        GameHost.Hold(KeyCode.Mouse0, 2.5f);
+        GameHost.Aim("WallSouth");
+        Take<Explosive>(ItemPrefabs.HomemadeBomb);
+        GameHost.Aim("WallNorth");
+        GameHost.Wait(1.1f);
+        toddler.energy.UseEnergy(1, toddler.energy.PlayersEnergy / 100f - 0.3f);
+        Input.SetKey(KeyCode.Mouse0, true);
+        GameHost.Wait(0.6f);
+        PlayerHoldableItemController thrower = toddler.PlayerHoldableItemController;
+        Assert.True(thrower.throwPower / thrower.maxThrowPower < toddler.energy.PlayersEnergy / 100f + 0.02f);
+        Input.SetKey(KeyCode.Mouse0, false);
+    }
+
+    [Fact]
+    public void ATaserTasesTheToddlerInLineAndMaceMacesOneInFront()
+    {
+        Player granny = Match(1, TaskType.Granny);
+        Player toddler = Other;
+        ShootableItem taser = Take<ShootableItem>(ItemPrefabs.Taser);
+        StandBackFrom(toddler, 1f);
+        Shoot();
+        Assert.Equal(2, taser.ammo);
+        Assert.Equal("Tased", toddler.fallAnimationController.FallBehaviour.stateName);
+        Assert.NotEqual(RootMotion.Dynamics.BehaviourPuppet.State.Puppet, toddler.puppet.state);
+        Assert.True(taser.AudioSource.isPlaying);
+        Assert.Same(taser.clip, taser.AudioSource.lastPlayed);
+
+        GameRun.WaitUntil(() => toddler.puppet.state == RootMotion.Dynamics.BehaviourPuppet.State.Puppet, 10f);
+        ShootableItem mace = Take<ShootableItem>(ItemPrefabs.Mace);
+        Assert.Null(taser.transform.parent);
+        GameHost.Press(KeyCode.E);
+        GameHost.GoTo(Body(toddler));
+        Shoot();
+        GameHost.Wait(0.2f);
+        Assert.Equal(2, mace.ammo);
+        Assert.Equal("Maced", toddler.fallAnimationController.FallBehaviour.stateName);
+        Assert.True(mace._particleSystem.gameObject.activeInHierarchy);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void AThrownBombKnocksNearbyPlayersAwayAndAHardLandingMolotovSetsThemOnFire()
+    {
+        Player toddler = Match(1, TaskType.Toddler);
+        Player granny = Other;
+        Explosive bomb = Take<Explosive>(ItemPrefabs.HomemadeBomb);
+        StandBackFrom(granny, 1f);
+        GameHost.Hold(KeyCode.Mouse0, 1.5f);
+        GameHost.Wait(0.3f);
+        Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned, granny.puppet.state);
+        Assert.True(granny.PM.muscles[0].rigidbody.velocity.magnitude > 10f);
+        Assert.True(bomb.particleEffectHolder.activeInHierarchy);
+        Assert.True(bomb.particleEffectHolder.GetComponent<AudioSource>().isPlaying);
+        GameHost.Wait(1.1f);
+        Assert.True(bomb == null);
+
+        GameRun.WaitUntil(() => granny.puppet.state == RootMotion.Dynamics.BehaviourPuppet.State.Puppet, 10f);
+        Molotov molotov = Take<Molotov>(ItemPrefabs.Molotov);
+        StandBackFrom(granny, 1f);
+        GameHost.Hold(KeyCode.Mouse0, 2.5f);
+        GameHost.Wait(0.3f);
+        Assert.True(molotov.GetComponent<RayFire.RayfireRigid>().demolished);
+        Assert.Equal("OnFire", granny.fallAnimationController.FallBehaviour.stateName);
+        Assert.True(granny.CharacterMeleeDemo.transform.Find("FireEffect").GetChild(0).gameObject.activeSelf);
+        Assert.True(molotov.IsInvoking("DealDamgeOverTime"));
+        GameHost.Wait(molotov.tickAmount * molotov.tickDelay);
+        Assert.False(molotov.IsInvoking("DealDamgeOverTime"));
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void LookingAtABuffOfYourSideAndInteractingAppliesIt()
+    {
+        Player granny = Match(1, TaskType.Granny);
+        BuffObject boots = GameManager.buffObjects.Values.Cast<BuffObject>().First(b => b.BuffName == "SteelToeBoots");
+        GameHost.GoTo(boots.name);
+        Assert.Equal(TextManager.InteractText, granny.UIHandler.interactionText.text);
+        GameHost.Press(KeyCode.E);
+        Assert.False(boots.gameObject.activeSelf);
+        Assert.True(granny.GetComponent<GrannyKickingScript>().IsWearingSteelToes);
+        Assert.False(granny.buffController.shoes.GetComponent<SkinnedMeshRenderer>().enabled);
+        Assert.True(granny.buffController.leftBoot.GetComponent<SkinnedMeshRenderer>().enabled);
+        GameHost.GoTo(Body(Other));
+        GameHost.Press(KeyCode.E);
+        GameHost.Wait(1f);
+        Assert.True(Played(GenericAudioPlayer.instance.audioObject.kickWithBootsClip));
+
+        float max = granny.health.MaxHealth;
+        granny.health.TakeDamage(Other.name, max - 10f, "", "Rock");
+        BuffObject pills = GameManager.buffObjects.Values.Cast<BuffObject>().First(b => b.BuffName == "Health");
+        GameHost.GoTo(pills.name);
+        GameHost.Press(KeyCode.E);
+        Assert.Equal(max, granny.health.CurrentHealth);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void KeysUnlockAChestWhoseLootSpawnsOnceAndCupboardsAndKitchenDoorsOpenAndClose()
+    {
+        Player toddler = Match(1, TaskType.Toddler);
+        Transform points = GameObject.Find("InteractablesSpawnManager").transform.Find("RocksSpawnLocations");
+        Transform[] rocks = GameManager.holdables.Values.Select(h => h.Tr).Where(t => t.GetComponent<ThrowableObject>().weaponName == "Rock").ToArray();
+        Assert.Equal(3, rocks.Length);
+        Assert.All(rocks, r => Assert.Contains(points.Cast<Transform>(), p => Vector3.Distance(p.position, r.position + Vector3.up) < 0.3f));
+        Chest chest = Openable<Chest>(c => c.lockAmount == 1 && c.GetType() == typeof(Chest));
+        Animator lid = chest.GetComponent<Animator>();
+
+        GameHost.GoTo(chest.name);
+        GameHost.Press(KeyCode.E);
+        Assert.Same(chest.lockedClip, chest.GetComponent<AudioSource>().lastPlayed);
+        Assert.False(lid.GetBool("Open"));
+
+        foreach (ITaskObject key in GameManager.taskObjects.Values.OfType<ToddlerKey>().ToList())
+        {
+            GameHost.GoTo(key.Tr.name);
+            GameHost.Press(KeyCode.E);
+            GameHost.Wait(0.2f);
+        }
+        Assert.Equal(2, toddler.chestAndDoorController.KeyAmount);
+        Assert.Equal("Keys: 2", toddler.UIHandler.keysText.text);
+
+        int items = GameManager.holdables.Count;
+        GameHost.GoTo(chest.name);
+        GameHost.Press(KeyCode.E);
+        GameHost.Wait(0.6f);
+        Assert.True(lid.GetBool("Open"));
+        Assert.Equal(1, toddler.chestAndDoorController.KeyAmount);
+        Assert.Same(chest.openClip, chest.GetComponent<AudioSource>().lastPlayed);
+        Assert.Equal(items + 1, GameManager.holdables.Count);
+        Assert.True(Vector3.Distance(GameManager.holdables.Values.Last().Tr.position, chest.spawnTR.position) < 1f);
+        GameHost.Press(KeyCode.E);
+        GameHost.Wait(1.6f);
+        Assert.True(lid.GetBool("Open"));
+        Assert.Equal(items + 1, GameManager.holdables.Count);
+
+        foreach (Chest door in new Chest[] { Openable<Chest>(c => c.isCabniet), Openable<NewKitchenDoor>(c => true) })
+        {
+            GameHost.GoTo(door.name);
+            GameHost.Press(KeyCode.E);
+            GameHost.Wait(1.6f);
+            Assert.True(door.GetComponent<Animator>().GetBool("Open"));
+            GameHost.Press(KeyCode.E);
+            GameHost.Wait(1.6f);
+            Assert.False(door.GetComponent<Animator>().GetBool("Open"));
+            Assert.Same(door.closeClip, door.GetComponent<AudioSource>().lastPlayed);
+        }
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void AGrannyOpensALockedChestWithoutKeysOneLockAtATime()
+    {
+        Player granny = Match(1, TaskType.Granny);
+        Chest chest = Openable<Chest>(c => c.isBigChest);
+        GameHost.GoTo(chest.name);
+        GameHost.Press(KeyCode.E);
+        Assert.Equal(1, chest.lockAmount);
+        Assert.Equal(1, chest.lockGO.transform.Cast<Transform>().Count(l => l.gameObject.activeSelf));
+        Assert.False(chest.GetComponent<Animator>().GetBool("Open"));
+        GameHost.Wait(1.6f);
+        GameHost.Press(KeyCode.E);
+        Assert.True(chest.GetComponent<Animator>().GetBool("Open"));
+        Assert.Equal(0, granny.chestAndDoorController.KeyAmount);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void AHardHitBreaksAWindowOrDoorWhileBreakingIsAllowed()
+    {
+        Player toddler = Match(1, TaskType.Toddler);
+        Transform spawner = GameObject.Find("BigBreakablesSpawner").transform;
+        foreach (string kind in new[] { "Console", "TV", "TVStand", "Couch", "CoffeeTable" })
+        {
+            Vector3 point = spawner.Find(kind + "SpawnPoints").GetChild(0).position;
+            Assert.Equal(point, Item<BigThrowable>(kind).transform.position);
+        }
+
+        BreakableEnvironment[] windows = GameManager.breakableEnvi.Values.Where(b => b.type == BreakableType.BreakableGlass).ToArray();
+        windows[0].CanBreak = false;
+        int broken = 0;
+        windows[1].onBreakEvent.AddListener(() => broken++);
+        foreach (BreakableEnvironment window in windows)
+        {
+            Take<ThrowableObject>(ItemPrefabs.Rock);
+            GameHost.GoTo(window.name);
+            GameHost.Hold(KeyCode.Mouse0, 1.5f);
+            GameHost.Wait(0.5f);
+        }
+        Assert.True(windows[0].gameObject.activeSelf);
+        Assert.False(windows[1].gameObject.activeSelf);
+        Assert.Equal(1, broken);
+        Assert.Contains(GenericAudioPlayer.instance.audioObject.smashWindowClip, Played);
+
+        BreakableEnvironment door = GameManager.breakableEnvi.Values.First(b => b.type == BreakableType.Door);
+        Take<ThrowableObject>(ItemPrefabs.Rock);
+        GameHost.GoTo(door.name);
+        GameHost.Hold(KeyCode.Mouse0, 1.5f);
+        GameHost.Wait(0.5f);
+        Assert.False(door.gameObject.activeSelf);
+        Assert.True(Played(GenericAudioPlayer.instance.audioObject.doorBreakClip));
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void AKeySpentOnAHauntedDollRollsAndSpawnsAnItemAtItsSide()
+    {
+        Player toddler = Match(4, TaskType.Toddler);
+        Assert.Equal(2, GameManager.dolls.Count);
+        ITaskObject key = GameManager.taskObjects.Values.OfType<ToddlerKey>().First();
+        GameHost.GoTo(key.Tr.name);
+        GameHost.Press(KeyCode.E);
+        HauntedDoll doll = GameManager.dolls.Values.First();
+        GameHost.GoTo(doll.name);
+        Assert.Equal(TextManager.InteractText + " (requires 1 key)", toddler.UIHandler.interactionText.text);
+
+        int items = GameManager.holdables.Count;
+        GameHost.Press(KeyCode.E);
+        Assert.Equal(0, toddler.chestAndDoorController.KeyAmount);
+        Assert.False(doll.GetComponent<BoxCollider>().enabled);
+        GameHost.Wait(1f);
+        Assert.Equal(1, doll.randomItemHolder.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+        GameHost.Wait(doll.maxWaitingDuration);
+        Assert.Equal(items + 1, GameManager.holdables.Count);
+        Assert.True(Vector3.Distance(GameManager.holdables.Values.Last().Tr.position, doll.lerpToTR.position) < 1.5f);
+        Assert.True(doll.GetComponent<BoxCollider>().enabled);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void TheTierTableGivesTierZeroUpToSixtyTierOneUpToNinetyThenTierTwo()
+    {
+        GameRun.Start();
+        RandomItemGenerator generator = ItemPrefabs.HauntedDoll.GetComponent<RandomItemGenerator>();
+        int[] tiers = new int[3];
+        for (int i = 0; i < 10000; i++)
+        {
+            GameObject item = generator.GetRandomMPItem();
+            tiers[generator.zerothTierItemsMP.Contains(item) ? 0 : generator.firstTierItemsMP.Contains(item) ? 1 : 2]++;
+        }
+        Assert.InRange(tiers[0], 5850, 6350);
+        Assert.InRange(tiers[1], 2750, 3250);
+        Assert.InRange(tiers[2], 700, 1100);
+    }
+}
