@@ -125,7 +125,7 @@ public class KeyboardEventSystem : MonoBehaviour
         if (selectedButton == null) { return; }
 
         PlayerPrefs.SetString(selectedButton.transform.parent.name, newKeyBinding.ToString());
-        selectedButton.GetComponent<Text>().text = newKeyBinding.ToString();
+        selectedButton.GetComponentInChildren<Text>().text = newKeyBinding.ToString();
         PlayerPrefs.Save();
 
         //update the player's user control parameters.
