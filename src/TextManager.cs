@@ -69,12 +69,12 @@ public class TextManager : MonoBehaviour
 
     void Start()
     {
-        RectTransform[] list = EscapeMenu.instance.transform.GetChild(0).GetComponentsInChildren<RectTransform>();
+        RectTransform[] list = EscapeMenu.instance.transform.GetChild(0).GetComponentsInChildren<RectTransform>(true);
         for (int i = 0; i < list.Length; i++)
         {
             if (list[i].name == "LanguageToggle")
             {
-                list[i].GetComponent<Toggle>().isOn = LanguageFilter;
+                list[i].GetComponent<Toggle>().SetIsOnWithoutNotify(LanguageFilter);
                 break;
             }
         }

@@ -2889,6 +2889,8 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
+
+        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
     public class Slider : Selectable
