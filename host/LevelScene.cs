@@ -281,9 +281,18 @@ public static class LevelScene
         AddTask(manager, TaskType.Toddler, "Find grandma's hidden things", 2,
             new[] { new Vector3(-8, 0.5f, -4), new Vector3(8, 0.5f, -4) }, ItemPrefabs.TimedToddlerTask);
         AddTask(manager, TaskType.Toddler, "Grab the door key", 1, new[] { new Vector3(0, 0.5f, 4) }, ItemPrefabs.OneTimeToddlerTask);
-        AddTask(manager, TaskType.Granny, "Tidy up the house", 2,
-            new[] { new Vector3(-8, 0.5f, 8), new Vector3(8, 0.5f, 8) }, ItemPrefabs.TimedGrannyTask);
-        AddTask(manager, TaskType.Granny, "Take your pills", 1, new[] { new Vector3(0, 0.5f, 12) }, ItemPrefabs.OneTimeGrannyTask);
+        if (level == 2)
+        {
+            AddTask(manager, TaskType.Granny, "Light the candles", 2,
+                new[] { new Vector3(-8, 0.5f, 8), new Vector3(8, 0.5f, 8), new Vector3(0, 0.5f, 12) }, ItemPrefabs.Candle);
+            AddTask(manager, TaskType.Granny, "Fetch your lantern", 1, new[] { new Vector3(12, 0.5f, 4) }, ItemPrefabs.Lantern);
+        }
+        else
+        {
+            AddTask(manager, TaskType.Granny, "Tidy up the house", 2,
+                new[] { new Vector3(-8, 0.5f, 8), new Vector3(8, 0.5f, 8) }, ItemPrefabs.TimedGrannyTask);
+            AddTask(manager, TaskType.Granny, "Take your pills", 1, new[] { new Vector3(0, 0.5f, 12) }, ItemPrefabs.OneTimeGrannyTask);
+        }
         return manager;
     }
 
