@@ -147,8 +147,8 @@ public class GSimSteamLobby : MonoBehaviour
 
 	void OnLobbyChatUpdate(LobbyChatUpdate_t callback)
 	{
-		UpdatePlayersSelectedCharacters();
 		UpdatePlayersInLobby();
+		UpdatePlayersSelectedCharacters();
 		UpdateReadyStatus();
 		UpdatePreferedLevel();
 		// Each update restarts a one-second timer, so a burst of chat or data updates runs
@@ -167,8 +167,8 @@ public class GSimSteamLobby : MonoBehaviour
 		}
 		else
 		{
-			UpdatePlayersSelectedCharacters();
 			UpdatePlayersInLobby();
+			UpdatePlayersSelectedCharacters();
 			UpdateReadyStatus();
 			UpdatePreferedLevel();
 			// This is the same one-second debounce as for chat updates.
