@@ -158,6 +158,7 @@ public class SkinController : MonoBehaviour
         grannyLock.gameObject.SetActive(false);
         toddlerLock.gameObject.SetActive(false);
         isGranny = true;
+        skinIndex = grannySkinIndex;
     }
 
     /// <summary>
