@@ -174,7 +174,7 @@ public class GSimMainMenu : MonoBehaviour
                 if (currentLobbies == 0)
                 {
                     currentPage = Instantiate(lobbyPagePrefab, LobbyHolder);
-                    currentPage.gameObject.SetActive(true);
+                    currentPage.gameObject.SetActive(false);
                 }
 
                 CSteamID id = SteamMatchmaking.GetLobbyByIndex(i);
@@ -201,8 +201,7 @@ public class GSimMainMenu : MonoBehaviour
         }
         else
         {
-            // Only the current page is activated; the others keep whatever state the prefab gave
-            // them.
+            // Only the current page is activated; the others stay hidden.
             LobbyHolder.GetChild(currentPageIndex).gameObject.SetActive(true);
             currentPageText.text = "Page: " + (currentPageIndex + 1).ToString() + "/" + LobbyHolder.childCount.ToString();
         }
