@@ -209,10 +209,11 @@ namespace Steamworks
 
         public static int GetNumLobbyMembers(CSteamID steamIDLobby) => SteamStandIn.Find(steamIDLobby)?.Members.Count ?? 0;
 
+        /// <summary>Members and their data are known only inside the lobby: nil and "" for one the local user is not in.</summary>
         public static CSteamID GetLobbyMemberByIndex(CSteamID steamIDLobby, int iMember)
         {
             StandInLobby lobby = SteamStandIn.Find(steamIDLobby);
-            bool inRange = lobby != null && iMember >= 0 && iMember < lobby.Members.Count;
+            bool inRange = lobby != null && lobby.Has(Local) && iMember >= 0 && iMember < lobby.Members.Count;
             return new CSteamID(inRange ? lobby.Members[iMember] : 0);
         }
 
@@ -228,7 +229,7 @@ namespace Steamworks
         {
             StandInLobby lobby = SteamStandIn.Find(steamIDLobby);
             Dictionary<string, string> data = null;
-            bool member = lobby != null && lobby.MemberData.TryGetValue(steamIDUser.m_SteamID, out data);
+            bool member = lobby != null && lobby.Has(Local) && lobby.MemberData.TryGetValue(steamIDUser.m_SteamID, out data);
             return member ? StandInLobby.Read(data, pchKey) : "";
         }
 
