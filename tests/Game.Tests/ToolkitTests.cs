@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
 using Torleno.ProjectileToolkit;
+using Torleno.ProjectileToolkit.Demo;
+using Torleno.Universal;
 using UnityEngine;
 using Xunit;
 
@@ -47,7 +51,107 @@ public class ToolkitTests
         GameHost.Frame();
         Assert.Equal(16, line.positionCount);
         Assert.Equal(Vector3.zero, line.GetPosition(0));
+        // point 5 of 15 is one second into the 3 s flight
+        Assert.True(Vector3.Distance(v + Physics.gravity * 0.5f, line.GetPosition(5)) < 1e-3f, "the height follows gravity");
         Vector3 last = line.GetPosition(15);
         Assert.True(Vector3.Distance(target.position, last) < 0.05f, "the arc ends on the target: " + last);
+    }
+
+    /// <summary>A fresh start with an empty scene, for the tools that a test places itself.</summary>
+    static void EmptyScene()
+    {
+        GameRun.Start();
+        EngineLoop.Reset();
+    }
+
+    static JumpTester Cube(string name, float x)
+    {
+        GameObject cube = Make.Box(name, null, new Vector3(x, 0.52f, 0), Vector3.one);
+        Make.Add<Rigidbody>(cube);
+        return Make.Add<JumpTester>(cube);
+    }
+
+    /// <summary>Where the camera's ray through the screen point meets the ground plane y = 0.</summary>
+    static Vector3 Ground(Vector3 mouse)
+    {
+        Ray ray = Camera.main.ScreenPointToRay(mouse);
+        return ray.origin - ray.direction * (ray.origin.y / ray.direction.y);
+    }
+
+    [Fact]
+    public void ClickToJumpSendsTheSelectedCubeOntoTheClickedPoint()
+    {
+        EmptyScene();
+        JumpTester cube1 = null;
+        JumpTester cube2 = null;
+        EngineLoop.Build(() =>
+        {
+            GameObject cam = Make.Object("Main Camera", null, new Vector3(0, 10, 0));
+            cam.tag = "MainCamera";
+            cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+            Make.Add<Camera>(cam);
+            Make.Box("Ground", null, new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40));
+            cube1 = Cube("Cube1", -3);
+            cube2 = Cube("Cube2", 3);
+            Make.Add<ClickToJump>(Make.Object("ClickToJump"), c =>
+            {
+                c.cube1 = cube1;
+                c.cube2 = cube2;
+            });
+        });
+        GameHost.Wait(0.2f);
+        (KeyCode key, Vector3 mouse, JumpTester jumper, JumpTester still)[] clicks =
+        {
+            (KeyCode.None, new Vector3(960, 540, 0), cube1, cube2),
+            (KeyCode.Alpha2, new Vector3(960, 810, 0), cube2, cube1),
+            (KeyCode.Alpha1, new Vector3(480, 540, 0), cube1, cube2),
+        };
+        foreach ((KeyCode key, Vector3 mouse, JumpTester jumper, JumpTester still) in clicks)
+        {
+            GameHost.Press(key);
+            Vector3 stays = still.transform.position;
+            Input.mousePosition = mouse;
+            GameHost.Press(KeyCode.Mouse0);
+            // the release frame is the first step of the 1 s flight
+            GameHost.Wait(0.98f);
+            Vector3 landing = Ground(mouse) + new Vector3(0, jumper.halfHeight, 0);
+            Assert.True(Vector3.Distance(landing, jumper.transform.position) < 0.05f, key + ": " + jumper.transform.position + " for " + landing);
+            GameHost.Wait(1f);
+            Assert.True(Vector3.Distance(stays, still.transform.position) < 0.01f, key + " still " + stays + " " + still.transform.position);
+        }
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void WasdMovesTheCharacterAndJumpJumpsItOnlyOnThePressWhileGrounded()
+    {
+        EmptyScene();
+        Rigidbody body = null;
+        EngineLoop.Build(() =>
+        {
+            Make.Box("Ground", null, new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40));
+            GameObject character = Make.Box("Character", null, new Vector3(0, 1.02f, 0), new Vector3(1, 2, 1));
+            body = Make.Add<Rigidbody>(character);
+            CharacterMovement mover = Make.Add<CharacterMovement>(character);
+            Make.Serialized(Make.Add<InputManagerControl>(character), "mover", mover);
+        });
+        GameHost.Wait(0.2f);
+        Input.SetKey(KeyCode.W, true);
+        Input.SetKey(KeyCode.D, true);
+        GameHost.Wait(1f);
+        Vector3 v = body.velocity;
+        Assert.True(Vector3.Distance(new Vector3(1, 0, 1).normalized * 5f, new Vector3(v.x, 0, v.z)) < 1e-3f, "velocity " + v);
+        Input.SetKey(KeyCode.W, false);
+        Input.SetKey(KeyCode.D, false);
+        GameHost.Frame();
+        Vector3 walked = body.position;
+        Assert.True(Mathf.Abs(walked.x - walked.z) < 1e-3f && walked.x > 3.3f && walked.x < 3.8f, "walked to " + walked);
+        Input.SetKey(KeyCode.Space, true);
+        GameHost.Wait(0.5f);
+        Assert.True(body.position.y > 2.2f, "jumped to " + body.position);
+        GameHost.Wait(1.5f);
+        Input.SetKey(KeyCode.Space, false);
+        Assert.True(body.position.y < 1.05f && Vector3.Distance(walked, body.position) < 0.05f, "held jump key jumps once: " + body.position);
+        GameRun.NoExceptions();
     }
 }
