@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using RayFire;
 using Torleno.ProjectileToolkit;
 using Torleno.ProjectileToolkit.Demo;
 using Torleno.Universal;
@@ -152,6 +153,166 @@ public class ToolkitTests
         GameHost.Wait(1.5f);
         Input.SetKey(KeyCode.Space, false);
         Assert.True(body.position.y < 1.05f && Vector3.Distance(walked, body.position) < 0.05f, "held jump key jumps once: " + body.position);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void TranslateScriptMovesRightByEitherMode()
+    {
+        EmptyScene();
+        TranslateScript byBody = null;
+        TranslateScript byTransform = null;
+        EngineLoop.Build(() =>
+        {
+            GameObject body = Make.Object("ByBody");
+            Make.Add<Rigidbody>(body, r => r.isKinematic = true);
+            byBody = Make.Add<TranslateScript>(body, t => t.moveType = TranslateScript.MoveType.MovePosition);
+            byTransform = Make.Add<TranslateScript>(Make.Object("ByTransform", null, new Vector3(0, 0, 2)), t => t.moveType = TranslateScript.MoveType.Translate);
+        });
+        GameHost.Wait(1f);
+        Assert.True(Vector3.Distance(new Vector3(5, 0, 0), byBody.transform.position) < 1e-3f, "speed 5 a second: " + byBody.transform.position);
+        Assert.True(Vector3.Distance(new Vector3(2.5f, 0, 2), byTransform.transform.position) < 1e-3f, "0.05 a frame: " + byTransform.transform.position);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void SpaceAddsAnInitializedRuntimeRigidToTheTarget()
+    {
+        EmptyScene();
+        GameObject wall = null;
+        EngineLoop.Build(() =>
+        {
+            wall = Make.Box("Wall", null, Vector3.zero, Vector3.one);
+            Make.Add<AddRigidComponent>(Make.Object("RigidAdder"), a => a.targetObject = wall);
+        });
+        GameHost.Frame();
+        Assert.Null(wall.GetComponent<RayfireRigid>());
+        GameHost.Press(KeyCode.Space);
+        RayfireRigid rigid = wall.GetComponent<RayfireRigid>();
+        Assert.True(rigid.initialized);
+        Assert.Equal((SimType.Dynamic, DemolitionType.Runtime, ObjectType.Mesh), (rigid.simulationType, rigid.demolitionType, rigid.objectType));
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void SpaceDamagesTheRigidUntilItIsDemolished()
+    {
+        EmptyScene();
+        RayfireRigid rigid = null;
+        EngineLoop.Build(() =>
+        {
+            GameObject vase = Make.Box("Vase", null, Vector3.zero, Vector3.one);
+            rigid = Make.Add<RayfireRigid>(vase);
+            Transform point = Make.Object("DamagePoint", vase.transform, new Vector3(0, 0.5f, 0)).transform;
+            Make.Add<ApplyDamageScript>(Make.Object("Damager"), d =>
+            {
+                d.rigid = rigid;
+                d.damagePoint = point;
+                d.coll = vase.GetComponent<Collider>();
+            });
+        });
+        GameHost.Press(KeyCode.Space);
+        Assert.Equal(50f, rigid.damage);
+        Assert.True(rigid.gameObject.activeSelf);
+        GameHost.Press(KeyCode.Space);
+        Assert.True(rigid.demolished && !rigid.gameObject.activeSelf);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void UpdateGraphUpdatesOverTheRightCollidersTwoSecondsAfterTheLastAsk()
+    {
+        EmptyScene();
+        AstarPath astar = null;
+        GameObject big = null;
+        UpdateGraph closet = null;
+        UpdateGraph gate = null;
+        EngineLoop.Build(() =>
+        {
+            astar = Make.Add<AstarPath>(Make.Object("A*"));
+            big = Make.Box("BigThrowable", null, new Vector3(5, 0.5f, 0), Vector3.one);
+            Make.Box("Obstacle", big.transform, Vector3.zero, Vector3.one).GetComponent<Collider>().isTrigger = true;
+            Make.Add<UpdateGraph>(big, u => u.isBigThrowable = true);
+            closet = Make.Add<UpdateGraph>(Make.Box("TallCabinet", null, new Vector3(-5, 1, 0), new Vector3(1, 2, 0.6f)));
+            Make.Box("ClosetDoor", closet.transform, new Vector3(-0.25f, 0, 0.32f), new Vector3(0.5f, 2, 0.04f));
+            Make.Box("ClosetDoor.001", closet.transform, new Vector3(0.25f, 0, 0.32f), new Vector3(0.5f, 2, 0.04f));
+            gate = Make.Add<UpdateGraph>(Make.Object("Gate", null, new Vector3(0, 0, 8)), u => u.isLevel5Gate = true);
+            Make.Box("Door1", gate.transform, new Vector3(-1, 1, 0), new Vector3(2, 2, 0.2f));
+            Make.Box("Door", gate.transform, new Vector3(1, 1, 0), new Vector3(2, 2, 0.2f));
+        });
+        Bounds[] Of(Transform t, params string[] names) => names.Select(n => (n == "" ? t : t.Find(n)).GetComponent<Collider>().bounds).ToArray();
+        GameHost.Wait(1f);
+        closet.UpdateGrid();
+        gate.UpdateGrid();
+        GameHost.Wait(0.9f);
+        Assert.Empty(astar.graphUpdates);
+        GameHost.Wait(0.2f);
+        Assert.Equal(Of(big.transform, ""), astar.graphUpdates.Select(u => u.bounds));
+        Assert.False(big.transform.Find("Obstacle").GetComponent<Collider>().enabled);
+        closet.UpdateGrid();
+        GameHost.Wait(1f);
+        Assert.Equal(Of(big.transform, "").Concat(Of(gate.transform, "Door1", "Door")), astar.graphUpdates.Select(u => u.bounds));
+        GameHost.Wait(1f);
+        Assert.Equal(Of(closet.transform, "", "ClosetDoor", "ClosetDoor.001"), astar.graphUpdates.Skip(3).Select(u => u.bounds));
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void PumpkinEmissionPulsesBetweenItsLimits()
+    {
+        EmptyScene();
+        Material orange = new Material("OrangePumpkin");
+        Material green = new Material("GreenPumpkin");
+        EngineLoop.Build(() => Make.Add<PumpkinEmissionLerpScript>(Make.Object("PumpkinEmission"), p =>
+        {
+            p.orangePumpkinMat = orange;
+            p.greenPumpkinMat = green;
+            p.orangeNoEmissionColor = new Color32(255, 128, 0, 255);
+            p.greenNoEmissionColor = new Color32(0, 255, 0, 255);
+            p.multiplyer = 1f;
+            p.minEmission = 0f;
+            p.maxEmission = 1f;
+        }));
+        List<float> levels = new List<float>();
+        for (int i = 0; i < 125; i++)
+        {
+            GameHost.Frame();
+            Color o = orange.GetColor("_EmissionColor");
+            levels.Add(o.r);
+            Assert.True(Mathf.Abs(o.g - o.r * 128f / 255f) < 1e-4f && Mathf.Abs(green.GetColor("_EmissionColor").g - o.r) < 1e-4f);
+        }
+        Assert.Equal(0, levels.IndexOf(levels.Take(50).Min()));
+        Assert.InRange(levels.IndexOf(levels.Max()), 48, 51);
+        Assert.InRange(levels.IndexOf(levels.Skip(50).Min()), 98, 103);
+        Assert.True(levels.Max() > 0.99f && levels[124] > levels[110], "rises again after the low");
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void MenuThrowerThrowsRandomItemsFromRandomPointsAtTheTargetAndRemovesThemAfterFiveSeconds()
+    {
+        GameRun.Start();
+        MainMenuItemThrower thrower = Object.FindAnyObjectByType<MainMenuItemThrower>();
+        List<Rigidbody> thrown = new List<Rigidbody>();
+        HashSet<Transform> points = new HashSet<Transform>();
+        for (int i = 0; i < 20; i++)
+        {
+            Rigidbody[] before = Object.FindObjectsOfType<Rigidbody>();
+            thrower.ThrowItem();
+            Rigidbody item = Object.FindObjectsOfType<Rigidbody>().Except(before).Single();
+            Transform from = thrower.throwPoints.Single(p => p.position == item.position);
+            Vector3 aimed = (thrower.target.position - from.position).normalized * thrower.throwPower;
+            Assert.True(Vector3.Distance(aimed, item.velocity) < 1e-4f, "thrown at the target: " + item.velocity);
+            thrown.Add(item);
+            points.Add(from);
+            GameHost.Frame();
+        }
+        Assert.Equal(thrower.throwPoints.Count, points.Count);
+        Assert.Equal(thrower.items.Select(p => p.name + "(Clone)").OrderBy(n => n), thrown.Select(t => t.name).Distinct().OrderBy(n => n));
+        GameHost.Wait(4.5f);
+        Assert.All(thrown, t => Assert.True(t != null));
+        GameHost.Wait(0.6f);
+        Assert.All(thrown, t => Assert.True(t == null));
         GameRun.NoExceptions();
     }
 }
