@@ -103,12 +103,10 @@ public class SpectateScript : MonoBehaviour
 
     private void SpectateDifferentCharacter()
     {
-        // Wrap bound counts escaped players too, but the list below excludes them, so an index
-        // past the list end falls back to 0 with no target change.
         int playersAlive = 0;
         foreach (var p in GameManager.playersList)
         {
-            if (!p.Value.health.IsDead)
+            if (!p.Value.health.IsDead && !p.Value.HasEscaped)
                 playersAlive++;
         }
 
