@@ -51,6 +51,7 @@ public class SteroidHandler : NetworkBehaviour
         {
             defaultSprintValue = GetComponent<Energy>().MaxEnergy;
             defaultEnergyMult = GetComponent<Energy>().EnergyMultiplier;
+            defaultMaxHealth = player.health.MaxHealth;
         }
         player.health.onDied.AddListener(OnDie);
     }
