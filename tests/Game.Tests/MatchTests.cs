@@ -41,7 +41,7 @@ public class MatchTests
         return GameManager.GetLocalPlayer();
     }
 
-    static ITaskObject Current(TaskType side) => GameManager.taskObjects.Values.First(t => t.TaskType == side && !t.IsDementia &&
+    static ITaskObject Current(TaskType side) => GameManager.taskObjects.Values.First(t => t.TaskType == side && !t.IsDementia && !(t is ToddlerKey) &&
         t.Tr.gameObject.activeInHierarchy && t.Tr.GetComponent<Collider>().enabled);
 
     static void Do(ITaskObject task)
@@ -263,7 +263,7 @@ public class MatchTests
         Assert.True(GameStartManager.instance.fadeScreen.gameObject.activeSelf);
         GameHost.Wait(8f);
         Assert.True(me.UCTP.canMove);
-        Assert.Equal(6, GameManager.taskObjects.Count);
+        Assert.Equal(6, GameManager.taskObjects.Values.Count(t => !(t is ToddlerKey)));
         Assert.Equal("0/2", me.UIHandler.taskTrackerText.text);
         Assert.True(Vector3.Distance(start, me.CharacterMeleeDemo.transform.position) < 0.5f);
 

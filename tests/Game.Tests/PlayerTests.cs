@@ -68,7 +68,7 @@ public class PlayerTests
         Place(toddler, new Vector3(-12, 0.05f, 11));
         ThrowableObject item = PickUp(prefab).GetComponent<ThrowableObject>();
         toddler.cam.transform.LookAt(granny.PM.muscles[2].transform.position + Vector3.up * 1.2f);
-        GameHost.Hold(KeyCode.Mouse0, 1f);
+        GameHost.Hold(KeyCode.Mouse0, 0.5f);
         GameRun.WaitUntil(() => target.puppet.state != BehaviourPuppet.State.Puppet, 1f);
         return item;
     }
