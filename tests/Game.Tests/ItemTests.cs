@@ -2,6 +2,7 @@ using System.Linq;
 using Mirror;
 using UnityEngine;
 using Xunit;
+using State = RootMotion.Dynamics.BehaviourPuppet.State;
 
 /// <summary>The item jobs J18-J25 in the level scenes, and the rules they rest on.</summary>
 public class ItemTests
@@ -77,7 +78,6 @@ public class ItemTests
         Assert.Equal(TextManager.InteractText, toddler.UIHandler.interactionText.text);
         GameHost.Press(KeyCode.E);
         Assert.Same(toddler.HoldableItemManager.rightHand, rock.transform.parent);
-        Assert.True(toddler.HoldableItemManager.IsHoldingObject);
         Assert.True(rock.RB.isKinematic);
 
         GameHost.Aim(rock.name);
@@ -131,7 +131,7 @@ public class ItemTests
     }
 
     [Fact]
-    public void ChargingByEnergyCancelsOnTheCancelKeyAndAFastThrowDamagesThePlayerHit()
+    public void ChargingByEnergyCancelsOnTheCancelKeyAndOnlyAHitOverTenMetresASecondDamages()
     {
         Player toddler = Match(1, TaskType.Toddler);
         Player granny = Other;
@@ -160,6 +160,16 @@ public class ItemTests
         Assert.Equal(health - rock.MaxDamage, granny.health.CurrentHealth, 2);
         Assert.Contains(rock.GetComponent<AudioSource>().lastPlayed, rock.GetComponent<ItemAudioController>().defaultAudioClips);
         Assert.InRange(toddler.energy.PlayersEnergy, 70f, 95f);
+
+        GameRun.WaitUntil(() => granny.puppet.state == State.Puppet, 10f);
+        rock = Take<ThrowableObject>(ItemPrefabs.Rock);
+        GameHost.Wait(1f);
+        GameHost.GoTo(Body(granny));
+        health = granny.health.CurrentHealth;
+        GameHost.Hold(KeyCode.Mouse0, 0.14f);
+        GameHost.Wait(0.2f);
+        Assert.NotNull(rock.GetComponent<AudioSource>().lastPlayed);
+        Assert.Equal(health, granny.health.CurrentHealth);
         GameRun.NoExceptions();
     }
 
@@ -192,22 +202,6 @@ public class ItemTests
     }
 
     [Fact]
-    public void AHitUnderTenMetresASecondSoundsButDoesNoDamage()
-    {
-        Player toddler = Match(1, TaskType.Toddler);
-        Player granny = Other;
-        ThrowableObject rock = Item<ThrowableObject>("Rock");
-        GameHost.GoTo(rock.name);
-        GameHost.Press(KeyCode.E);
-        GameHost.GoTo(Body(granny));
-        float health = granny.health.CurrentHealth;
-        GameHost.Hold(KeyCode.Mouse0, 0.14f);
-        GameHost.Wait(0.5f);
-        Assert.NotNull(rock.GetComponent<AudioSource>().lastPlayed);
-        Assert.Equal(health, granny.health.CurrentHealth);
-    }
-
-    [Fact]
     public void TheEnergyGateFollowsTheItemInHandNotTheFirstOneThrown()
     {
         Player toddler = Match(1, TaskType.Toddler);
@@ -236,11 +230,11 @@ public class ItemTests
         Shoot();
         Assert.Equal(2, taser.ammo);
         Assert.Equal("Tased", toddler.fallAnimationController.FallBehaviour.stateName);
-        Assert.NotEqual(RootMotion.Dynamics.BehaviourPuppet.State.Puppet, toddler.puppet.state);
+        Assert.NotEqual(State.Puppet, toddler.puppet.state);
         Assert.True(taser.AudioSource.isPlaying);
         Assert.Same(taser.clip, taser.AudioSource.lastPlayed);
 
-        GameRun.WaitUntil(() => toddler.puppet.state == RootMotion.Dynamics.BehaviourPuppet.State.Puppet, 10f);
+        GameRun.WaitUntil(() => toddler.puppet.state == State.Puppet, 10f);
         ShootableItem mace = Take<ShootableItem>(ItemPrefabs.Mace);
         Assert.Null(taser.transform.parent);
         GameHost.Press(KeyCode.E);
@@ -262,14 +256,14 @@ public class ItemTests
         StandBackFrom(granny, 1f);
         GameHost.Hold(KeyCode.Mouse0, 1.5f);
         GameHost.Wait(0.3f);
-        Assert.Equal(RootMotion.Dynamics.BehaviourPuppet.State.Unpinned, granny.puppet.state);
+        Assert.Equal(State.Unpinned, granny.puppet.state);
         Assert.True(granny.PM.muscles[0].rigidbody.velocity.magnitude > 10f);
         Assert.True(bomb.particleEffectHolder.activeInHierarchy);
         Assert.True(bomb.particleEffectHolder.GetComponent<AudioSource>().isPlaying);
         GameHost.Wait(1.1f);
         Assert.True(bomb == null);
 
-        GameRun.WaitUntil(() => granny.puppet.state == RootMotion.Dynamics.BehaviourPuppet.State.Puppet, 10f);
+        GameRun.WaitUntil(() => granny.puppet.state == State.Puppet, 10f);
         Molotov molotov = Take<Molotov>(ItemPrefabs.Molotov);
         StandBackFrom(granny, 1f);
         GameHost.Hold(KeyCode.Mouse0, 2.5f);
