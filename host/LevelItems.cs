@@ -42,10 +42,10 @@ public static class LevelItems
     {
         GameObject go = Spawner("InteractablesSpawnManager");
         Transform t = go.transform;
-        Points(t, "RocksSpawnLocations", new Vector3(-3, 1, -10), new Vector3(3, 1, -10), new Vector3(6, 1, -12), new Vector3(-6, 1, -8));
-        Points(t, "KeySpawnLocations", new Vector3(-4, 0.05f, -12), new Vector3(4, 0.05f, -12), new Vector3(0, 0.05f, -17));
+        Points(t, "RocksSpawnLocations", new Vector3(-3, 1, -7), new Vector3(3, 1, -7), new Vector3(6, 1, -12), new Vector3(-6, 1, -7));
+        Points(t, "KeySpawnLocations", new Vector3(-4, 0.05f, -12), new Vector3(4, 0.05f, -12), new Vector3(-8, 0.05f, -16));
         Points(t, "BeerBottlesSpawnLocations", new Vector3(-2, 1, 0), new Vector3(2, 1, 0));
-        Points(t, "GlassCupSpawnLocations", new Vector3(12, 1, 0));
+        Points(t, "GlassCupSpawnLocations", new Vector3(12, 1, -2));
         Points(t, "VaseSpawnLocations", new Vector3(-12, 1, -8));
         Points(t, "PlateSpawnLocations", new Vector3(13, 1, 2));
         Points(t, "ChestSpawnLocations", new Vector3(12, 0, -12));
@@ -138,8 +138,8 @@ public static class LevelItems
     static void BuildFurniture()
     {
         GameObject go = Spawner("BigBreakablesSpawner");
-        Points(go.transform, "CouchSpawnPoints", new Vector3(-16, 0, -2));
-        Points(go.transform, "CoffeeTableSpawnPoints", new Vector3(-14, 0, 0));
+        Points(go.transform, "CouchSpawnPoints", new Vector3(-17, 0, 0.5f));
+        Points(go.transform, "CoffeeTableSpawnPoints", new Vector3(-14.5f, 0, 0.5f));
         Points(go.transform, "TVStandSpawnPoints", new Vector3(-14, 0, 3));
         Points(go.transform, "TVSpawnPoints", new Vector3(-14, 0.5f, 3));
         Points(go.transform, "ConsoleSpawnPoints", new Vector3(-12, 0, 3));
