@@ -115,9 +115,13 @@ public class ItemTests
         GameHost.Press(KeyCode.E);
         Assert.Null(couch.transform.parent);
         Assert.Equal(Layers.BigItem, couch.gameObject.layer);
-        GameHost.Hold(KeyCode.S, 2f);
-        GameHost.Hold(KeyCode.W, 2.4f);
-        Assert.True(granny.CharacterMeleeDemo.transform.position.z < couch.GetComponent<Collider>().bounds.min.z, "the dropped couch blocks its holder");
+        GameHost.GoTo(Body(Other));
+        GameHost.Wait(1f);
+        GameHost.GoTo(couch.name);
+        Transform body = granny.CharacterMeleeDemo.transform;
+        granny.cam.transform.rotation = body.rotation;
+        GameHost.Hold(KeyCode.W, 0.7f);
+        Assert.False(body.GetComponent<Collider>().bounds.Intersects(couch.GetComponent<Collider>().bounds), "the dropped couch blocks its holder");
 
         GameHost.Aim(couch.name);
         GameHost.Press(KeyCode.E);
