@@ -311,6 +311,7 @@ public class GrannyCannibleController : NetworkBehaviour
             toddler.CharacterMeleeDemo.enabled = true;
             if (toddler.isLocalPlayer) { toddler.CharacterAnimationMeleeDemo.enabled = true; }
             granny.GetComponent<GrannyCannibleController>().isEating = false;
+            granny.animator.SetBool("GrabToddler", false);
             granny.PM.mode = PuppetMaster.Mode.Active;
             toddler.PM.mode = PuppetMaster.Mode.Active;
 
