@@ -58,7 +58,6 @@ public class AlarmTaskObject : NetworkBehaviour
         }
         if (isCar && !isBroken)
         {
-            isBroken = true;
             Level5Controller.instance.OnBreakObject();
             CmdSetCarAlarm(this.name);
         }
