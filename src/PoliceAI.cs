@@ -47,6 +47,11 @@ public class PoliceAI : NetworkBehaviour
     }
     private void Update()
     {
+        if (granny == null)
+        {
+            FindGranny();
+            return;
+        }
         MoveToTarget();
         if(granny != null)
         {           
