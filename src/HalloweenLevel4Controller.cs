@@ -370,8 +370,9 @@ if(p.PlayerType == TaskType.Toddler && targetType == TaskType.Granny)
 
                 if (item.Value.HoldableItemManager.leftHand.childCount > 0)
                 {
-                    foreach (Transform holdPoint in item.Value.HoldableItemManager.leftHand)
+                    while (item.Value.HoldableItemManager.leftHand.childCount > 0)
                     {
+                        Transform holdPoint = item.Value.HoldableItemManager.leftHand.GetChild(0);
                         holdPoint.gameObject.SetActive(false);
                         holdPoint.SetParent(null);
                     }
