@@ -173,7 +173,7 @@ public class GrannyKickingScript : NetworkBehaviour
             m.rigidbody.velocity = _ForceDir * 2;
         }
 
-        if (isLocalPlayer)
+        if (isLocalPlayer || player.IsAI)
         {
             CancelInvoke("ResetKick");
             Invoke("ResetKick", 3f);
