@@ -43,7 +43,10 @@ namespace Mirror
 
     public sealed class NetworkIdentity : MonoBehaviour
     {
+        /// <summary>Runtime state, not serialized: a copy of a spawned object is not spawned yet.</summary>
+        [field: NonSerialized]
         public uint netId { get; internal set; }
+        [field: NonSerialized]
         public bool isLocalPlayer { get; internal set; }
         public bool isServer => netId != 0 && NetworkServer.active;
     }
