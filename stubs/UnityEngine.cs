@@ -1927,6 +1927,9 @@ namespace UnityEngine
         {
             HashSet<(int, int)> touching = new HashSet<(int, int)>();
             List<(Collider, Collider, Rigidbody)> entered = new List<(Collider, Collider, Rigidbody)>();
+            // World boxes, kept until their body moves or a collision message may have moved anything.
+            Dictionary<Collider, Bounds> boxes = new Dictionary<Collider, Bounds>();
+            Bounds Box(Collider c) => boxes.TryGetValue(c, out Bounds b) ? b : boxes[c] = c.bounds;
             foreach (Rigidbody rb in EngineLoop.bodies.ToList())
             {
                 if (rb.isKinematic || rb.m_Destroyed || !rb.gameObject.activeInHierarchy)
@@ -1943,10 +1946,10 @@ namespace UnityEngine
                 HashSet<(int, int)> before = new HashSet<(int, int)>();
                 foreach (Collider mine in own)
                 {
-                    Bounds b = mine.bounds;
+                    Bounds b = Box(mine);
                     foreach (Collider other in others)
                     {
-                        if (b.Intersects(other.bounds))
+                        if (b.Intersects(Box(other)))
                         {
                             before.Add(Pair(mine, other));
                         }
@@ -1956,8 +1959,8 @@ namespace UnityEngine
                 Vector3 delta = rb.velocity * dt;
                 Vector3 offset = Vector3.zero;
                 bool[] blocked = new bool[3];
-                List<(Collider, Bounds)> ownBounds = own.Select(c => (c, c.bounds)).ToList();
-                List<(Collider, Bounds)> otherBounds = others.Select(c => (c, c.bounds)).ToList();
+                List<(Collider, Bounds)> ownBounds = own.Select(c => (c, Box(c))).ToList();
+                List<(Collider, Bounds)> otherBounds = others.Select(c => (c, Box(c))).ToList();
                 // Moved in short steps, so that a fast body can't pass through a thin collider.
                 int steps = Math.Min(100, Math.Max(1, (int)Math.Ceiling(delta.magnitude / 0.05f)));
                 for (int step = 0; step < steps; step++)
@@ -1978,7 +1981,7 @@ namespace UnityEngine
                             b.max += trial;
                             foreach ((Collider other, Bounds otherBox) in otherBounds)
                             {
-                                if (!before.Contains(Pair(mine, other)) && Blocks(mine, other) && b.Intersects(otherBox))
+                                if (b.Intersects(otherBox) && !before.Contains(Pair(mine, other)) && Blocks(mine, other))
                                 {
                                     blocked[a] = true;
                                     touching.Add(Pair(mine, other));
@@ -1996,9 +1999,14 @@ namespace UnityEngine
                     }
                 }
                 rb.transform.position = start + offset;
+                foreach (Collider moved in rb.GetComponentsInChildren<Collider>())
+                {
+                    boxes.Remove(moved);
+                }
                 Vector3 v0 = rb.velocity;
                 foreach ((Collider mine, Collider other, Rigidbody body) in entered.Where(e => e.Item3 == rb).ToList())
                 {
+                    boxes.Clear();
                     Vector3 otherVelocity = other.attachedRigidbody != null ? other.attachedRigidbody.velocity : Vector3.zero;
                     SendCollision(other, mine, otherVelocity - v0);
                     SendCollision(mine, other, v0 - otherVelocity);
@@ -2035,13 +2043,14 @@ namespace UnityEngine
         {
             HashSet<(int, int)> now = new HashSet<(int, int)>();
             List<Collider> live = EngineLoop.colliders.Where(c => c.Live).ToList();
+            Dictionary<Collider, Rigidbody> bodies = live.ToDictionary(c => c, c => c.attachedRigidbody);
             foreach (Collider trigger in live.Where(c => c.isTrigger).ToList())
             {
                 Bounds tb = trigger.bounds;
                 foreach (Collider other in live)
                 {
-                    if (other == trigger || (trigger.attachedRigidbody == null && other.attachedRigidbody == null) ||
-                        trigger.attachedRigidbody != null && trigger.attachedRigidbody == other.attachedRigidbody || !tb.Intersects(other.bounds))
+                    Rigidbody tr = bodies[trigger], or = bodies[other];
+                    if (other == trigger || (tr == null && or == null) || tr != null && tr == or || !tb.Intersects(other.bounds))
                     {
                         continue;
                     }
