@@ -347,6 +347,7 @@ public static class PlayerPrefabs
         c.AddClipEvent("KickToddler", "OnSteroidThrow", 0.7f);
         c.AddClipEvent("KickToddler", "OnSteroidRelease", 0.8f);
         c.AddClipEvent("KickToddler", "AddSteroidThrowForceToToddler", 0.85f);
+        c.AddClipEvent("KickToddler", "AddKickingForceToToddler", 0.85f);
         return c;
     }
 
