@@ -39,7 +39,7 @@ public static class Level3Scene
             c.maxInsanityLevel = 20f;
             c.slowlySiwtchSongsLerp = 1f;
             c.copsETA = 30f;
-            c.bleedOutTimer = 60f;
+            c.bleedOutTimer = 45f;
             c.canvas = canvas.gameObject;
             c.copETAText = Make.Text("CopETAText", canvas);
             c.bloodLossText = Make.Text("BloodLossText", canvas);

@@ -59,8 +59,8 @@ public static class Level4Scene
         Make.Add<HalloweenLevel4Controller>(go, c =>
         {
             c.skinUnlockedText = skin;
-            c.overStartTimer = 60f;
-            c.singplePlayerOvenTimer = 30f;
+            c.overStartTimer = 15f;
+            c.singplePlayerOvenTimer = 20f;
             c.ovenText = ovenText.GetComponent<TMPro.TextMeshProUGUI>();
             c.fireConsequence = NpcPrefabs.Fire;
             c.spawnTR = Make.Object("OvenFirePoint", go.transform, new Vector3(-18, 1, -9.5f)).transform;
@@ -76,7 +76,7 @@ public static class Level4Scene
         Make.Add<FireManager>(fires);
         for (int i = 0; i < 100; i++)
         {
-            Make.Box("Garland (" + i + ")", fires.transform, new Vector3(-18 + 1.5f * (i % 10), 2.6f, -8 + 1.5f * (i / 10)), new Vector3(0.3f, 0.3f, 0.3f), Layers.Fire);
+            Make.Box("Garland (" + i + ")", fires.transform, new Vector3(-18 + 1.5f * (i % 10), 2f, -8 + 1.5f * (i / 10)), new Vector3(0.3f, 0.3f, 0.3f), Layers.Fire);
         }
 
         Make.Add<PumpkinEmissionLerpScript>(Make.Object("Pumpkins"), p =>

@@ -51,7 +51,7 @@ public static class NpcPrefabs
     {
         GameObject root = Make.Object("Demon");
         Make.Add<NetworkIdentity>(root);
-        GameObject controller = Character(root, 2.2f, 4f, out UserControlThirdPerson uctp, out AIPath path, out AIDestinationSetter setter);
+        GameObject controller = Character(root, 1.7f, 4f, out UserControlThirdPerson uctp, out AIPath path, out AIDestinationSetter setter);
         controller.GetComponent<AudioSource>().clip = Make.Clip("DemonBite", 1f);
         RuntimeAnimatorController clips = new RuntimeAnimatorController { name = "DemonController" };
         clips.AddClipEvent("Attack", "OnDemonAttack", 0.5f);
@@ -112,7 +112,7 @@ public static class NpcPrefabs
         Make.Add<BoxCollider>(fire, c =>
         {
             c.size = new Vector3(1.2f, 1.5f, 1.2f);
-            c.center = new Vector3(0, 0.5f, 0);
+            c.center = new Vector3(0, -0.2f, 0);
             c.isTrigger = true;
         });
         Make.Add<ParticleSystem>(Make.Object("Flames", fire.transform));
