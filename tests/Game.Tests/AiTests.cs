@@ -1,0 +1,136 @@
+using Mirror;
+using RootMotion.Dynamics;
+using UnityEngine;
+using Xunit;
+
+public class AiTests
+{
+    static GrannyAI Ai(Player granny) => granny.CharacterMeleeDemo.GetComponent<GrannyAI>();
+
+    static GameObject Spawn(GameObject prefab, Vector3 position)
+    {
+        GameObject go = Object.Instantiate(prefab, position, Quaternion.identity);
+        NetworkServer.Spawn(go);
+        return go;
+    }
+
+    /// <summary>Puts the toddler's character at the spot in front of the granny.</summary>
+    static void InFrontOf(Player granny, Player toddler, float distance)
+    {
+        Transform g = granny.CharacterMeleeDemo.transform;
+        Vector3 spot = g.position + g.forward * distance;
+        toddler.CharacterMeleeDemo.transform.position = spot;
+        toddler.PM.Teleport(spot, Quaternion.LookRotation(-g.forward), true);
+        GameHost.Frame();
+    }
+
+    [Fact]
+    public void AiGrannyWalksToHerTasksAndWinsLikeAPlayer()
+    {
+        GameRun.SinglePlayer(1);
+        Player granny = GameRun.AiGranny;
+        Transform first = Ai(granny).currentTaskObject;
+        Assert.Equal(GrannyAI.AIState.PURSUETASK, Ai(granny).aiState);
+
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 1, 20f);
+        Assert.False(first.gameObject.activeSelf);
+        GameRun.WaitUntil(() => GameEndManager.instance.isOnEndScreen, 20f);
+        Assert.Equal(TaskManager.instance.GrannyTaskAmount, TaskManager.instance.GrannyTaskIndex);
+        Assert.Equal("Granny wins!", GameEndManager.instance.whoWonText.text);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void HurtAiGrannyFetchesPainKillersThenGoesBackToHerTask()
+    {
+        GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        Spawn(ItemPrefabs.PainKillers, new Vector3(12, 0.1f, 12));
+        GameHost.Wait(0.5f);
+        Assert.Equal(300f, granny.health.CurrentHealth);
+
+        granny.health.TakeDamage("", 150f, "", "");
+        Assert.Equal(GrannyAI.AIState.PURSUETASK, Ai(granny).aiState);
+        granny.health.TakeDamage("", 50f, "", "");
+        Assert.Equal(GrannyAI.AIState.PURSUEHEALTH, Ai(granny).aiState);
+        GameRun.WaitUntil(() => granny.health.CurrentHealth > 100f, 15f);
+        Assert.Equal(200f, granny.health.CurrentHealth);
+        GameRun.WaitUntil(() => Ai(granny).aiState == GrannyAI.AIState.PURSUETASK, 3f);
+    }
+
+    [Fact]
+    public void AiGrannyPicksUpAShootableAndTasesTheToddler()
+    {
+        Player toddler = GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 2, 30f);
+        Transform hand = granny.HoldableItemManager.rightHand;
+        Spawn(ItemPrefabs.Taser, granny.Hips.position + granny.CharacterMeleeDemo.transform.right * 6f - Vector3.up * 0.7f);
+        GameHost.Wait(1.1f);
+        Assert.Equal(GrannyAI.AIState.PURSUEWEAPON, Ai(granny).aiState);
+        GameRun.WaitUntil(() => hand.childCount == 1, 10f);
+        ShootableItem taser = hand.GetChild(0).GetComponent<ShootableItem>();
+
+        GameHost.Wait(4.5f);
+        InFrontOf(granny, toddler, 6f);
+        GameRun.WaitUntil(() => Ai(granny).aiState == GrannyAI.AIState.SHOOT, 2f);
+        GameRun.WaitUntil(() => toddler.puppet.state != BehaviourPuppet.State.Puppet, 8f);
+        Assert.Equal(2, taser.ammo);
+    }
+
+    [Fact]
+    public void AiGrannyKicksTheToddlerEachTimeHeComesClose()
+    {
+        Player toddler = GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 2, 30f);
+        for (int kick = 0; kick < 2; kick++)
+        {
+            GameHost.Wait(5f);
+            InFrontOf(granny, toddler, 1.2f);
+            Vector3 before = toddler.Hips.position;
+            GameRun.WaitUntil(() => toddler.puppet.state == BehaviourPuppet.State.Unpinned, 3f);
+            GameHost.Wait(1f);
+            Assert.True(Vector3.Distance(before, toddler.Hips.position) > 3f, "the kick sends the toddler flying");
+            GameRun.WaitUntil(() => !granny.animator.GetBool("KickToddler"), 4f);
+        }
+    }
+
+    [Fact]
+    public void AiGrannyThatHasNotMovedForAboutFortySecondsIsPutBackAtHerStart()
+    {
+        GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 2, 30f);
+        GameHost.Wait(1f);
+        Vector3 idle = granny.CharacterMeleeDemo.transform.position;
+        Assert.True(Vector3.Distance(idle, granny.StartPos) > 2f);
+
+        GameHost.Wait(35f);
+        Assert.True(Vector3.Distance(idle, granny.CharacterMeleeDemo.transform.position) < 0.1f);
+        GameRun.WaitUntil(() => Vector3.Distance(granny.CharacterMeleeDemo.transform.position, granny.StartPos) < 0.5f, 20f);
+    }
+
+    [Fact]
+    public void CopsWithNoLivingGrannyWaitUntilOneIsBackThenWalkUpAndShootHer()
+    {
+        GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        granny.health.TakeDamage("", 1000f, "", "");
+        GameObject cop = Spawn(NpcPrefabs.Police, new Vector3(0, 0.05f, -16));
+        GameHost.Wait(2f);
+        PoliceAI police = cop.GetComponent<PoliceAI>();
+        Assert.Null(police.destSetter.target);
+        GameRun.NoExceptions();
+
+        GameHost.Click("ReplayButton");
+        GameRun.WaitUntil(() => police.destSetter.target == granny.CharacterMeleeDemo.transform, 5f);
+        float start = Vector3.Distance(police.aIPath.transform.position, granny.Hips.position);
+        float health = granny.health.CurrentHealth;
+        GameRun.WaitUntil(() => granny.health.CurrentHealth < health, 15f);
+        Assert.Equal(health - police.shootingDmg, granny.health.CurrentHealth);
+        Assert.True(Vector3.Distance(police.aIPath.transform.position, granny.Hips.position) < start);
+        Assert.True(police.UCTP._v < 0.2f, "a cop stands still to shoot");
+        GameRun.NoExceptions();
+    }
+}
