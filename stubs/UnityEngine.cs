@@ -2898,6 +2898,8 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
+
+        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
     public class Slider : Selectable
