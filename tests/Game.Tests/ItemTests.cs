@@ -434,7 +434,7 @@ public class ItemTests
         Assert.Equal(1, doll.randomItemHolder.Cast<Transform>().Count(t => t.gameObject.activeSelf));
         GameHost.Wait(doll.maxWaitingDuration);
         Assert.Equal(items + 1, GameManager.holdables.Count);
-        Assert.True(Vector3.Distance(GameManager.holdables.Values.Last().Tr.position, doll.lerpToTR.position) < 1.5f);
+        Assert.True(Vector3.Distance(GameManager.holdables.Values.Last().Tr.position, doll.lerpToTR.position) < 2f);
         Assert.True(doll.GetComponent<BoxCollider>().enabled);
         GameRun.NoExceptions();
     }

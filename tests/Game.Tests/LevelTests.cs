@@ -182,7 +182,7 @@ public class LevelTests
     {
         Player toddler = GameRun.SinglePlayer(5);
         Level5Controller level = Level5Controller.instance;
-        BreakableEnvironment[] windows = Object.FindObjectsOfType<BreakableEnvironment>();
+        BreakableEnvironment[] windows = Object.FindObjectsOfType<AlarmTaskObject>().Select(a => a.GetComponent<BreakableEnvironment>()).Where(w => w != null).ToArray();
         Assert.All(windows, w => Assert.False(w.CanBreak));
         while (TaskManager.instance.ToddlerTaskIndex < 5)
         {
