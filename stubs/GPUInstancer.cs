@@ -7,8 +7,8 @@ namespace GPUInstancer
 {
     public abstract class GPUInstancerManager : MonoBehaviour
     {
-        /// <summary>Not a library member: the camera SetCamera last set.</summary>
-        public Camera cullingCamera { get; private set; }
+        /// <summary>The camera SetCamera last set.</summary>
+        Camera cullingCamera;
 
         public void SetCamera(Camera camera) => cullingCamera = camera;
     }

@@ -28,7 +28,7 @@ namespace Pathfinding
         public float maxSpeed = 5f;
 
         /// <summary>How far from the destination the agent stops (host setting).</summary>
-        public float endReachedDistance = 0.2f;
+        const float EndReachedDistance = 0.2f;
 
         Vector3 m_Destination;
         bool m_HasDestination;
@@ -99,7 +99,7 @@ namespace Pathfinding
         /// <summary>How far to go this step, 0 when not moving.</summary>
         float StepLength(float dt)
         {
-            float left = remainingDistance - endReachedDistance;
+            float left = remainingDistance - EndReachedDistance;
             return canMove && left > 0f ? Mathf.Clamp(maxSpeed * dt, 0f, left) : 0f;
         }
 

@@ -39,7 +39,7 @@ namespace RayFire
         public RFLimitations limitations = new RFLimitations();
 
         /// <summary>Not a library member: the total damage that demolishes the object (host setting).</summary>
-        public float strength = 100f;
+        const float Strength = 100f;
 
         float m_Damage;
         bool m_Demolished;
@@ -75,7 +75,7 @@ namespace RayFire
                 return false;
             }
             m_Damage += damageValue;
-            if (m_Damage < strength)
+            if (m_Damage < Strength)
             {
                 return false;
             }

@@ -14,17 +14,14 @@ using RootMotion.Dynamics;
 namespace RootMotion
 {
     /// <summary>Keeps the camera at target + offset (offset in rotationSpace's frame when set, else in
-    /// world space). The camera keeps the rotation it has, turned by the "Mouse X" / "Mouse Y" axes, so
-    /// the host can aim it by setting its rotation. While lockCursor is on, the cursor is kept locked and
-    /// hidden.</summary>
+    /// world space). The camera keeps the rotation it has, so the host aims it by setting its rotation.
+    /// While lockCursor is on, the cursor is kept locked and hidden.</summary>
     public class CameraController : MonoBehaviour
     {
         public Transform target;
         public Vector3 offset;
         public Transform rotationSpace;
         public bool lockCursor;
-        /// <summary>Degrees of turn per unit of mouse axis (host setting).</summary>
-        public float rotationSensitivity = 1f;
 
         void LateUpdate()
         {
@@ -36,15 +33,6 @@ namespace RootMotion
             if (target == null)
             {
                 return;
-            }
-            float mx = Input.GetAxisRaw("Mouse X");
-            float my = Input.GetAxisRaw("Mouse Y");
-            if (mx != 0f || my != 0f)
-            {
-                Vector3 e = transform.rotation.eulerAngles;
-                float pitch = e.x > 180f ? e.x - 360f : e.x;
-                pitch = Mathf.Clamp(pitch - my * rotationSensitivity, -80f, 80f);
-                transform.rotation = Quaternion.Euler(pitch, e.y + mx * rotationSensitivity, 0f);
             }
             Quaternion space = rotationSpace != null ? rotationSpace.rotation : Quaternion.identity;
             transform.position = target.position + space * offset;
@@ -951,7 +939,7 @@ namespace RootMotion.Demos
             if (hips != null && hips.transform != null && hips.target != null)
             {
                 Vector3 d = hips.transform.position - hips.target.position;
-                follow = new Vector3(d.x, 0f, d.z) / Time.fixedDeltaTime;
+                follow = new Vector3(d.x, 0f, d.z) * (1f / Time.fixedDeltaTime);
                 if (follow.magnitude > MaxFollowSpeed)
                 {
                     follow = follow.normalized * MaxFollowSpeed;

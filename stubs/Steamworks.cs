@@ -55,16 +55,6 @@ namespace Steamworks
     public enum ELobbyComparison
     {
         k_ELobbyComparisonEqual = 0,
-        k_ELobbyComparisonNotEqual = 3,
-    }
-
-    /// <summary>Values of LobbyEnter_t.m_EChatRoomEnterResponse.</summary>
-    public enum EChatRoomEnterResponse
-    {
-        k_EChatRoomEnterResponseSuccess = 1,
-        k_EChatRoomEnterResponseDoesntExist = 2,
-        k_EChatRoomEnterResponseNotAllowed = 3,
-        k_EChatRoomEnterResponseFull = 4,
     }
 
     public struct LobbyCreated_t
@@ -76,20 +66,16 @@ namespace Steamworks
     public struct LobbyEnter_t
     {
         public ulong m_ulSteamIDLobby;
-        public uint m_EChatRoomEnterResponse;
     }
 
     public struct LobbyChatUpdate_t
     {
         public ulong m_ulSteamIDLobby;
-        public ulong m_ulSteamIDUserChanged;
     }
 
-    /// <summary>m_ulSteamIDMember is the lobby's id for lobby data, the member's id for member data.</summary>
     public struct LobbyDataUpdate_t
     {
         public ulong m_ulSteamIDLobby;
-        public ulong m_ulSteamIDMember;
     }
 
     public struct GameLobbyJoinRequested_t
@@ -184,24 +170,18 @@ namespace Steamworks
             }
             StandInLobby lobby = SteamStandIn.NewLobby(Local, eLobbyType, cMaxMembers);
             SteamStandIn.Post(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = lobby.Id }, call);
-            SteamStandIn.Post(new LobbyEnter_t
-            {
-                m_ulSteamIDLobby = lobby.Id,
-                m_EChatRoomEnterResponse = (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess,
-            });
+            SteamStandIn.Post(new LobbyEnter_t { m_ulSteamIDLobby = lobby.Id });
             return call;
         }
 
-        /// <summary>Success: LobbyEnter_t to the Callbacks and the call. Failure: only the call's result hears it.</summary>
+        /// <summary>LobbyEnter_t when the lobby exists, is joinable and has room; nothing otherwise.</summary>
         public static SteamAPICall_t JoinLobby(CSteamID steamIDLobby)
         {
             SteamAPICall_t call = SteamStandIn.NewCall();
-            EChatRoomEnterResponse response = SteamStandIn.Join(SteamStandIn.Find(steamIDLobby), Local);
-            SteamStandIn.Post(new LobbyEnter_t
+            if (SteamStandIn.Join(SteamStandIn.Find(steamIDLobby), Local))
             {
-                m_ulSteamIDLobby = steamIDLobby.m_SteamID,
-                m_EChatRoomEnterResponse = (uint)response,
-            }, call, response == EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess);
+                SteamStandIn.Post(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID }, call);
+            }
             return call;
         }
 
@@ -403,16 +383,19 @@ namespace Steamworks
             return lobby;
         }
 
-        internal static EChatRoomEnterResponse Join(StandInLobby lobby, ulong user)
+        internal static bool Join(StandInLobby lobby, ulong user)
         {
-            if (lobby == null) { return EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist; }
-            if (lobby.Has(user)) { return EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess; }
-            if (!lobby.Joinable) { return EChatRoomEnterResponse.k_EChatRoomEnterResponseNotAllowed; }
-            if (lobby.Members.Count >= lobby.MaxMembers) { return EChatRoomEnterResponse.k_EChatRoomEnterResponseFull; }
-            lobby.Members.Add(user);
-            lobby.MemberData[user] = new Dictionary<string, string>(StringComparer.Ordinal);
-            TellLocalChat(lobby, user);
-            return EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
+            if (lobby == null || !lobby.Joinable || lobby.Members.Count >= lobby.MaxMembers)
+            {
+                return lobby != null && lobby.Has(user);
+            }
+            if (!lobby.Has(user))
+            {
+                lobby.Members.Add(user);
+                lobby.MemberData[user] = new Dictionary<string, string>(StringComparer.Ordinal);
+                TellLocalChat(lobby, user);
+            }
+            return true;
         }
 
         /// <summary>The user leaves; ownership passes to the earliest remaining member; an empty lobby goes.</summary>
@@ -438,7 +421,7 @@ namespace Steamworks
             (memberData ? lobby.MemberData[user] : lobby.Data)[key] = value ?? "";
             if (lobby.Has(LocalUserId))
             {
-                Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = lobby.Id, m_ulSteamIDMember = memberData ? user : lobby.Id });
+                Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = lobby.Id });
             }
             return true;
         }
@@ -448,7 +431,7 @@ namespace Steamworks
         {
             if (user != LocalUserId && lobby.Has(LocalUserId))
             {
-                Post(new LobbyChatUpdate_t { m_ulSteamIDLobby = lobby.Id, m_ulSteamIDUserChanged = user });
+                Post(new LobbyChatUpdate_t { m_ulSteamIDLobby = lobby.Id });
             }
         }
 

@@ -61,8 +61,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
-        public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
         public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1E-10f;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
@@ -212,9 +210,8 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float Infinity = float.PositiveInfinity;
-        public const float PI = (float)Math.PI;
-        public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
+        public const float Deg2Rad = (float)Math.PI / 180f;
+        public const float Rad2Deg = 180f / (float)Math.PI;
 
         public static float Abs(float f) => Math.Abs(f);
         public static int Min(int a, int b) => Math.Min(a, b);
@@ -239,8 +236,7 @@ namespace UnityEngine
         static System.Random random = new System.Random();
 
         public static void InitState(int seed) => random = new System.Random(seed);
-        public static float value => (float)random.NextDouble();
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * (float)random.NextDouble();
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : random.Next(minInclusive, maxExclusive);
     }
 
@@ -257,7 +253,6 @@ namespace UnityEngine
 
         public Vector3 center => (min + max) * 0.5f;
         public Vector3 size => max - min;
-        public Vector3 extents => size * 0.5f;
 
         public bool Contains(Vector3 p) =>
             p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
@@ -316,7 +311,6 @@ namespace UnityEngine
 
         public Vector3 origin => m_Origin;
         public Vector3 direction => m_Direction;
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
     }
 }
 
@@ -333,11 +327,8 @@ namespace UnityEngine
 
     public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
     }
 
@@ -373,8 +364,6 @@ namespace UnityEngine
             get => m_Name;
             set => m_Name = value;
         }
-
-        public int GetInstanceID() => m_Id;
 
         public override string ToString() => name + " (" + GetType().Name + ")";
 
@@ -733,8 +722,6 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
         public Transform parent
         {
             get => m_Parent;
@@ -916,7 +903,6 @@ namespace UnityEngine
         public static float deltaTime => EngineLoop.Step;
         public static float fixedDeltaTime => EngineLoop.Step;
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     /// <summary>
@@ -985,7 +971,6 @@ namespace UnityEngine
         /// then the destroys of the frame and a requested scene load.</summary>
         public static void Frame()
         {
-            Time.frameCount++;
             Time.time += Step;
             Input.NewFrame();
             StartPending();
@@ -1017,7 +1002,6 @@ namespace UnityEngine
             Physics.ResetState();
             Input.ResetState();
             Time.time = 0;
-            Time.frameCount = 0;
             SceneManagement.SceneManager.ResetState();
         }
 
@@ -1739,7 +1723,6 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
         public CollisionDetectionMode collisionDetectionMode { get; set; }
 
         public Vector3 position => transform.position;
@@ -1751,13 +1734,13 @@ namespace UnityEngine
             switch (mode)
             {
                 case ForceMode.Force:
-                    velocity += force * (Time.fixedDeltaTime / mass);
+                    velocity += force * Time.fixedDeltaTime;
                     break;
                 case ForceMode.Acceleration:
                     velocity += force * Time.fixedDeltaTime;
                     break;
                 case ForceMode.Impulse:
-                    velocity += force * (1f / mass);
+                    velocity += force;
                     break;
                 default:
                     velocity += force;
@@ -1829,7 +1812,6 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
         static HashSet<(int, int)> contacts = new HashSet<(int, int)>();
@@ -1860,7 +1842,7 @@ namespace UnityEngine
 
         static bool Hits(Collider c, int layerMask, QueryTriggerInteraction q) =>
             c.Live && ((1 << c.gameObject.layer) & layerMask) != 0 &&
-            (!c.isTrigger || q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers));
+            (!c.isTrigger || q != QueryTriggerInteraction.Ignore);
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) =>
             RaycastAll(origin, direction, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
@@ -2135,14 +2117,14 @@ namespace UnityEngine
         Mouse2 = 325
     }
 
-    /// <summary>Holds the key, mouse and axis state that the host sets for each frame.</summary>
+    /// <summary>Holds the key and mouse state that the host sets for each frame; the movement axes
+    /// follow the keys.</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> heldThisFrame = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; set; }
 
@@ -2158,9 +2140,6 @@ namespace UnityEngine
                 held.Remove(key);
             }
         }
-
-        /// <summary>Host: sets an axis such as "Mouse X"; "Horizontal" and "Vertical" follow the keys.</summary>
-        public static void SetAxis(string axisName, float value) => axes[axisName] = value;
 
         internal static void NewFrame()
         {
@@ -2178,7 +2157,6 @@ namespace UnityEngine
             heldThisFrame.Clear();
             down.Clear();
             up.Clear();
-            axes.Clear();
         }
 
         public static bool GetKey(KeyCode key) => heldThisFrame.Contains(key);
@@ -2203,7 +2181,7 @@ namespace UnityEngine
             {
                 return (GetKey(KeyCode.W) || GetKey(KeyCode.UpArrow) ? 1 : 0) - (GetKey(KeyCode.S) || GetKey(KeyCode.DownArrow) ? 1 : 0);
             }
-            return axes.TryGetValue(axisName, out float value) ? value : 0;
+            return 0;
         }
     }
 
@@ -2253,8 +2231,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value;
-
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {
@@ -2544,7 +2520,7 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
+        const float FieldOfView = 60f;
 
         public static Camera main =>
             EngineLoop.objects.Where(go => go.tag == "MainCamera" && go.activeInHierarchy)
@@ -2554,7 +2530,7 @@ namespace UnityEngine
         /// right), for a 16:9 view.</summary>
         public Ray ViewportPointToRay(Vector3 pos)
         {
-            float tan = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float tan = (float)Math.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
             Vector3 local = new Vector3((pos.x * 2f - 1f) * tan * 16f / 9f, (pos.y * 2f - 1f) * tan, 1f);
             Vector3 dir = (transform.rotation * local).normalized;
             return new Ray(transform.position + dir * 0.3f, dir);
@@ -2570,9 +2546,6 @@ namespace UnityEngine
 
     public struct ParticleCollisionEvent
     {
-        internal Vector3 m_Intersection;
-
-        public Vector3 intersection => m_Intersection;
     }
 
     /// <summary>Particles fly along the system's forward; what they reach within six metres gets
@@ -2592,7 +2565,7 @@ namespace UnityEngine
                 return;
             }
             GameObject other = hit.collider.gameObject;
-            collisions[other] = Enumerable.Repeat(new ParticleCollisionEvent { m_Intersection = hit.point }, count).ToList();
+            collisions[other] = Enumerable.Repeat(new ParticleCollisionEvent(), count).ToList();
             EngineLoop.SendToObject(gameObject, "OnParticleCollision", other);
             EngineLoop.SendToObject(other, "OnParticleCollision", gameObject);
         }
@@ -2910,7 +2883,6 @@ namespace UnityEngine.UI
         }
 
         public SliderEvent onValueChanged = new SliderEvent();
-        public float minValue;
         public float maxValue = 1f;
         float m_Value;
 
@@ -2919,7 +2891,7 @@ namespace UnityEngine.UI
             get => m_Value;
             set
             {
-                float v = Mathf.Clamp(value, minValue, maxValue);
+                float v = Mathf.Clamp(value, 0f, maxValue);
                 if (m_Value == v)
                 {
                     return;

@@ -56,7 +56,7 @@ public class LobbyTests
 
         Assert.True(Panel("LobbyScreen"));
         Assert.Equal(Me, SteamMatchmaking.GetLobbyOwner(lobby));
-        Assert.Equal("GrannySimulator", SteamMatchmaking.GetLobbyData(lobby, "game"));
+        Assert.Equal(GSimSteamLobby.instance.GAME_ID, SteamMatchmaking.GetLobbyData(lobby, "game"));
         Assert.Equal("Player", SteamMatchmaking.GetLobbyData(lobby, "LobbyName"));
         Assert.Equal(new[] { "false", "false", "Granny", "level1", "false" },
             new[] { "gameStarted", "ready", "CharacterType", "PreferedLevel", "loadedIn" }.Select(k => Data(Me, k)));
@@ -157,7 +157,7 @@ public class LobbyTests
     public void TheBrowserListsOnlyThisGamesLobbiesAndJoinsAListedOne()
     {
         GameRun.Start();
-        CSteamID lobby = OthersLobby("Bob", "GrannySimulator");
+        CSteamID lobby = OthersLobby("Bob", GSimSteamLobby.instance.GAME_ID);
         OthersLobby("Eve", "SomeOtherGame");
         GameHost.Click("JoinLobbyButton");
         GameHost.Wait(0.1f);
@@ -181,7 +181,7 @@ public class LobbyTests
         GameRun.Start();
         for (int i = 0; i < 23; i++)
         {
-            OthersLobby("Owner " + i, "GrannySimulator");
+            OthersLobby("Owner " + i, GSimSteamLobby.instance.GAME_ID);
         }
         Transform holder = GSimMainMenu.instance.LobbyHolder;
         void Shows(string text, int page)
@@ -211,7 +211,7 @@ public class LobbyTests
     public void AMemberConnectsToTheOwnerAndAfterFourRetriesFailsBackToTheMenu()
     {
         GameRun.Start();
-        CSteamID lobby = OthersLobby("Bob", "GrannySimulator");
+        CSteamID lobby = OthersLobby("Bob", GSimSteamLobby.instance.GAME_ID);
         CSteamID bob = SteamMatchmaking.GetLobbyOwner(lobby);
         SteamStandIn.SetMemberDataAs(bob, lobby, "CharacterType", "Granny");
         SteamStandIn.SetMemberDataAs(bob, lobby, "ready", "true");
