@@ -48,11 +48,15 @@ public static class GameRun
         }
     }
 
-    /// <summary>Walks to the toddlers' enabled task object and interacts with it until it is done.</summary>
-    public static void DoCurrentToddlerTask()
+    /// <summary>The side's enabled task object (not a dementia bottle, not a key lying about).</summary>
+    public static ITaskObject CurrentTask(TaskType side) => GameManager.taskObjects.Values.First(t => t.TaskType == side && !t.IsDementia &&
+        !(t is ToddlerKey) && t.Tr.gameObject.activeInHierarchy && t.Tr.GetComponent<Collider>().enabled);
+
+    public static void DoCurrentToddlerTask() => Do(CurrentTask(TaskType.Toddler));
+
+    /// <summary>Walks to the task object and interacts with it until it is done.</summary>
+    public static void Do(ITaskObject task)
     {
-        ITaskObject task = GameManager.taskObjects.Values.First(t => t.TaskType == TaskType.Toddler && !(t is ToddlerKey) && t.Tr.gameObject.activeInHierarchy &&
-            t.Tr.GetComponent<Collider>().enabled);
         GameHost.GoTo(task.Tr.name);
         if (task.OneTimeUse)
         {

@@ -26,21 +26,8 @@ public class LevelTests
     static Player Toddler => GameManager.playersList.Values.First(p => p.PlayerType == TaskType.Toddler);
 
     /// <summary>Walks to the granny's enabled task object (or the named one) and does it.</summary>
-    static void DoGrannyTask(string name = null)
-    {
-        ITaskObject task = GameManager.taskObjects.Values.First(t => name == null ? t.TaskType == TaskType.Granny && t.Tr.gameObject.activeInHierarchy &&
-            t.Tr.GetComponent<Collider>().enabled : t.Tr.name == name);
-        GameHost.GoTo(task.Tr.name);
-        if (task.OneTimeUse)
-        {
-            GameHost.Press(KeyCode.E);
-        }
-        else
-        {
-            GameHost.Hold(KeyCode.E, 2.5f);
-        }
-        GameHost.Wait(1.2f);
-    }
+    static void DoGrannyTask(string name = null) =>
+        GameRun.Do(name == null ? GameRun.CurrentTask(TaskType.Granny) : GameManager.taskObjects.Values.First(t => t.Tr.name == name));
 
     static void DoGrannyTasksUntil(int index)
     {

@@ -41,23 +41,6 @@ public class MatchTests
         return GameManager.GetLocalPlayer();
     }
 
-    static ITaskObject Current(TaskType side) => GameManager.taskObjects.Values.First(t => t.TaskType == side && !t.IsDementia && !(t is ToddlerKey) &&
-        t.Tr.gameObject.activeInHierarchy && t.Tr.GetComponent<Collider>().enabled);
-
-    static void Do(ITaskObject task)
-    {
-        GameHost.GoTo(task.Tr.name);
-        if (task.OneTimeUse)
-        {
-            GameHost.Press(KeyCode.E);
-        }
-        else
-        {
-            GameHost.Hold(KeyCode.E, 2.5f);
-        }
-        GameHost.Wait(1.2f);
-    }
-
     static Player SecondToddler()
     {
         GameObject go = Object.Instantiate(PlayerPrefabs.Toddler, new Vector3(4, 0.05f, -14), Quaternion.identity);
@@ -130,13 +113,13 @@ public class MatchTests
         Assert.Equal("Find grandma's hidden things", toddler.UIHandler.currentTaskText.text);
         Assert.Equal("0/2", toddler.UIHandler.taskTrackerText.text);
 
-        TaskObject granny = (TaskObject)Current(TaskType.Granny);
+        TaskObject granny = (TaskObject)GameRun.CurrentTask(TaskType.Granny);
         GameHost.GoTo(granny.name);
         GameHost.Hold(KeyCode.E, 1f);
         Assert.False(granny.ui.activeSelf);
         Assert.Equal("", toddler.UIHandler.interactionText.text);
 
-        TaskObject task = (TaskObject)Current(TaskType.Toddler);
+        TaskObject task = (TaskObject)GameRun.CurrentTask(TaskType.Toddler);
         GameHost.GoTo(task.name);
         GameHost.Hold(KeyCode.E, 1f);
         Assert.True(task.ui.activeSelf);
@@ -160,15 +143,15 @@ public class MatchTests
     {
         Player granny = LoadedIn(Lobby(1, "Granny"));
         Assert.Equal("Tidy up the house", granny.UIHandler.currentTaskText.text);
-        Do(Current(TaskType.Granny));
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
-        Do(Current(TaskType.Granny));
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         Assert.Equal(1, TaskManager.instance.GrannyTaskIndex);
         Assert.Equal("Take your pills", granny.UIHandler.currentTaskText.text);
         Assert.Equal("0/1", granny.UIHandler.taskTrackerText.text);
         Assert.False(GameEndManager.instance.isOnEndScreen);
 
-        GameHost.GoTo(Current(TaskType.Granny).Tr.name);
+        GameHost.GoTo(GameRun.CurrentTask(TaskType.Granny).Tr.name);
         GameHost.Press(KeyCode.E);
         Assert.Equal("Granny wins!", GameEndManager.instance.whoWonText.text);
         Assert.True(GameEndManager.instance.isOnEndScreen);
@@ -187,18 +170,18 @@ public class MatchTests
         Assert.Equal(2, bottles.Length);
         Assert.All(bottles, b => Assert.False(b.Tr.GetComponent<Collider>().enabled));
 
-        Do(Current(TaskType.Granny));
-        Do(Current(TaskType.Granny));
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         Assert.Equal(TextManager.DementiaTaskText, granny.UIHandler.currentTaskText.text);
         Assert.Equal("0/1", granny.UIHandler.taskTrackerText.text);
         Assert.Equal(0, TaskManager.instance.GrannyTaskIndex);
         Assert.All(bottles, b => Assert.True(b.Tr.GetComponent<Collider>().enabled));
 
-        Do(bottles[0]);
+        GameRun.Do(bottles[0]);
         Assert.Equal(1, TaskManager.instance.GrannyTaskIndex);
         Assert.Equal("Take your pills", granny.UIHandler.currentTaskText.text);
         Assert.False(bottles[1].Tr.GetComponent<Collider>().enabled);
-        Do(Current(TaskType.Granny));
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         Assert.Equal("Granny wins!", GameEndManager.instance.whoWonText.text);
     }
 
@@ -221,17 +204,17 @@ public class MatchTests
     {
         Player granny = LoadedIn(Lobby(2, "Granny"));
         Assert.Equal("Light the candles", granny.UIHandler.currentTaskText.text);
-        CandleTask candle = (CandleTask)Current(TaskType.Granny);
-        Do(candle);
+        CandleTask candle = (CandleTask)GameRun.CurrentTask(TaskType.Granny);
+        GameRun.Do(candle);
         Assert.True(candle.light.gameObject.activeSelf);
         Assert.False(candle.p.gameObject.activeSelf);
         Assert.False(candle.GetComponent<Collider>().enabled);
         Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
-        Do(Current(TaskType.Granny));
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         Assert.Equal("Fetch your lantern", granny.UIHandler.currentTaskText.text);
 
-        LanternTask lantern = (LanternTask)Current(TaskType.Granny);
-        Do(lantern);
+        LanternTask lantern = (LanternTask)GameRun.CurrentTask(TaskType.Granny);
+        GameRun.Do(lantern);
         Assert.Same(granny.HoldableItemManager.leftHand.parent, lantern.transform.parent);
         Assert.True(lantern.gameObject.activeSelf);
         Assert.True(granny.animator.GetBool("IsHoldingLantern"));
@@ -244,7 +227,7 @@ public class MatchTests
     {
         Player me = GameRun.SinglePlayer(1);
         Player other = SecondToddler();
-        Do(Current(TaskType.Toddler));
+        GameRun.Do(GameRun.CurrentTask(TaskType.Toddler));
         Vector3 start = me.StartPos;
         me.Escape();
         GameHost.Frame();
@@ -319,7 +302,7 @@ public class MatchTests
         GameHost.Press(KeyCode.Escape);
         Assert.Equal(KeyCode.F, KeyBindings.InteractKey);
         Assert.Equal("Press F to interact", TextManager.InteractText);
-        TaskObject task = (TaskObject)Current(TaskType.Toddler);
+        TaskObject task = (TaskObject)GameRun.CurrentTask(TaskType.Toddler);
         GameHost.GoTo(task.name);
         GameHost.Hold(KeyCode.E, 2.5f);
         Assert.True(task.gameObject.activeSelf);
