@@ -488,7 +488,7 @@ namespace RootMotion.Dynamics
     }
 
     /// <summary>Puppet: standing, muscles pinned. Unpinned: down, a ragdoll (SetState(Unpinned), the puppet
-    /// dying, a hit of unPin 1 or more, or a collision on a muscle at knockOutVelocity or more while not
+    /// dying, a hit of unPin 1 or more, or a collision on a muscle at KnockOutVelocity or more while not
     /// boosted), raising onLoseBalance. After minGetUpDuration down, if canGetUp, the puppet is alive and
     /// this behaviour is active: GetUp (muscles pinned again) and half a second later Puppet, raising
     /// onRegainBalance.</summary>
@@ -508,9 +508,8 @@ namespace RootMotion.Dynamics
         /// <summary>How fast a Boost's immunity wears off, per second.</summary>
         public float boostFalloff = 1f;
         public float unpinnedMuscleWeightMlp = 1f;
-        /// <summary>Relative speed (m/s) at which a collision on a muscle knocks the puppet down (host
-        /// setting).</summary>
-        public float knockOutVelocity = 20f;
+        /// <summary>Relative speed (m/s) at which a collision on a muscle knocks the puppet down.</summary>
+        const float KnockOutVelocity = 20f;
         public PuppetEvent onLoseBalance = NewEvent();
         public PuppetEvent onRegainBalance = NewEvent();
 
@@ -622,7 +621,7 @@ namespace RootMotion.Dynamics
 
         internal override void OnMuscleCollision(int muscleIndex, float relativeSpeed)
         {
-            if (m_State != State.Unpinned && m_Immunity <= 0f && relativeSpeed >= knockOutVelocity)
+            if (m_State != State.Unpinned && m_Immunity <= 0f && relativeSpeed >= KnockOutVelocity)
             {
                 SetState(State.Unpinned);
             }
@@ -867,7 +866,7 @@ namespace RootMotion.Demos
 
     /// <summary>Moves its Rigidbody each fixed step from its user control's state: horizontal velocity =
     /// move * moveSpeed (times the animator's "SprintMultiplier" when above 1, halved when crouching),
-    /// vertical left to gravity, jumpPower up on a jump from the ground; turns toward the move at
+    /// vertical left to gravity, JumpPower up on a jump from the ground; turns toward the move at
     /// turnSpeed. A kinematic body is left alone. While its puppet is down the body follows the ragdoll's
     /// hips over the ground; while the puppet gets up it stands still.</summary>
     public class CharacterThirdPerson : CharacterBase
@@ -875,11 +874,11 @@ namespace RootMotion.Demos
         const float MaxFollowSpeed = 25f;
 
         public float turnSpeed = 5f;
-        /// <summary>Host settings: walking speed (m/s) and jump speed (m/s).</summary>
+        const float JumpPower = 4f;
+        /// <summary>Host setting: walking speed (m/s).</summary>
         public float moveSpeed = 3f;
-        public float jumpPower = 4f;
-        /// <summary>Host setting; when empty, the UserControlThirdPerson on this object (or above).</summary>
-        public UserControlThirdPerson userControl;
+        /// <summary>The UserControlThirdPerson on this object (or above).</summary>
+        UserControlThirdPerson userControl;
 
         /// <summary>How much of a full walk the character made at the last fixed step (1 = moveSpeed).</summary>
         internal float forwardAmount;
@@ -920,7 +919,7 @@ namespace RootMotion.Demos
             }
             if (grounded && userControl != null && userControl.state.jump && !userControl.state.crouch)
             {
-                v.y = jumpPower;
+                v.y = JumpPower;
             }
             body.velocity = v;
             forwardAmount = move.magnitude;
@@ -968,10 +967,9 @@ namespace RootMotion.Demos
     /// once it is back on it (changed with Animator.Play only when that changes).</summary>
     public class CharacterAnimationThirdPerson : MonoBehaviour
     {
-        /// <summary>Host settings; when empty, the Animator below this object and the character
-        /// controller on it or above it.</summary>
-        public Animator animator;
-        public CharacterThirdPerson characterController;
+        /// <summary>The Animator below this object and the character controller on it or above it.</summary>
+        Animator animator;
+        CharacterThirdPerson characterController;
 
         bool m_Airborne;
 
