@@ -133,6 +133,12 @@ public static class GameHost
                 case "key":
                     Press(ParseKey(argument));
                     break;
+                case "down":
+                    Down(ParseKey(argument));
+                    break;
+                case "up":
+                    Up(ParseKey(argument));
+                    break;
                 case "hold":
                     string[] hold = argument.Split(' ');
                     Hold(ParseKey(hold[0]), float.Parse(hold[1], CultureInfo.InvariantCulture));
@@ -208,6 +214,19 @@ public static class GameHost
     {
         Input.SetKey(key, true);
         Frame();
+        Input.SetKey(key, false);
+        Frame();
+    }
+
+    /// <summary>Presses the key and keeps it down.</summary>
+    public static void Down(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Frame();
+    }
+
+    public static void Up(KeyCode key)
+    {
         Input.SetKey(key, false);
         Frame();
     }

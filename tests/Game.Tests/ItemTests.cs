@@ -60,11 +60,9 @@ public class ItemTests
 
     static void Shoot()
     {
-        Input.SetKey(KeyCode.Mouse1, true);
-        GameHost.Frame();
+        GameHost.Down(KeyCode.Mouse1);
         GameHost.Press(KeyCode.Mouse0);
-        Input.SetKey(KeyCode.Mouse1, false);
-        GameHost.Frame();
+        GameHost.Up(KeyCode.Mouse1);
     }
 
     [Fact]
@@ -141,7 +139,7 @@ public class ItemTests
         GameHost.Press(KeyCode.E);
         GameHost.GoTo(Body(granny));
 
-        Input.SetKey(KeyCode.Mouse0, true);
+        GameHost.Down(KeyCode.Mouse0);
         GameHost.Wait(0.3f);
         PlayerHoldableItemController thrower = toddler.PlayerHoldableItemController;
         Assert.True(thrower.IsThrowing);
@@ -149,7 +147,7 @@ public class ItemTests
         Assert.InRange(thrower.throwPower, 1f, thrower.maxThrowPower - 1f);
         GameHost.Press(KeyCode.Mouse1);
         Assert.Equal(0f, thrower.throwPower);
-        Input.SetKey(KeyCode.Mouse0, false);
+        GameHost.Up(KeyCode.Mouse0);
         GameHost.Wait(1.1f);
         Assert.Same(toddler.HoldableItemManager.rightHand, rock.transform.parent);
 

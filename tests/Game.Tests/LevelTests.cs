@@ -58,10 +58,9 @@ public class LevelTests
         GameHost.GoTo(extinguisher.name);
         GameHost.Press(KeyCode.E);
         GameHost.GoTo(FireManager.fireList.Keys.First());
-        Input.SetKey(KeyCode.Mouse1, true);
-        GameHost.Frame();
+        GameHost.Down(KeyCode.Mouse1);
         GameHost.Press(KeyCode.Mouse0);
-        Input.SetKey(KeyCode.Mouse1, false);
+        GameHost.Up(KeyCode.Mouse1);
         GameHost.Wait(1f);
     }
 

@@ -170,10 +170,9 @@ public class PlayerTests
         Place(granny, toddler.CharacterMeleeDemo.transform.position + new Vector3(0, 0, 4), 180f);
         PickUp(ItemPrefabs.Taser);
         granny.cam.transform.LookAt(toddler.Hips.position);
-        Input.SetKey(KeyCode.Mouse1, true);
-        GameHost.Frame();
+        GameHost.Down(KeyCode.Mouse1);
         GameHost.Press(KeyCode.Mouse0);
-        Input.SetKey(KeyCode.Mouse1, false);
+        GameHost.Up(KeyCode.Mouse1);
 
         Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
         Assert.Equal("Tased", toddler.fallAnimationController.FallBehaviour.stateName);
