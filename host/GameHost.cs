@@ -143,6 +143,10 @@ public static class GameHost
                     string[] hold = argument.Split(' ');
                     Hold(ParseKey(hold[0]), float.Parse(hold[1], CultureInfo.InvariantCulture));
                     break;
+                case "slide":
+                    int space = argument.LastIndexOf(' ');
+                    Slide(argument.Substring(0, space), float.Parse(argument.Substring(space + 1), CultureInfo.InvariantCulture));
+                    break;
                 case "type":
                     Type(argument);
                     break;
@@ -237,6 +241,21 @@ public static class GameHost
         Wait(seconds);
         Input.SetKey(key, false);
         Frame();
+    }
+
+    /// <summary>Sets the Slider on (or under) the active object of that name, raising its change event.</summary>
+    public static void Slide(string name, float value)
+    {
+        Slider slider = Named(name).GetComponentInChildren<Slider>();
+        if (slider != null && slider.isActiveAndEnabled && slider.interactable)
+        {
+            InFrame(() => slider.value = value);
+        }
+        else
+        {
+            Out.WriteLine(name + " can't be slid");
+            Frame();
+        }
     }
 
     /// <summary>Types into the focused input field, then ends the edit.</summary>

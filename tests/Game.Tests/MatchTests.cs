@@ -270,8 +270,8 @@ public class MatchTests
         GameHost.Click("SettingsButton");
         GameHost.Click("ToggleX");
         GameHost.Click("LanguageToggle");
-        EscapeMenu.instance.masterAudioSlider.value = 0.3f;
-        EscapeMenu.instance.musicAudioSlider.value = 0.2f;
+        GameHost.Slide("MasterAudioHolder", 0.3f);
+        GameHost.Slide("MusicAudio", 0.2f);
         Assert.Equal("Press E to launch that little kid", TextManager.KickingText);
         GameHost.Press(KeyCode.Escape);
         Assert.Null(GameObject.Find("EscapeMenuHolder"));
