@@ -334,17 +334,30 @@ public static class GameHost
         Frame();
     }
 
-    /// <summary>Prints every visible text.</summary>
+    /// <summary>Prints every visible text: enabled and active, under no switched-off Canvas.</summary>
     public static void Show()
     {
         foreach (Graphic g in UnityEngine.Object.FindObjectsOfType<Graphic>())
         {
             string text = g is TMP_Text tmp ? tmp.text : g is Text t ? t.text : null;
-            if (g.enabled && !string.IsNullOrEmpty(text))
+            if (g.enabled && !string.IsNullOrEmpty(text) && !UnderSwitchedOffCanvas(g.transform))
             {
                 Out.WriteLine("  " + g.name + ": " + text);
             }
         }
         Frame();
+    }
+
+    static bool UnderSwitchedOffCanvas(Transform t)
+    {
+        for (; t != null; t = t.parent)
+        {
+            Canvas canvas = t.GetComponent<Canvas>();
+            if (canvas != null && !canvas.enabled)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 }
