@@ -299,7 +299,8 @@ public static class GameHost
         Aim(name);
     }
 
-    /// <summary>Prints the objects in the local player's view with nothing in between, nearest first.</summary>
+    /// <summary>Prints the objects in the local player's view with nothing in between, nearest first,
+    /// each with the object it was instantiated from, if any.</summary>
     public static void Look()
     {
         Player player = LocalPlayer;
@@ -322,6 +323,15 @@ public static class GameHost
                 continue;
             }
             string name = c.transform.root == c.transform ? c.name : c.transform.root.name + "/" + c.name;
+            Transform made = c.transform;
+            while (made != null && made.gameObject.original == null)
+            {
+                made = made.parent;
+            }
+            if (made != null)
+            {
+                name += " (" + made.gameObject.original.name + ")";
+            }
             if (!seen.ContainsValue(name))
             {
                 seen[to.magnitude + seen.Count * 1E-05f] = name;

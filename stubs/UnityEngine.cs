@@ -492,6 +492,9 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
 
+        /// <summary>Not a Unity member: the object Instantiate copied this one from.</summary>
+        public GameObject original { get; internal set; }
+
         public string tag
         {
             get => m_Tag;
@@ -1460,6 +1463,7 @@ namespace UnityEngine
                         }
                     }
                     copy.name = source.name + "(Clone)";
+                    copy.original = source;
                 });
             }
             finally
