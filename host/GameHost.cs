@@ -20,6 +20,7 @@ public static class GameHost
 {
     static Dictionary<FieldInfo, object> initialStatics;
     static bool hooked;
+    static readonly SortedDictionary<string, int> soundsPlayed = new SortedDictionary<string, int>();
 
     public static TextWriter Out { get; set; } = Console.Out;
     public static bool HasQuit { get; private set; }
@@ -37,6 +38,7 @@ public static class GameHost
         Cursor.visible = true;
         AudioListener.volume = 1f;
         HasQuit = false;
+        soundsPlayed.Clear();
         if (!hooked)
         {
             hooked = true;
@@ -46,6 +48,7 @@ public static class GameHost
             Application.urlOpened += url => Out.WriteLine("[url] " + url);
             Application.quitting += () => HasQuit = true;
             SteamFriends.OverlayActivated += dialog => Out.WriteLine("[steam overlay] " + dialog);
+            AudioSource.played += clip => soundsPlayed[clip.name] = soundsPlayed.TryGetValue(clip.name, out int n) ? n + 1 : 1;
         }
         GamePrefabs.Build();
         MenuScene.Register();
@@ -164,6 +167,9 @@ public static class GameHost
                     break;
                 case "show":
                     Show();
+                    break;
+                case "sounds":
+                    Sounds();
                     break;
                 case "quit":
                     Application.Quit();
@@ -355,6 +361,21 @@ public static class GameHost
                 Out.WriteLine("  " + g.name + ": " + text);
             }
         }
+        Frame();
+    }
+
+    /// <summary>Prints the clips played since the last time, each with how often.</summary>
+    public static void Sounds()
+    {
+        foreach (KeyValuePair<string, int> pair in soundsPlayed)
+        {
+            Out.WriteLine("  " + pair.Key + " x" + pair.Value);
+        }
+        if (soundsPlayed.Count == 0)
+        {
+            Out.WriteLine("  no sounds");
+        }
+        soundsPlayed.Clear();
         Frame();
     }
 

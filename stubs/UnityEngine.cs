@@ -2327,6 +2327,10 @@ namespace UnityEngine
         /// <summary>Not a Unity member: the last clip started, for the host and tests to read.</summary>
         public AudioClip lastPlayed { get; private set; }
 
+        /// <summary>Not a Unity member: raised for each clip an active, enabled source starts, so the
+        /// host can count the sounds.</summary>
+        public static event Action<AudioClip> played;
+
         public bool isPlaying => playingUntil >= Time.time && enabled && gameObject.activeInHierarchy;
 
         public void Play()
@@ -2337,6 +2341,10 @@ namespace UnityEngine
             }
             lastPlayed = clip;
             playingUntil = loop ? float.MaxValue : Time.time + clip.length;
+            if (isActiveAndEnabled)
+            {
+                played?.Invoke(clip);
+            }
         }
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
@@ -2349,6 +2357,10 @@ namespace UnityEngine
             }
             lastPlayed = clip;
             playingUntil = Math.Max(playingUntil, Time.time + clip.length);
+            if (isActiveAndEnabled)
+            {
+                played?.Invoke(clip);
+            }
         }
 
         public void Stop() => playingUntil = -1f;

@@ -407,16 +407,31 @@ public class PlayerTests
             Assert.StartsWith(clip, feet.lastPlayed.name);
         }
 
-        bool[] Impacts() => toddler.PM.muscles.Select(m => m.transform.GetComponent<Impact.Triggers.ImpactCollisionTriggerWithCooldown3D>().Enabled).ToArray();
-        Assert.All(Impacts(), Assert.False);
+        string RockOnTheHead()
+        {
+            GameObject rock = Spawn(ItemPrefabs.Rock, toddler.PM.muscles[2].transform.position + Vector3.up);
+            GameHost.Wait(1f);
+            Object.Destroy(rock);
+            return SoundsPlayed();
+        }
+        Assert.DoesNotContain("RagdollImpact", RockOnTheHead());
+
         toddler.CmdSetPlayerEffect(toddler.name, "Tased");
-        Assert.All(Impacts(), Assert.True);
         (string clip, Vector3 at) hurt = Assert.Single(Sounds());
         Assert.StartsWith("toddlerDamageClip", hurt.clip);
         Assert.Equal(toddler.CharacterMeleeDemo.transform.position, hurt.at);
         GameHost.Wait(4f);
         Assert.Equal(BehaviourPuppet.State.Puppet, toddler.puppet.state);
-        Assert.All(Impacts(), Assert.False);
+        Assert.Contains("RagdollImpact", SoundsPlayed());
+        Assert.DoesNotContain("RagdollImpact", RockOnTheHead());
         GameRun.NoExceptions();
+    }
+
+    /// <summary>What the sounds command prints.</summary>
+    static string SoundsPlayed()
+    {
+        int from = GameRun.Output.GetStringBuilder().Length;
+        GameHost.Execute("sounds");
+        return GameRun.Output.ToString().Substring(from);
     }
 }
