@@ -231,13 +231,15 @@ public static class LevelScene
         buttons.Find("KeyBindingsButton").GetComponent<Button>().onClick.AddPersistentListener(bindings, "SetActive", true);
         KeyboardEventSystem keyboard = Make.Add<KeyboardEventSystem>(Make.Ui("KeyBindings", bindings.transform));
         Transform category = Make.Ui("Controls", keyboard.transform).transform;
-        foreach (string key in new[] { "InteractKey", "ThrowKey", "CancelThrowKey", "AimWeaponKey", "KickGrandsonKey", "ForwardKey", "BackwardsKey",
-                     "LeftKey", "RightKey", "CrouchKey", "JumpKey", "SprintKey", "ReloadKey" })
+        // Each button's text shows its default key, as typed in the scene.
+        foreach ((string key, string text) in new[] { ("InteractKey", "E"), ("ThrowKey", "Mouse0"), ("CancelThrowKey", "Mouse1"),
+                     ("AimWeaponKey", "Mouse1"), ("KickGrandsonKey", "E"), ("ForwardKey", "W"), ("BackwardsKey", "S"), ("LeftKey", "A"),
+                     ("RightKey", "D"), ("CrouchKey", "C"), ("JumpKey", "Space"), ("SprintKey", "LeftShift"), ("ReloadKey", "R") })
         {
             Transform mapping = Make.Ui(key, category).transform;
             Button bind = Make.Button(key + "Button", mapping, null, null);
             bind.onClick.AddPersistentListener(keyboard, "SetNewKeyBinding", bind);
-            Make.Add<Text>(Make.Ui("Text", bind.transform));
+            Make.Add<Text>(Make.Ui("Text", bind.transform), t => t.text = text);
         }
         Make.Button("ResetKeyBindingsButton", bindings.transform, keyboard, "ResetKeyBindings");
         holder.SetActive(false);

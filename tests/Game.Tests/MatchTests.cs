@@ -296,6 +296,7 @@ public class MatchTests
         Player me = GameRun.SinglePlayer(1);
         GameHost.Press(KeyCode.Escape);
         GameHost.Click("KeyBindingsButton");
+        Assert.Equal("E", GameObject.Find("InteractKeyButton").GetComponentInChildren<Text>().text);
         GameHost.Click("InteractKeyButton");
         GameHost.Press(KeyCode.F);
         Assert.Equal("F", GameObject.Find("InteractKeyButton").GetComponentInChildren<Text>().text);
