@@ -20,6 +20,7 @@ public static class GameHost
 {
     static Dictionary<FieldInfo, object> initialStatics;
     static bool hooked;
+    static readonly SortedDictionary<string, int> soundsPlayed = new SortedDictionary<string, int>();
 
     public static TextWriter Out { get; set; } = Console.Out;
     public static bool HasQuit { get; private set; }
@@ -37,6 +38,7 @@ public static class GameHost
         Cursor.visible = true;
         AudioListener.volume = 1f;
         HasQuit = false;
+        soundsPlayed.Clear();
         if (!hooked)
         {
             hooked = true;
@@ -46,6 +48,7 @@ public static class GameHost
             Application.urlOpened += url => Out.WriteLine("[url] " + url);
             Application.quitting += () => HasQuit = true;
             SteamFriends.OverlayActivated += dialog => Out.WriteLine("[steam overlay] " + dialog);
+            AudioSource.played += clip => soundsPlayed[clip.name] = soundsPlayed.TryGetValue(clip.name, out int n) ? n + 1 : 1;
         }
         GamePrefabs.Build();
         MenuScene.Register();
@@ -133,9 +136,19 @@ public static class GameHost
                 case "key":
                     Press(ParseKey(argument));
                     break;
+                case "down":
+                    Down(ParseKey(argument));
+                    break;
+                case "up":
+                    Up(ParseKey(argument));
+                    break;
                 case "hold":
                     string[] hold = argument.Split(' ');
                     Hold(ParseKey(hold[0]), float.Parse(hold[1], CultureInfo.InvariantCulture));
+                    break;
+                case "slide":
+                    int space = argument.LastIndexOf(' ');
+                    Slide(argument.Substring(0, space), float.Parse(argument.Substring(space + 1), CultureInfo.InvariantCulture));
                     break;
                 case "type":
                     Type(argument);
@@ -154,6 +167,9 @@ public static class GameHost
                     break;
                 case "show":
                     Show();
+                    break;
+                case "sounds":
+                    Sounds();
                     break;
                 case "quit":
                     Application.Quit();
@@ -212,12 +228,40 @@ public static class GameHost
         Frame();
     }
 
+    /// <summary>Presses the key and keeps it down.</summary>
+    public static void Down(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Frame();
+    }
+
+    public static void Up(KeyCode key)
+    {
+        Input.SetKey(key, false);
+        Frame();
+    }
+
     public static void Hold(KeyCode key, float seconds)
     {
         Input.SetKey(key, true);
         Wait(seconds);
         Input.SetKey(key, false);
         Frame();
+    }
+
+    /// <summary>Sets the Slider on (or under) the active object of that name, raising its change event.</summary>
+    public static void Slide(string name, float value)
+    {
+        Slider slider = Named(name).GetComponentInChildren<Slider>();
+        if (slider != null && slider.isActiveAndEnabled && slider.interactable)
+        {
+            InFrame(() => slider.value = value);
+        }
+        else
+        {
+            Out.WriteLine(name + " can't be slid");
+            Frame();
+        }
     }
 
     /// <summary>Types into the focused input field, then ends the edit.</summary>
@@ -261,7 +305,8 @@ public static class GameHost
         Aim(name);
     }
 
-    /// <summary>Prints the objects in the local player's view with nothing in between, nearest first.</summary>
+    /// <summary>Prints the objects in the local player's view with nothing in between, nearest first,
+    /// each with the object it was instantiated from, if any.</summary>
     public static void Look()
     {
         Player player = LocalPlayer;
@@ -284,6 +329,15 @@ public static class GameHost
                 continue;
             }
             string name = c.transform.root == c.transform ? c.name : c.transform.root.name + "/" + c.name;
+            Transform made = c.transform;
+            while (made != null && made.gameObject.original == null)
+            {
+                made = made.parent;
+            }
+            if (made != null)
+            {
+                name += " (" + made.gameObject.original.name + ")";
+            }
             if (!seen.ContainsValue(name))
             {
                 seen[to.magnitude + seen.Count * 1E-05f] = name;
@@ -296,17 +350,45 @@ public static class GameHost
         Frame();
     }
 
-    /// <summary>Prints every visible text.</summary>
+    /// <summary>Prints every visible text: enabled and active, under no switched-off Canvas.</summary>
     public static void Show()
     {
         foreach (Graphic g in UnityEngine.Object.FindObjectsOfType<Graphic>())
         {
             string text = g is TMP_Text tmp ? tmp.text : g is Text t ? t.text : null;
-            if (g.enabled && !string.IsNullOrEmpty(text))
+            if (g.enabled && !string.IsNullOrEmpty(text) && !UnderSwitchedOffCanvas(g.transform))
             {
                 Out.WriteLine("  " + g.name + ": " + text);
             }
         }
         Frame();
+    }
+
+    /// <summary>Prints the clips played since the last time, each with how often.</summary>
+    public static void Sounds()
+    {
+        foreach (KeyValuePair<string, int> pair in soundsPlayed)
+        {
+            Out.WriteLine("  " + pair.Key + " x" + pair.Value);
+        }
+        if (soundsPlayed.Count == 0)
+        {
+            Out.WriteLine("  no sounds");
+        }
+        soundsPlayed.Clear();
+        Frame();
+    }
+
+    static bool UnderSwitchedOffCanvas(Transform t)
+    {
+        for (; t != null; t = t.parent)
+        {
+            Canvas canvas = t.GetComponent<Canvas>();
+            if (canvas != null && !canvas.enabled)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 }

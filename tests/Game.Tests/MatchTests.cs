@@ -270,8 +270,8 @@ public class MatchTests
         GameHost.Click("SettingsButton");
         GameHost.Click("ToggleX");
         GameHost.Click("LanguageToggle");
-        EscapeMenu.instance.masterAudioSlider.value = 0.3f;
-        EscapeMenu.instance.musicAudioSlider.value = 0.2f;
+        GameHost.Slide("MasterAudioHolder", 0.3f);
+        GameHost.Slide("MusicAudio", 0.2f);
         Assert.Equal("Press E to launch that little kid", TextManager.KickingText);
         GameHost.Press(KeyCode.Escape);
         Assert.Null(GameObject.Find("EscapeMenuHolder"));
@@ -296,6 +296,7 @@ public class MatchTests
         Player me = GameRun.SinglePlayer(1);
         GameHost.Press(KeyCode.Escape);
         GameHost.Click("KeyBindingsButton");
+        Assert.Equal("E", GameObject.Find("InteractKeyButton").GetComponentInChildren<Text>().text);
         GameHost.Click("InteractKeyButton");
         GameHost.Press(KeyCode.F);
         Assert.Equal("F", GameObject.Find("InteractKeyButton").GetComponentInChildren<Text>().text);
