@@ -29,6 +29,7 @@ public static class GameHost
     {
         EngineLoop.Reset();
         SteamStandIn.Reset();
+        LobbyMembers.Reset();
         NetworkServer.Shutdown();
         NetworkClient.Shutdown();
         ResetStatics();
@@ -46,6 +47,7 @@ public static class GameHost
             Application.urlOpened += url => Out.WriteLine("[url] " + url);
             Application.quitting += () => HasQuit = true;
             SteamFriends.OverlayActivated += dialog => Out.WriteLine("[steam overlay] " + dialog);
+            SceneManager.sceneLoaded += LobbyMembers.OnSceneLoaded;
         }
         GamePrefabs.Build();
         MenuScene.Register();
@@ -157,6 +159,12 @@ public static class GameHost
                     break;
                 case "quit":
                     Application.Quit();
+                    break;
+                case "member":
+                    Member(argument);
+                    break;
+                case "lobby":
+                    Lobby(argument);
                     break;
                 default:
                     Out.WriteLine("unknown command: " + command);
@@ -307,6 +315,39 @@ public static class GameHost
                 Out.WriteLine("  " + g.name + ": " + text);
             }
         }
+        Frame();
+    }
+
+    /// <summary>"NAME SIDE [LEVEL]": a stand-in user joins the local user's lobby on that side, voting for
+    /// the level if given.</summary>
+    public static void Member(string argument)
+    {
+        string[] words = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length < 2 || words.Length > 3)
+        {
+            throw new ArgumentException("member NAME SIDE [LEVEL]");
+        }
+        string side = Enum.GetNames(typeof(GSimNetworkManager.CharacterType)).FirstOrDefault(n => n.Equals(words[1], StringComparison.OrdinalIgnoreCase))
+            ?? throw new ArgumentException("SIDE is Toddler or Granny");
+        int level = words.Length == 3 ? int.Parse(words[2], CultureInfo.InvariantCulture) : 0;
+        if (words.Length == 3 && (level < 1 || level > 5))
+        {
+            throw new ArgumentException("LEVEL is 1 to 5");
+        }
+        // A frame first, so that a lobby asked for by the last command has been entered.
+        Frame();
+        LobbyMembers.Join(words[0], Enum.Parse<GSimNetworkManager.CharacterType>(side), level);
+        Frame();
+    }
+
+    /// <summary>A stand-in user hosts a public lobby of this game, listed in the browser under its id.</summary>
+    public static void Lobby(string name)
+    {
+        if (name == "")
+        {
+            throw new ArgumentException("lobby NAME");
+        }
+        Out.WriteLine("[steam lobby] " + LobbyMembers.Host(name) + " hosted by " + name);
         Frame();
     }
 }

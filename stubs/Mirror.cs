@@ -2,7 +2,8 @@
 // game's scripts build and run outside Unity. It is not Mirror: it is a host in one process. There is
 // no weaver, so a [Command] runs on the server and a [ClientRpc] on the one client as plain method
 // calls; StartHost loads the online scene, gives its objects their netIds, then connects the local
-// client, whose messages reach the handlers the server registered.
+// client, whose messages reach the handlers the server registered. Other people's clients run
+// elsewhere: a RemoteClient connects to the server through the transport and sends messages.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -185,6 +186,22 @@ namespace Mirror
         }
     }
 
+    /// <summary>
+    /// Another person's client, whose game does not run here (not a Mirror type: the stand-in's way in
+    /// for others, as SteamStandIn is Steam's). It connects through the transport to the server in this
+    /// process, which accepts it; its messages reach the handlers the server registered.
+    /// </summary>
+    public sealed class RemoteClient
+    {
+        readonly NetworkConnectionToClient connection = new NetworkConnectionToClient();
+
+        /// <summary>The connected client, or null when the transport reaches no server at address.</summary>
+        public static RemoteClient Connect(string address) =>
+            Transport.active != null && Transport.active.Reaches(address) ? new RemoteClient() : null;
+
+        public void Send<T>(T message) where T : struct, NetworkMessage => NetworkServer.Handle(connection, message);
+    }
+
     public abstract class Transport : MonoBehaviour
     {
         internal static Transport active;
@@ -197,6 +214,9 @@ namespace Mirror
                 active = this;
             }
         }
+
+        /// <summary>Whether a server runs at address, reachable by a client here or elsewhere.</summary>
+        internal abstract bool Reaches(string address);
 
         /// <summary>Connects to the server at address, calling onConnected, or reports why it can't.</summary>
         internal abstract void ClientConnect(string address, Action onConnected);
@@ -294,9 +314,11 @@ namespace Mirror.FizzySteam
         public float timeout = 25f;
         bool connecting;
 
+        internal override bool Reaches(string address) => NetworkServer.active && address == Steamworks.SteamUser.GetSteamID().ToString();
+
         internal override void ClientConnect(string address, Action onConnected)
         {
-            if (NetworkServer.active && address == Steamworks.SteamUser.GetSteamID().ToString())
+            if (Reaches(address))
             {
                 onConnected();
                 return;
