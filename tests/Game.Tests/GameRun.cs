@@ -36,6 +36,27 @@ public static class GameRun
         return GameManager.GetLocalPlayer();
     }
 
+    /// <summary>From the menu to a lobby match of the level hosted here on the side ("Granny" or "Toddler"),
+    /// with the members ("NAME SIDE") that the member command adds, waiting until the players can move.</summary>
+    public static Player LobbyMatch(int level, string side, params string[] members)
+    {
+        Start();
+        GameHost.Click("HostPublicButton");
+        foreach (string member in members)
+        {
+            GameHost.Execute("member " + member);
+        }
+        GameHost.Click(side + "Button");
+        GameHost.Click("Level Button (" + level + ")");
+        GameHost.Click("ReadyButton");
+        WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
+        GameHost.Wait(1.2f);
+        return GameManager.GetLocalPlayer();
+    }
+
+    /// <summary>The first player that another member's client asked for.</summary>
+    public static Player Remote(TaskType side) => GameManager.playersList.Values.First(p => !p.isLocalPlayer && p.PlayerType == side);
+
     public static Player AiGranny => GameManager.playersList.Values.FirstOrDefault(p => p.IsAI);
 
     /// <summary>Runs frames until the condition holds; fails after the given seconds.</summary>

@@ -7,24 +7,10 @@ using State = RootMotion.Dynamics.BehaviourPuppet.State;
 /// <summary>The item jobs J18-J25 in the level scenes, and the rules they rest on.</summary>
 public class ItemTests
 {
-    /// <summary>The host's side of a match, started as the lobby's last check does; the other side joins.</summary>
-    static Player Match(int level, TaskType side)
-    {
-        GameRun.Start();
-        bool granny = side == TaskType.Granny;
-        GSimNetworkManager manager = GSimNetworkManager.instance;
-        manager.characterType = granny ? GSimNetworkManager.CharacterType.Granny : GSimNetworkManager.CharacterType.Toddler;
-        manager.IsSinglePlayer = false;
-        manager.onlineScene = "Level" + level;
-        manager.StartHost();
-        GameHost.Frame();
-        Transform points = GameObject.Find("StartPositions").transform.Find(granny ? "ToddlerSpawnPoints" : "GrannySpawnPoints");
-        GameObject other = Object.Instantiate(granny ? PlayerPrefabs.Toddler : PlayerPrefabs.Granny, points.GetChild(1).position, Quaternion.identity);
-        NetworkServer.AddPlayerForConnection(new NetworkConnectionToClient(), other);
-        GameRun.WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
-        GameHost.Wait(1.2f);
-        return GameManager.GetLocalPlayer();
-    }
+    /// <summary>A lobby match hosted on the side, against a member on the other side.</summary>
+    static Player Match(int level, TaskType side) => side == TaskType.Granny
+        ? GameRun.LobbyMatch(level, "Granny", "Friend Toddler")
+        : GameRun.LobbyMatch(level, "Toddler", "Friend Granny");
 
     static Player Other => GameManager.playersList.Values.First(p => !p.isLocalPlayer);
 
@@ -115,9 +101,10 @@ public class ItemTests
         GameHost.GoTo(Body(Other));
         GameHost.Wait(1f);
         GameHost.GoTo(couch.name);
+        GameHost.Hold(KeyCode.S, 0.6f);
+        GameHost.Aim(couch.name);
         Transform body = granny.CharacterMeleeDemo.transform;
-        granny.cam.transform.rotation = body.rotation;
-        GameHost.Hold(KeyCode.W, 0.7f);
+        GameHost.Hold(KeyCode.W, 1f);
         Assert.False(body.GetComponent<Collider>().bounds.Intersects(couch.GetComponent<Collider>().bounds), "the dropped couch blocks its holder");
 
         GameHost.Aim(couch.name);

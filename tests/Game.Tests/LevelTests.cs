@@ -6,24 +6,9 @@ using Xunit;
 
 public class LevelTests
 {
-    /// <summary>A match of the level hosted as the granny, as the lobby's owner starts it, with a second
-    /// client's toddler joining.</summary>
-    static Player HostAsGranny(int level)
-    {
-        GameRun.Start();
-        GSimSteamLobby.instance.SetSceneLevel("Level" + level);
-        GSimNetworkManager.instance.characterType = GSimNetworkManager.CharacterType.Granny;
-        GSimNetworkManager.instance.IsSinglePlayer = false;
-        GSimNetworkManager.instance.StartHost();
-        GameHost.Wait(0.5f);
-        Transform spawn = GameObject.Find("StartPositions").transform.Find("ToddlerSpawnPoints").GetChild(0);
-        NetworkServer.AddPlayerForConnection(new NetworkConnectionToClient(), Object.Instantiate(PlayerPrefabs.Toddler, spawn.position, Quaternion.identity));
-        GameRun.WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
-        GameHost.Wait(1.2f);
-        return GameManager.GetLocalPlayer();
-    }
+    static Player HostAsGranny(int level) => GameRun.LobbyMatch(level, "Granny", "Friend Toddler");
 
-    static Player Toddler => GameManager.playersList.Values.First(p => p.PlayerType == TaskType.Toddler);
+    static Player Toddler => GameRun.Remote(TaskType.Toddler);
 
     /// <summary>Walks to the granny's enabled task object (or the named one) and does it.</summary>
     static void DoGrannyTask(string name = null) =>

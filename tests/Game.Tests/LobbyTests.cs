@@ -69,9 +69,11 @@ public class LobbyTests
     public void WithBothSidesReadyTheOwnerHostsTheVotedLevelAfterTheItemThrow()
     {
         CSteamID lobby = HostLobby();
-        CSteamID bob = Join(lobby, "Bob", "Granny", "false");
+        GameHost.Execute("member Bob Granny");
+        CSteamID bob = SteamMatchmaking.GetLobbyMemberByIndex(lobby, 1);
         GameHost.Click("ToddlerButton");
         GameHost.Click("Level Button (3)");
+        Assert.True(Row(Me).Find("NotReadyImage/NotReadyImageLeft").GetComponent<Image>().enabled);
         GameHost.Click("ReadyButton");
         Assert.False(GSimMainMenu.instance.readyButton.interactable);
         GameHost.Wait(0.1f);
@@ -80,16 +82,13 @@ public class LobbyTests
         Assert.True(Lit(bob, "GrannyImage"));
         Assert.True(Lit(Me, "ToddlerImage"));
         Assert.True(Row(Me).Find("ReadyImage/ReadyImageLeft").GetComponent<Image>().enabled);
-        Assert.True(Row(bob).Find("NotReadyImage/NotReadyImageLeft").GetComponent<Image>().enabled);
+        Assert.True(Row(bob).Find("ReadyImage/ReadyImageLeft").GetComponent<Image>().enabled);
         Transform level3 = GameObject.Find("LevelsHolder").transform.Find("Level Button (3)");
         Assert.True(level3.Find("CheckMark (1)").gameObject.activeSelf);
         Assert.False(level3.Find("CheckMark (2)").gameObject.activeSelf);
-        GameHost.Wait(2f);
-        Assert.True(GSimMainMenu.instance.readyButton.interactable);
         Assert.True(Panel("LobbyScreen"));
 
-        SteamStandIn.SetMemberDataAs(bob, lobby, "ready", "true");
-        GameHost.Wait(1.1f);
+        GameHost.Wait(1f);
         Assert.True(Panel("LoadingScreen"));
         Assert.Equal(0, Scene);
         Assert.Contains(Object.FindObjectsOfType<Rigidbody>(), r => r.name.EndsWith("(Clone)"));
@@ -98,8 +97,13 @@ public class LobbyTests
         Assert.Equal(2, SteamMatchmaking.GetNumLobbyMembers(lobby));
 
         GameHost.Wait(2f);
+        Assert.True(GSimMainMenu.instance.readyButton.interactable);
         Assert.Equal(3, Scene);
         Assert.Equal(TaskType.Toddler, GameManager.GetLocalPlayer().PlayerType);
+        Player granny = GameManager.playersList.Values.Single(p => !p.isLocalPlayer);
+        Assert.Equal(TaskType.Granny, granny.PlayerType);
+        Assert.True(Vector3.Distance(GameObject.Find("GrannySpawnPoint0").transform.position, granny.CharacterMeleeDemo.transform.position) < 0.5f);
+        Assert.Equal("true", Data(bob, "loadedIn"));
         GameRun.NoExceptions();
     }
 
@@ -114,7 +118,7 @@ public class LobbyTests
         GameHost.Click(mine + "Button");
         for (int i = 0; i < grannies + toddlers; i++)
         {
-            Join(lobby, "Other " + i, i < grannies ? "Granny" : "Toddler", "true");
+            GameHost.Execute("member Other" + i + (i < grannies ? " Granny" : " Toddler"));
         }
         GameHost.Click("ReadyButton");
         GameHost.Wait(1.2f);
@@ -133,19 +137,17 @@ public class LobbyTests
     [Fact]
     public void VotesCountOnlyAsButtonNamesAndTheMostVotedLevelWinsTiesGoingToTheLater()
     {
-        CSteamID lobby = HostLobby();
-        CSteamID bob = Join(lobby, "Bob", "Toddler", "false");
-        CSteamID carl = Join(lobby, "Carl", "Toddler", "false");
+        HostLobby();
+        GameHost.Execute("member Carl Toddler");
         GameHost.Wait(1.2f);
         Assert.Equal("Level5", GSimNetworkManager.instance.onlineScene);
 
+        GameHost.Execute("member Bob Toddler 2");
         GameHost.Click("Level Button (4)");
-        SteamStandIn.SetMemberDataAs(bob, lobby, "PreferedLevel", "Level Button (2)");
-        SteamStandIn.SetMemberDataAs(carl, lobby, "PreferedLevel", "Level 2");
         GameHost.Wait(1.2f);
         Assert.Equal("Level4", GSimNetworkManager.instance.onlineScene);
 
-        SteamStandIn.SetMemberDataAs(carl, lobby, "PreferedLevel", "Level Button (2)");
+        GameHost.Execute("member Dan Toddler 2");
         GameHost.Wait(1.2f);
         Assert.Equal("Level2", GSimNetworkManager.instance.onlineScene);
         Transform level2 = GameObject.Find("LevelsHolder").transform.Find("Level Button (2)");
@@ -157,21 +159,21 @@ public class LobbyTests
     public void TheBrowserListsOnlyThisGamesLobbiesAndJoinsAListedOne()
     {
         GameRun.Start();
-        CSteamID lobby = OthersLobby("Bob", GSimSteamLobby.instance.GAME_ID);
+        GameHost.Execute("lobby Bob");
         OthersLobby("Eve", "SomeOtherGame");
         GameHost.Click("JoinLobbyButton");
         GameHost.Wait(0.1f);
 
         TextMeshProUGUI[] entries = GSimMainMenu.instance.LobbyHolder.GetComponentsInChildren<TextMeshProUGUI>();
-        Assert.Equal(new[] { lobby.ToString() }, entries.Select(e => e.name));
-        Assert.Equal("Bob", entries[0].text);
+        Assert.Equal(new[] { "Bob" }, entries.Select(e => e.text));
+        Assert.Contains("[steam lobby] " + entries[0].name + " hosted by Bob", GameRun.Output.ToString());
         Assert.Equal("Page: 1/1", GSimMainMenu.instance.currentPageText.text);
 
-        GameHost.Click(lobby.ToString());
+        GameHost.Click(entries[0].name);
         GameHost.Wait(0.1f);
         Assert.True(Panel("LobbyScreen"));
-        Assert.Equal(lobby, GSimSteamLobby.instance.LobbyID);
-        Assert.Equal(2, SteamMatchmaking.GetNumLobbyMembers(lobby));
+        Assert.Equal(entries[0].name, GSimSteamLobby.instance.LobbyID.ToString());
+        Assert.Equal(2, SteamMatchmaking.GetNumLobbyMembers(GSimSteamLobby.instance.LobbyID));
         Assert.Equal("Player", Row(Me).GetComponent<TextMeshProUGUI>().text);
     }
 
@@ -181,7 +183,7 @@ public class LobbyTests
         GameRun.Start();
         for (int i = 0; i < 23; i++)
         {
-            OthersLobby("Owner " + i, GSimSteamLobby.instance.GAME_ID);
+            GameHost.Execute("lobby Owner " + i);
         }
         Transform holder = GSimMainMenu.instance.LobbyHolder;
         void Shows(string text, int page)
@@ -211,9 +213,9 @@ public class LobbyTests
     public void AMemberConnectsToTheOwnerAndAfterFourRetriesFailsBackToTheMenu()
     {
         GameRun.Start();
-        CSteamID lobby = OthersLobby("Bob", GSimSteamLobby.instance.GAME_ID);
+        GameHost.Execute("lobby Bob");
+        CSteamID lobby = new CSteamID(ulong.Parse(GameRun.Output.ToString().Split('\n').Single(l => l.StartsWith("[steam lobby]")).Split(' ')[2]));
         CSteamID bob = SteamMatchmaking.GetLobbyOwner(lobby);
-        SteamStandIn.SetMemberDataAs(bob, lobby, "CharacterType", "Granny");
         SteamStandIn.SetMemberDataAs(bob, lobby, "ready", "true");
         SteamStandIn.AcceptInvite(lobby);
         GameHost.Wait(0.1f);

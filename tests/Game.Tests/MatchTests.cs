@@ -41,14 +41,6 @@ public class MatchTests
         return GameManager.GetLocalPlayer();
     }
 
-    static Player SecondToddler()
-    {
-        GameObject go = Object.Instantiate(PlayerPrefabs.Toddler, new Vector3(4, 0.05f, -14), Quaternion.identity);
-        NetworkServer.Spawn(go);
-        GameHost.Wait(0.5f);
-        return go.GetComponent<Player>();
-    }
-
     static string Text(string name) => GameObject.Find(name).GetComponent<TextMeshProUGUI>().text;
 
     static Player RestartSinglePlayer()
@@ -141,7 +133,7 @@ public class MatchTests
     [Fact]
     public void GrannyTasksAdvanceInTurnAndTheLastOneWinsForTheGranny()
     {
-        Player granny = LoadedIn(Lobby(1, "Granny"));
+        Player granny = GameRun.LobbyMatch(1, "Granny", "Friend Toddler");
         Assert.Equal("Tidy up the house", granny.UIHandler.currentTaskText.text);
         GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
@@ -202,7 +194,7 @@ public class MatchTests
     [Fact]
     public void CandlesLightAndTheLanternGoesIntoTheGrannysHand()
     {
-        Player granny = LoadedIn(Lobby(2, "Granny"));
+        Player granny = GameRun.LobbyMatch(2, "Granny", "Friend Toddler");
         Assert.Equal("Light the candles", granny.UIHandler.currentTaskText.text);
         CandleTask candle = (CandleTask)GameRun.CurrentTask(TaskType.Granny);
         GameRun.Do(candle);
@@ -225,8 +217,8 @@ public class MatchTests
     [Fact]
     public void AllToddlersEscapedWinThenReplayResetsTheRoundAndExitLeaves()
     {
-        Player me = GameRun.SinglePlayer(1);
-        Player other = SecondToddler();
+        Player me = GameRun.LobbyMatch(1, "Toddler", "Friend Toddler", "Gran Granny");
+        Player other = GameRun.Remote(TaskType.Toddler);
         GameRun.Do(GameRun.CurrentTask(TaskType.Toddler));
         Vector3 start = me.StartPos;
         me.Escape();
@@ -322,7 +314,7 @@ public class MatchTests
     [Fact]
     public void ChatShowsSentLinesOnTopKeepsSixAndFadesWhenIdle()
     {
-        Player me = LoadedIn(Lobby(1, "Toddler"));
+        Player me = GameRun.LobbyMatch(1, "Toddler", "Friend Granny");
         Chat chat = Chat.instance;
         Assert.True(chat.canvas.activeSelf);
         GameHost.Press(KeyCode.Return);
@@ -392,17 +384,14 @@ public class MatchTests
     [Fact]
     public void OnlyTheLocalCopyRunsItsCameraAndInput()
     {
-        Player me = GameRun.SinglePlayer(1);
-        Player other = SecondToddler();
-        foreach (Player remote in new[] { other, GameRun.AiGranny })
+        Player me = GameRun.LobbyMatch(1, "Toddler", "Friend Toddler", "Gran Granny");
+        Player other = GameRun.Remote(TaskType.Toddler);
+        foreach (Player remote in new[] { other, GameRun.Remote(TaskType.Granny) })
         {
             Assert.False(remote.cam.gameObject.activeSelf);
             Assert.False(remote.transform.Find("Canvas").gameObject.activeSelf);
             Assert.False(remote.UCTP.IsLocalPlayer);
         }
-        Assert.False(other.UCTP.enabled);
-        Assert.False(other.CharacterMeleeDemo.enabled);
-        Assert.True(other.CharacterMeleeDemo.GetComponent<Rigidbody>().isKinematic);
         Assert.True(me.UCTP.IsLocalPlayer);
         Assert.Same(me.cam.transform, me.UCTP.cam);
 

@@ -10,24 +10,13 @@ using Xunit;
 /// </summary>
 public class PlayerTests
 {
-    /// <summary>Level 1 hosted with the granny as the local player, as the lobby starts it, and a toddler
-    /// that the network manager spawns for a second client.</summary>
+    /// <summary>A lobby match of level 1 hosted as the granny, against a member's toddler.</summary>
     static Player GrannyMatch(out Player toddler)
     {
-        GameRun.Start();
-        GSimNetworkManager.instance.characterType = GSimNetworkManager.CharacterType.Granny;
-        GSimNetworkManager.instance.IsSinglePlayer = false;
-        GSimSteamLobby.instance.SetSceneLevel(GSimSteamLobby.instance.scene1);
-        GSimNetworkManager.instance.StartHost();
-        GameHost.Frame();
-        toddler = SpawnToddler(0);
-        GameRun.WaitUntil(() => !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
-        GameHost.Wait(1.2f);
-        return GameManager.GetLocalPlayer();
+        Player granny = GameRun.LobbyMatch(1, "Granny", "Friend Toddler");
+        toddler = GameRun.Remote(TaskType.Toddler);
+        return granny;
     }
-
-    static Player SpawnToddler(int point) =>
-        Spawn(PlayerPrefabs.Toddler, GameObject.Find("ToddlerSpawnPoint" + point).transform.position).GetComponent<Player>();
 
     static GameObject Spawn(GameObject prefab, Vector3 at)
     {
@@ -299,12 +288,13 @@ public class PlayerTests
         GameRun.NoExceptions();
     }
 
-    /// <summary>Single player with a second toddler in the match, the local toddler out of play.</summary>
+    /// <summary>A lobby match of a toddler here, a member's granny and another member's toddler, the
+    /// local toddler out of play.</summary>
     static (Player local, Player granny, Player other) SpectatingToddler(bool escaped)
     {
-        Player local = GameRun.SinglePlayer(1);
-        Player granny = StillGranny();
-        Player other = SpawnToddler(1);
+        Player local = GameRun.LobbyMatch(1, "Toddler", "Gran Granny", "Friend Toddler");
+        Player granny = GameRun.Remote(TaskType.Granny);
+        Player other = GameRun.Remote(TaskType.Toddler);
         if (escaped)
         {
             local.Escape();
