@@ -100,6 +100,7 @@ public static class PlayerPrefabs
         GameObject animatorObject = Make.Object("Animator", controller.transform);
         Animator animator = Make.Add<Animator>(animatorObject);
         animator.runtimeAnimatorController = granny ? GrannyController() : ToddlerController();
+        animator.defaultState = "Grounded Directional";
         Make.Add<AnimationEventListener>(animatorObject);
         foreach (string skin in granny ? GrannySkins : ToddlerSkins)
         {

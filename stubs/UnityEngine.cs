@@ -2382,7 +2382,7 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         /// <summary>Not a Unity member: the layer-0 state when no parameter leads elsewhere.</summary>
-        public string defaultState { get; set; } = "Grounded Directional";
+        public string defaultState { get; set; }
 
         public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
         public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
