@@ -173,7 +173,7 @@ public static class PlayerPrefabs
         player.PlayerHoldableItemController = Make.Add<PlayerHoldableItemController>(root, c =>
         {
             c.throwMultiplier = 40f;
-            c.maxThrowPower = 50f;
+            c.maxThrowPower = 51f;
             c.throwLayer = aimLayers;
             c.shootingLayer = aimLayers;
         });

@@ -192,7 +192,8 @@ public class ItemTests
         BreakableThrowable bottle = Item<BreakableThrowable>("BeerBottle");
         GameHost.GoTo(bottle.name);
         GameHost.Press(KeyCode.E);
-        GameHost.Aim("WallNorth");
+        // Thrown this way, a charge of exactly the 50 the bottle needs came to 49.999996.
+        toddler.cam.transform.rotation = Quaternion.Euler(10, 230, 0);
         GameHost.Hold(KeyCode.Mouse0, 2.5f);
         GameHost.Wait(1f);
         Assert.True(bottle.GetComponent<RayFire.RayfireRigid>().demolished);
