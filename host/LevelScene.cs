@@ -6,9 +6,10 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
-/// The level scenes 1 to 5, on one base: a walled floor, the match's managers (game, tasks, start and
-/// end, single player, escape menu, HUD health bars, sounds, colliders, clock), start and reset
-/// points, then the items of the level (LevelItems) and each level's own controllers.
+/// The level scenes 1 to 5, on one base: a walled floor with a lawn and a pond at the south end, the
+/// match's managers (game, tasks, start and end, single player, escape menu, HUD health bars, sounds,
+/// colliders, clock), start and reset points, then the items of the level (LevelItems) and each
+/// level's own controllers.
 /// </summary>
 public static class LevelScene
 {
@@ -37,8 +38,14 @@ public static class LevelScene
 
     static void Build(int level)
     {
-        GameObject floor = Make.Box("Floor", null, new Vector3(0, -0.5f, 0), new Vector3(Size, 1, Size), Layers.Ground);
+        GameObject floor = Make.Box("Floor", null, new Vector3(0, -0.5f, 2), new Vector3(Size, 1, Size - 4), Layers.Ground);
         floor.tag = "Wood";
+        // The garden at the south end, level with the floor, and its pond: a player who walks or falls in
+        // is sent to the nearest reset point.
+        Make.Box("Lawn", null, new Vector3(0, -0.5f, -18), new Vector3(Size, 1, 4), Layers.Ground).tag = "Grass";
+        GameObject pond = Make.Box("Pond", null, new Vector3(8, 1, -18.5f), new Vector3(3, 2, 2), Layers.IgnoreRaycast);
+        pond.GetComponent<BoxCollider>().isTrigger = true;
+        Make.Add<ResetOnPlayerEnter>(pond);
         Make.Box("WallNorth", null, new Vector3(0, 2, Size / 2), new Vector3(Size, 4, 1));
         Make.Box("WallSouth", null, new Vector3(0, 2, -Size / 2), new Vector3(Size, 4, 1));
         Make.Box("WallEast", null, new Vector3(Size / 2, 2, 0), new Vector3(1, 4, Size));

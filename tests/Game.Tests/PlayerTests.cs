@@ -244,21 +244,16 @@ public class PlayerTests
     }
 
     [Fact]
-    public void ResetZoneSendsTheToddlerToTheNearestResetPoint()
+    public void WalkingIntoThePondSendsTheToddlerToTheNearestResetPoint()
     {
         Player toddler = GameRun.SinglePlayer(1);
         StillGranny();
-        EngineLoop.Build(() =>
-        {
-            GameObject zone = Make.Box("ResetZone", null, new Vector3(-12, 1, -11), new Vector3(4, 2, 1));
-            zone.GetComponent<BoxCollider>().isTrigger = true;
-            zone.AddComponent<ResetOnPlayerEnter>();
-        });
-        toddler.cam.transform.rotation = Quaternion.identity;
+        Place(toddler, new Vector3(8, 0.05f, -15.5f), 180f);
+        toddler.cam.transform.rotation = Quaternion.Euler(0, 180, 0);
         Input.SetKey(KeyCode.W, true);
         GameHost.Wait(1.5f);
         Input.SetKey(KeyCode.W, false);
-        Assert.Equal(new Vector3(-14, 0.05f, -14), toddler.CharacterMeleeDemo.transform.position);
+        Assert.Equal(new Vector3(14, 0.05f, -14), toddler.CharacterMeleeDemo.transform.position);
     }
 
     [Fact]
@@ -397,9 +392,8 @@ public class PlayerTests
         Player toddler = GameRun.SinglePlayer(1);
         StillGranny();
         AudioSource feet = toddler.CharacterMeleeDemo.GetComponent<AudioSource>();
-        EngineLoop.Build(() => Make.Box("Lawn", null, new Vector3(8, -0.45f, 0), new Vector3(8, 1, 8), Layers.Ground).tag = "Grass");
         toddler.cam.transform.rotation = Quaternion.identity;
-        foreach ((Vector3 at, string clip) in new[] { (new Vector3(-12, 0.05f, -14), "WoodStep"), (new Vector3(8, 0.1f, -2), "GrassStep") })
+        foreach ((Vector3 at, string clip) in new[] { (new Vector3(-12, 0.05f, -14), "WoodStep"), (new Vector3(-12, 0.05f, -19.5f), "GrassStep") })
         {
             Place(toddler, at);
             Input.SetKey(KeyCode.W, true);
