@@ -13,6 +13,10 @@ public static class Level5Scene
     public static void Build(TaskManager tasks)
     {
         Level3Scene.ClearTasks(tasks);
+        // Dementia bottles come between the granny's tasks, as Level5Controller expects: one for each
+        // of the three gaps.
+        tasks.DementiaEnabled = true;
+        tasks.dementiaAmount = 3;
         LevelScene.AddTask(tasks, TaskType.Granny, "Take your vitamins", 1, new[] { new Vector3(0, 0.5f, 12) }, ItemPrefabs.OneTimeGrannyTask);
         LevelScene.AddTask(tasks, TaskType.Granny, "Lift the weights", 2,
             new[] { new Vector3(-8, 0.5f, 8), new Vector3(8, 0.5f, 8) }, ItemPrefabs.TimedGrannyTask);

@@ -270,6 +270,9 @@ public static class LevelScene
         GameObject go = Networked("TaskManager");
         TaskManager manager = Make.Add<TaskManager>(go, t =>
         {
+            // Level 1's granny tasks come in a random order; level 2 ends on the lantern, and the
+            // later levels' scripts follow her tasks by number.
+            t.isRandomTask = level == 1;
             t.onGrannyCompletedTask = new UnityEngine.Events.UnityEvent();
             t.onToddlerCompletedTask = new UnityEngine.Events.UnityEvent();
         });
@@ -283,7 +286,6 @@ public static class LevelScene
             Make.Object("Marker", Make.Object("DementiaSpawnPoint" + i, dementia, new Vector3(-6 + i * 6, 0.5f, 6)).transform);
         }
         manager.dementiaSpawnPoints = dementia;
-        manager.dementiaAmount = 2;
         manager.dementiaBottle = ItemPrefabs.DementiaBottle;
         AddTask(manager, TaskType.Toddler, "Find grandma's hidden things", 2,
             new[] { new Vector3(-8, 0.5f, -4), new Vector3(8, 0.5f, -4) }, ItemPrefabs.TimedToddlerTask);

@@ -25,9 +25,11 @@ public class LevelTests
 
     static Player Toddler => GameManager.playersList.Values.First(p => p.PlayerType == TaskType.Toddler);
 
-    /// <summary>Walks to the granny's enabled task object (or the named one) and does it.</summary>
+    /// <summary>Walks to the granny's enabled task object (or the named one, or a dementia bottle while
+    /// she hunts one) and does it.</summary>
     static void DoGrannyTask(string name = null) =>
-        GameRun.Do(name == null ? GameRun.CurrentTask(TaskType.Granny) : GameManager.taskObjects.Values.First(t => t.Tr.name == name));
+        GameRun.Do(name != null ? GameManager.taskObjects.Values.First(t => t.Tr.name == name) : !TaskManager.instance.isDementiaTask ?
+            GameRun.CurrentTask(TaskType.Granny) : GameManager.taskObjects.Values.First(t => t.IsDementia && t.Tr.gameObject.activeSelf));
 
     static void DoGrannyTasksUntil(int index)
     {
@@ -143,7 +145,7 @@ public class LevelTests
         Player granny = HostAsGranny(5);
         Player toddler = Toddler;
         SteroidHandler steroids = granny.GetComponent<SteroidHandler>();
-        DoGrannyTask();
+        DoGrannyTasksUntil(1);
         Assert.Same(steroids.steroidController, granny.animator.runtimeAnimatorController);
         Assert.False(granny.GetComponent<GrannyKickingScript>().enabled);
         Assert.False(steroids.RoidRaging);

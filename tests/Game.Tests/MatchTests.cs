@@ -142,17 +142,21 @@ public class MatchTests
     public void GrannyTasksAdvanceInTurnAndTheLastOneWinsForTheGranny()
     {
         Player granny = LoadedIn(Lobby(1, "Granny"));
-        Assert.Equal("Tidy up the house", granny.UIHandler.currentTaskText.text);
-        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
-        Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
-        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
-        Assert.Equal(1, TaskManager.instance.GrannyTaskIndex);
-        Assert.Equal("Take your pills", granny.UIHandler.currentTaskText.text);
-        Assert.Equal("0/1", granny.UIHandler.taskTrackerText.text);
-        Assert.False(GameEndManager.instance.isOnEndScreen);
-
-        GameHost.GoTo(GameRun.CurrentTask(TaskType.Granny).Tr.name);
-        GameHost.Press(KeyCode.E);
+        // Level 1 draws the order of her two tasks: tidying up (two objects) and the pills (one).
+        for (int index = 0; index < 2; index++)
+        {
+            Task task = TaskManager.instance.CurrentGrannyTask;
+            Assert.Equal(index, TaskManager.instance.GrannyTaskIndex);
+            Assert.Equal(task.taskDescription, granny.UIHandler.currentTaskText.text);
+            Assert.Equal("0/" + task.spawnAmount, granny.UIHandler.taskTrackerText.text);
+            Assert.False(GameEndManager.instance.isOnEndScreen);
+            GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+            if (task.spawnAmount == 2)
+            {
+                Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
+                GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+            }
+        }
         Assert.Equal("Granny wins!", GameEndManager.instance.whoWonText.text);
         Assert.True(GameEndManager.instance.isOnEndScreen);
         Assert.Equal(0, TaskManager.instance.ToddlerTaskIndex);
@@ -161,16 +165,13 @@ public class MatchTests
     }
 
     [Fact]
-    public void DementiaBottlesComeBetweenTheGrannysTasks()
+    public void Level5DementiaBottlesComeBetweenTheGrannysTasks()
     {
-        CSteamID friend = Lobby(1, "Granny");
-        TaskManager.instance.DementiaEnabled = true;
-        Player granny = LoadedIn(friend);
+        Player granny = LoadedIn(Lobby(5, "Granny"));
         ITaskObject[] bottles = GameManager.taskObjects.Values.Where(t => t.IsDementia).ToArray();
-        Assert.Equal(2, bottles.Length);
+        Assert.Equal(3, bottles.Length);
         Assert.All(bottles, b => Assert.False(b.Tr.GetComponent<Collider>().enabled));
 
-        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         Assert.Equal(TextManager.DementiaTaskText, granny.UIHandler.currentTaskText.text);
         Assert.Equal("0/1", granny.UIHandler.taskTrackerText.text);
@@ -179,17 +180,19 @@ public class MatchTests
 
         GameRun.Do(bottles[0]);
         Assert.Equal(1, TaskManager.instance.GrannyTaskIndex);
-        Assert.Equal("Take your pills", granny.UIHandler.currentTaskText.text);
+        Assert.Equal("Lift the weights", granny.UIHandler.currentTaskText.text);
         Assert.False(bottles[1].Tr.GetComponent<Collider>().enabled);
         GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
-        Assert.Equal("Granny wins!", GameEndManager.instance.whoWonText.text);
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+        Assert.Equal(TextManager.DementiaTaskText, granny.UIHandler.currentTaskText.text);
+        Assert.True(bottles[1].Tr.GetComponent<Collider>().enabled);
+        Assert.False(bottles[0].Tr.gameObject.activeSelf);
     }
 
     [Fact]
     public void RandomOrderShufflesTheGrannysTasks()
     {
         GameRun.SinglePlayer(1);
-        TaskManager.instance.isRandomTask = true;
         string[] firsts = Enumerable.Range(0, 8).Select(seed =>
         {
             Random.InitState(seed);
