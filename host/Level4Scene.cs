@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Level 4, Halloween: the granny's tasks carry cookie trays to the oven and, once baked, out again;
-/// every granny task moves the toddlers' task on. An oven left on too long starts a fire that spreads
+/// every granny task moves the toddlers' task on, and each toddler task has an object of its own. An oven left on too long starts a fire that spreads
 /// over the kitchen's paper garlands (children of the fire manager, on the fire layer); the
 /// cookies she keeps decide whom the demon from the dungeon hunts. Glowing pumpkins decorate it.
 /// </summary>
@@ -31,9 +31,9 @@ public static class Level4Scene
         Granny(tasks, "Take the cookies out of the oven", ItemPrefabs.CookingTray, oven + new Vector3(1, 0, -1), oven + new Vector3(2, 0, -1));
         Granny(tasks, "Set the cookies out for the demon", ItemPrefabs.CookingTray, new Vector3(14, 0.5f, -14));
         Granny(tasks, "Survive the night", null);
-        foreach (string task in ToddlerTasks)
+        for (int i = 0; i < ToddlerTasks.Length; i++)
         {
-            LevelScene.AddTask(tasks, TaskType.Toddler, task, 0, new Vector3[0]);
+            LevelScene.AddTask(tasks, TaskType.Toddler, ToddlerTasks[i], 1, new[] { new Vector3(-10.5f + 1.5f * i, 0.5f, -9) }, ItemPrefabs.OneTimeToddlerTask);
         }
 
         GameObject go = Make.Object("HalloweenLevel4Controller");

@@ -221,7 +221,10 @@ public class LevelTests
         Transform hand = granny.HoldableItemManager.leftHand;
         Material pumpkin = Object.FindObjectOfType<PumpkinEmissionLerpScript>().orangePumpkinMat;
         Color glow = pumpkin.GetColor("_EmissionColor");
+        Assert.Equal("Hide grandma's matches", toddler.UIHandler.currentTaskText.text);
         GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 3, 30f);
+        Assert.Equal("Unplug the oven", toddler.UIHandler.currentTaskText.text);
+        Assert.Equal("0/1", toddler.UIHandler.taskTrackerText.text);
         Assert.Equal(2, hand.childCount);
         Assert.True(granny.animator.GetBool("IsHoldingTray"));
         Assert.NotEqual(glow, pumpkin.GetColor("_EmissionColor"));
