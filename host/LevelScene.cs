@@ -270,9 +270,9 @@ public static class LevelScene
         GameObject go = Networked("TaskManager");
         TaskManager manager = Make.Add<TaskManager>(go, t =>
         {
-            // Level 1's granny tasks come in a random order; level 2 ends on the lantern, and the
-            // later levels' scripts follow her tasks by number.
-            t.isRandomTask = level == 1;
+            // Level 2's granny tasks come in a random order: the lantern she fetches stays in her hand
+            // for any task left. The later levels' scripts follow her tasks by number.
+            t.isRandomTask = level == 2;
             t.onGrannyCompletedTask = new UnityEngine.Events.UnityEvent();
             t.onToddlerCompletedTask = new UnityEngine.Events.UnityEvent();
         });

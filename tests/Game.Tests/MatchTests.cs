@@ -142,21 +142,17 @@ public class MatchTests
     public void GrannyTasksAdvanceInTurnAndTheLastOneWinsForTheGranny()
     {
         Player granny = LoadedIn(Lobby(1, "Granny"));
-        // Level 1 draws the order of her two tasks: tidying up (two objects) and the pills (one).
-        for (int index = 0; index < 2; index++)
-        {
-            Task task = TaskManager.instance.CurrentGrannyTask;
-            Assert.Equal(index, TaskManager.instance.GrannyTaskIndex);
-            Assert.Equal(task.taskDescription, granny.UIHandler.currentTaskText.text);
-            Assert.Equal("0/" + task.spawnAmount, granny.UIHandler.taskTrackerText.text);
-            Assert.False(GameEndManager.instance.isOnEndScreen);
-            GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
-            if (task.spawnAmount == 2)
-            {
-                Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
-                GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
-            }
-        }
+        Assert.Equal("Tidy up the house", granny.UIHandler.currentTaskText.text);
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+        Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+        Assert.Equal(1, TaskManager.instance.GrannyTaskIndex);
+        Assert.Equal("Take your pills", granny.UIHandler.currentTaskText.text);
+        Assert.Equal("0/1", granny.UIHandler.taskTrackerText.text);
+        Assert.False(GameEndManager.instance.isOnEndScreen);
+
+        GameHost.GoTo(GameRun.CurrentTask(TaskType.Granny).Tr.name);
+        GameHost.Press(KeyCode.E);
         Assert.Equal("Granny wins!", GameEndManager.instance.whoWonText.text);
         Assert.True(GameEndManager.instance.isOnEndScreen);
         Assert.Equal(0, TaskManager.instance.ToddlerTaskIndex);
@@ -192,32 +188,36 @@ public class MatchTests
     [Fact]
     public void RandomOrderShufflesTheGrannysTasks()
     {
-        GameRun.SinglePlayer(1);
+        GameRun.SinglePlayer(2);
         string[] firsts = Enumerable.Range(0, 8).Select(seed =>
         {
             Random.InitState(seed);
             TaskManager.instance.OnGameStarted();
             return TaskManager.instance.CurrentGrannyTask.taskDescription;
         }).Distinct().OrderBy(d => d).ToArray();
-        Assert.Equal(new[] { "Take your pills", "Tidy up the house" }, firsts);
+        Assert.Equal(new[] { "Fetch your lantern", "Light the candles" }, firsts);
     }
 
     [Fact]
     public void CandlesLightAndTheLanternGoesIntoTheGrannysHand()
     {
         Player granny = LoadedIn(Lobby(2, "Granny"));
-        Assert.Equal("Light the candles", granny.UIHandler.currentTaskText.text);
-        CandleTask candle = (CandleTask)GameRun.CurrentTask(TaskType.Granny);
-        GameRun.Do(candle);
-        Assert.True(candle.light.gameObject.activeSelf);
-        Assert.False(candle.p.gameObject.activeSelf);
-        Assert.False(candle.GetComponent<Collider>().enabled);
-        Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
-        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
-        Assert.Equal("Fetch your lantern", granny.UIHandler.currentTaskText.text);
-
-        LanternTask lantern = (LanternTask)GameRun.CurrentTask(TaskType.Granny);
-        GameRun.Do(lantern);
+        LanternTask lantern = Object.FindObjectOfType<LanternTask>();
+        // Level 2 draws whether the candles or the lantern come first; the lantern stays in her hand.
+        for (int index = 0; index < 2; index++)
+        {
+            Assert.Equal(TaskManager.instance.CurrentGrannyTask.taskDescription, granny.UIHandler.currentTaskText.text);
+            ITaskObject task = GameRun.CurrentTask(TaskType.Granny);
+            GameRun.Do(task);
+            if (task is CandleTask candle)
+            {
+                Assert.True(candle.light.gameObject.activeSelf);
+                Assert.False(candle.p.gameObject.activeSelf);
+                Assert.False(candle.GetComponent<Collider>().enabled);
+                Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
+                GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+            }
+        }
         Assert.Same(granny.HoldableItemManager.leftHand.parent, lantern.transform.parent);
         Assert.True(lantern.gameObject.activeSelf);
         Assert.True(granny.animator.GetBool("IsHoldingLantern"));
