@@ -3,9 +3,10 @@ using UnityEngine;
 
 /// <summary>
 /// Level 4, Halloween: the granny's tasks carry cookie trays to the oven and, once baked, out again;
-/// every granny task moves the toddlers' task on, and each toddler task has an object of its own. An oven left on too long starts a fire that spreads
-/// over the kitchen's paper garlands (children of the fire manager, on the fire layer); the
-/// cookies she keeps decide whom the demon from the dungeon hunts. Glowing pumpkins decorate it.
+/// every granny task moves the toddlers' task on, and each toddler task has an object of its own. An
+/// oven left on too long starts a fire that spreads over the kitchen's paper garlands (children of the
+/// fire manager, on the fire layer); the cookies she keeps decide whom the demon from the dungeon
+/// hunts. Glowing pumpkins decorate it.
 /// </summary>
 public static class Level4Scene
 {

@@ -40,8 +40,8 @@ public static class LevelScene
     {
         GameObject floor = Make.Box("Floor", null, new Vector3(0, -0.5f, 2), new Vector3(Size, 1, Size - 4), Layers.Ground);
         floor.tag = "Wood";
-        // The garden at the south end, level with the floor, and its pond: a player who walks or falls in
-        // is sent to the nearest reset point.
+        // The garden at the south end, level with the floor, and its pond: a player who walks or falls
+        // in is sent to the nearest reset point.
         Make.Box("Lawn", null, new Vector3(0, -0.5f, -18), new Vector3(Size, 1, 4), Layers.Ground).tag = "Grass";
         GameObject pond = Make.Box("Pond", null, new Vector3(8, 1, -18.5f), new Vector3(3, 2, 2), Layers.IgnoreRaycast);
         pond.GetComponent<BoxCollider>().isTrigger = true;
