@@ -6,9 +6,10 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
-/// The level scenes 1 to 5, on one base: a walled floor, the match's managers (game, tasks, start and
-/// end, single player, escape menu, HUD health bars, sounds, colliders, clock), start and reset
-/// points, then the items of the level (LevelItems) and each level's own controllers.
+/// The level scenes 1 to 5, on one base: a walled floor with a lawn and a pond at the south end, the
+/// match's managers (game, tasks, start and end, single player, escape menu, HUD health bars, sounds,
+/// colliders, clock), start and reset points, then the items of the level (LevelItems) and each
+/// level's own controllers.
 /// </summary>
 public static class LevelScene
 {
@@ -37,8 +38,14 @@ public static class LevelScene
 
     static void Build(int level)
     {
-        GameObject floor = Make.Box("Floor", null, new Vector3(0, -0.5f, 0), new Vector3(Size, 1, Size), Layers.Ground);
+        GameObject floor = Make.Box("Floor", null, new Vector3(0, -0.5f, 2), new Vector3(Size, 1, Size - 4), Layers.Ground);
         floor.tag = "Wood";
+        // The garden at the south end, level with the floor, and its pond: a player who walks or falls
+        // in is sent to the nearest reset point.
+        Make.Box("Lawn", null, new Vector3(0, -0.5f, -18), new Vector3(Size, 1, 4), Layers.Ground).tag = "Grass";
+        GameObject pond = Make.Box("Pond", null, new Vector3(8, 1, -18.5f), new Vector3(3, 2, 2), Layers.IgnoreRaycast);
+        pond.GetComponent<BoxCollider>().isTrigger = true;
+        Make.Add<ResetOnPlayerEnter>(pond);
         Make.Box("WallNorth", null, new Vector3(0, 2, Size / 2), new Vector3(Size, 4, 1));
         Make.Box("WallSouth", null, new Vector3(0, 2, -Size / 2), new Vector3(Size, 4, 1));
         Make.Box("WallEast", null, new Vector3(Size / 2, 2, 0), new Vector3(1, 4, Size));
@@ -265,6 +272,9 @@ public static class LevelScene
         GameObject go = Networked("TaskManager");
         TaskManager manager = Make.Add<TaskManager>(go, t =>
         {
+            // Level 2's granny tasks come in a random order: the lantern she fetches stays in her hand
+            // for any task left. The later levels' scripts follow her tasks by number.
+            t.isRandomTask = level == 2;
             t.onGrannyCompletedTask = new UnityEngine.Events.UnityEvent();
             t.onToddlerCompletedTask = new UnityEngine.Events.UnityEvent();
         });
@@ -278,7 +288,6 @@ public static class LevelScene
             Make.Object("Marker", Make.Object("DementiaSpawnPoint" + i, dementia, new Vector3(-6 + i * 6, 0.5f, 6)).transform);
         }
         manager.dementiaSpawnPoints = dementia;
-        manager.dementiaAmount = 2;
         manager.dementiaBottle = ItemPrefabs.DementiaBottle;
         AddTask(manager, TaskType.Toddler, "Find grandma's hidden things", 2,
             new[] { new Vector3(-8, 0.5f, -4), new Vector3(8, 0.5f, -4) }, ItemPrefabs.TimedToddlerTask);

@@ -100,6 +100,7 @@ public static class PlayerPrefabs
         GameObject animatorObject = Make.Object("Animator", controller.transform);
         Animator animator = Make.Add<Animator>(animatorObject);
         animator.runtimeAnimatorController = granny ? GrannyController() : ToddlerController();
+        animator.defaultState = "Grounded Directional";
         Make.Add<AnimationEventListener>(animatorObject);
         foreach (string skin in granny ? GrannySkins : ToddlerSkins)
         {
@@ -172,7 +173,7 @@ public static class PlayerPrefabs
         player.PlayerHoldableItemController = Make.Add<PlayerHoldableItemController>(root, c =>
         {
             c.throwMultiplier = 40f;
-            c.maxThrowPower = 50f;
+            c.maxThrowPower = 51f;
             c.throwLayer = aimLayers;
             c.shootingLayer = aimLayers;
         });

@@ -10,9 +10,11 @@ public class LevelTests
 
     static Player Toddler => GameRun.Remote(TaskType.Toddler);
 
-    /// <summary>Walks to the granny's enabled task object (or the named one) and does it.</summary>
+    /// <summary>Walks to the granny's enabled task object (or the named one, or a dementia bottle while
+    /// she hunts one) and does it.</summary>
     static void DoGrannyTask(string name = null) =>
-        GameRun.Do(name == null ? GameRun.CurrentTask(TaskType.Granny) : GameManager.taskObjects.Values.First(t => t.Tr.name == name));
+        GameRun.Do(name != null ? GameManager.taskObjects.Values.First(t => t.Tr.name == name) : !TaskManager.instance.isDementiaTask ?
+            GameRun.CurrentTask(TaskType.Granny) : GameManager.taskObjects.Values.First(t => t.IsDementia && t.Tr.gameObject.activeSelf));
 
     static void DoGrannyTasksUntil(int index)
     {
@@ -127,7 +129,7 @@ public class LevelTests
         Player granny = HostAsGranny(5);
         Player toddler = Toddler;
         SteroidHandler steroids = granny.GetComponent<SteroidHandler>();
-        DoGrannyTask();
+        DoGrannyTasksUntil(1);
         Assert.Same(steroids.steroidController, granny.animator.runtimeAnimatorController);
         Assert.False(granny.GetComponent<GrannyKickingScript>().enabled);
         Assert.False(steroids.RoidRaging);
@@ -203,7 +205,10 @@ public class LevelTests
         Transform hand = granny.HoldableItemManager.leftHand;
         Material pumpkin = Object.FindObjectOfType<PumpkinEmissionLerpScript>().orangePumpkinMat;
         Color glow = pumpkin.GetColor("_EmissionColor");
+        Assert.Equal("Hide grandma's matches", toddler.UIHandler.currentTaskText.text);
         GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 3, 30f);
+        Assert.Equal("Unplug the oven", toddler.UIHandler.currentTaskText.text);
+        Assert.Equal("0/1", toddler.UIHandler.taskTrackerText.text);
         Assert.Equal(2, hand.childCount);
         Assert.True(granny.animator.GetBool("IsHoldingTray"));
         Assert.NotEqual(glow, pumpkin.GetColor("_EmissionColor"));

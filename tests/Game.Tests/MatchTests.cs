@@ -153,16 +153,13 @@ public class MatchTests
     }
 
     [Fact]
-    public void DementiaBottlesComeBetweenTheGrannysTasks()
+    public void Level5DementiaBottlesComeBetweenTheGrannysTasks()
     {
-        CSteamID friend = Lobby(1, "Granny");
-        TaskManager.instance.DementiaEnabled = true;
-        Player granny = LoadedIn(friend);
+        Player granny = LoadedIn(Lobby(5, "Granny"));
         ITaskObject[] bottles = GameManager.taskObjects.Values.Where(t => t.IsDementia).ToArray();
-        Assert.Equal(2, bottles.Length);
+        Assert.Equal(3, bottles.Length);
         Assert.All(bottles, b => Assert.False(b.Tr.GetComponent<Collider>().enabled));
 
-        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
         Assert.Equal(TextManager.DementiaTaskText, granny.UIHandler.currentTaskText.text);
         Assert.Equal("0/1", granny.UIHandler.taskTrackerText.text);
@@ -171,42 +168,48 @@ public class MatchTests
 
         GameRun.Do(bottles[0]);
         Assert.Equal(1, TaskManager.instance.GrannyTaskIndex);
-        Assert.Equal("Take your pills", granny.UIHandler.currentTaskText.text);
+        Assert.Equal("Lift the weights", granny.UIHandler.currentTaskText.text);
         Assert.False(bottles[1].Tr.GetComponent<Collider>().enabled);
         GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
-        Assert.Equal("Granny wins!", GameEndManager.instance.whoWonText.text);
+        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+        Assert.Equal(TextManager.DementiaTaskText, granny.UIHandler.currentTaskText.text);
+        Assert.True(bottles[1].Tr.GetComponent<Collider>().enabled);
+        Assert.False(bottles[0].Tr.gameObject.activeSelf);
     }
 
     [Fact]
     public void RandomOrderShufflesTheGrannysTasks()
     {
-        GameRun.SinglePlayer(1);
-        TaskManager.instance.isRandomTask = true;
+        GameRun.SinglePlayer(2);
         string[] firsts = Enumerable.Range(0, 8).Select(seed =>
         {
             Random.InitState(seed);
             TaskManager.instance.OnGameStarted();
             return TaskManager.instance.CurrentGrannyTask.taskDescription;
         }).Distinct().OrderBy(d => d).ToArray();
-        Assert.Equal(new[] { "Take your pills", "Tidy up the house" }, firsts);
+        Assert.Equal(new[] { "Fetch your lantern", "Light the candles" }, firsts);
     }
 
     [Fact]
     public void CandlesLightAndTheLanternGoesIntoTheGrannysHand()
     {
         Player granny = GameRun.LobbyMatch(2, "Granny", "Friend Toddler");
-        Assert.Equal("Light the candles", granny.UIHandler.currentTaskText.text);
-        CandleTask candle = (CandleTask)GameRun.CurrentTask(TaskType.Granny);
-        GameRun.Do(candle);
-        Assert.True(candle.light.gameObject.activeSelf);
-        Assert.False(candle.p.gameObject.activeSelf);
-        Assert.False(candle.GetComponent<Collider>().enabled);
-        Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
-        GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
-        Assert.Equal("Fetch your lantern", granny.UIHandler.currentTaskText.text);
-
-        LanternTask lantern = (LanternTask)GameRun.CurrentTask(TaskType.Granny);
-        GameRun.Do(lantern);
+        LanternTask lantern = Object.FindObjectOfType<LanternTask>();
+        // Level 2 draws whether the candles or the lantern come first; the lantern stays in her hand.
+        for (int index = 0; index < 2; index++)
+        {
+            Assert.Equal(TaskManager.instance.CurrentGrannyTask.taskDescription, granny.UIHandler.currentTaskText.text);
+            ITaskObject task = GameRun.CurrentTask(TaskType.Granny);
+            GameRun.Do(task);
+            if (task is CandleTask candle)
+            {
+                Assert.True(candle.light.gameObject.activeSelf);
+                Assert.False(candle.p.gameObject.activeSelf);
+                Assert.False(candle.GetComponent<Collider>().enabled);
+                Assert.Equal("1/2", granny.UIHandler.taskTrackerText.text);
+                GameRun.Do(GameRun.CurrentTask(TaskType.Granny));
+            }
+        }
         Assert.Same(granny.HoldableItemManager.leftHand.parent, lantern.transform.parent);
         Assert.True(lantern.gameObject.activeSelf);
         Assert.True(granny.animator.GetBool("IsHoldingLantern"));
@@ -370,7 +373,8 @@ public class MatchTests
         GameHost.Frame();
         Assert.False(me.UIHandler.playersPowerBar.activeSelf);
         Assert.True(me.energy.PlayersEnergy < 100f);
-        Assert.Equal(Mathf.RoundToInt(me.energy.PlayersEnergy).ToString(), Text("EnergyText"));
+        // The text is a frame behind the energy that keeps coming back.
+        Assert.InRange(int.Parse(Text("EnergyText")), me.energy.PlayersEnergy - 1f, me.energy.PlayersEnergy + 0.5f);
 
         GameObject key = Object.Instantiate(ItemPrefabs.ToddlerKey, new Vector3(3, 0.1f, -10), Quaternion.identity);
         NetworkServer.Spawn(key);
