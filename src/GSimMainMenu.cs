@@ -194,6 +194,7 @@ public class GSimMainMenu : MonoBehaviour
             }
         }
 
+        if (currentPageIndex >= LobbyHolder.childCount) currentPageIndex = 0;
         // With no lobbies it still shows "1/1", without the "Page:" prefix.
         if (LobbyHolder.childCount == 0)
         {
@@ -227,6 +228,7 @@ public class GSimMainMenu : MonoBehaviour
 
     public void _NextPage()
     {
+        if (LobbyHolder.childCount == 0) return;
         foreach (Transform t in LobbyHolder)
         {
             t.gameObject.SetActive(false);
@@ -245,6 +247,7 @@ public class GSimMainMenu : MonoBehaviour
 
     public void _PreviousPage()
     {
+        if (LobbyHolder.childCount == 0) return;
         foreach (Transform t in LobbyHolder)
         {
             t.gameObject.SetActive(false);

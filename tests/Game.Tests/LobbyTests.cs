@@ -205,6 +205,38 @@ public class LobbyTests
         Shows("Page: 2/3", 1);
     }
 
+    [Fact]
+    public void ThePageFitsTheListWhenLobbiesGoAndPagingWithNoneStaysOnOne()
+    {
+        GameRun.Start();
+        CSteamID[] lobbies = Enumerable.Range(0, 23).Select(i => OthersLobby("Owner " + i, GSimSteamLobby.instance.GAME_ID)).ToArray();
+        GameHost.Click("JoinLobbyButton");
+        GameHost.Wait(0.1f);
+        GameHost.Click("PreviousPageButton");
+        Assert.Equal("Page: 3/3", GSimMainMenu.instance.currentPageText.text);
+
+        foreach (CSteamID lobby in lobbies.Skip(5))
+        {
+            SteamStandIn.LeaveAs(SteamMatchmaking.GetLobbyOwner(lobby), lobby);
+        }
+        GameHost.Click("JoinableLobbiesBackButton");
+        GameHost.Click("JoinLobbyButton");
+        GameHost.Wait(0.1f);
+        Assert.Equal("Page: 1/1", GSimMainMenu.instance.currentPageText.text);
+        Assert.True(GSimMainMenu.instance.LobbyHolder.GetChild(0).gameObject.activeSelf);
+
+        foreach (CSteamID lobby in lobbies.Take(5))
+        {
+            SteamStandIn.LeaveAs(SteamMatchmaking.GetLobbyOwner(lobby), lobby);
+        }
+        GameHost.Click("RefreshLobbiesButton");
+        GameHost.Wait(0.1f);
+        GameHost.Click("NextPageButton");
+        GameHost.Click("PreviousPageButton");
+        Assert.Equal("1/1", GSimMainMenu.instance.currentPageText.text);
+        GameRun.NoExceptions();
+    }
+
     static int Count(string text, string line) => text.Split('\n').Count(l => l.Trim() == line);
 
     [Fact]
