@@ -629,7 +629,7 @@ public class GSimSteamLobby : MonoBehaviour
 		// fails.
 		if (grannyAmount > 4 || grandsonAmount > 4)
 		{
-			GSimMainMenu.instance._ReadyUp();
+			if (!wasInturrupted) GSimMainMenu.instance._ReadyUp();
 			textInfo =
 				GameObject.Find("LobbyScreen").transform.GetChild(0)
 					.Find("CanOnlyPlayWithAMaximumOf4GranniesAnd4Toddlers")

@@ -108,6 +108,7 @@ public class LobbyTests
     [InlineData("Toddler", 0, 1, "DiverseCharacterText")]
     [InlineData("Granny", 1, 0, "DiverseCharacterText")]
     [InlineData("Granny", 4, 1, "CanOnlyPlayWithAMaximumOf4GranniesAnd4Toddlers")]
+    [InlineData("Toddler", 0, 4, "CanOnlyPlayWithAMaximumOf4GranniesAnd4Toddlers")]
     public void AStartAgainstTheRulesShowsItsMessageForFourSecondsAndUnreadies(string mine, int grannies, int toddlers, string message)
     {
         CSteamID lobby = HostLobby();
