@@ -22,6 +22,7 @@ public class BuffController : MonoBehaviour
     void CheckForBuffObjects()
     {
         if(player == null) { return; }
+        if (!player.isLocalPlayer) return;
         if (player.HasEscaped) return;
 
 

@@ -24,7 +24,7 @@ public class HauntedDollController : NetworkBehaviour
 
 	private void CheckForDolls()
 	{
-		if (this.player == null)
+		if (this.player == null || !this.player.isLocalPlayer)
 		{
 			return;
 		}

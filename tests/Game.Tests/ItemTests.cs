@@ -448,6 +448,27 @@ public class ItemTests
         GameRun.NoExceptions();
     }
 
+    [Theory]
+    [InlineData(TaskType.Toddler)]
+    [InlineData(TaskType.Granny)]
+    public void TheLocalKeyPressReachesNoBuffOrDollThatTheOtherPlayerLooksAt(TaskType side)
+    {
+        Match(4, side);
+        Camera cam = Other.cam;
+        GameObject thing = Object.Instantiate(side == TaskType.Granny ? ItemPrefabs.HauntedDoll : ItemPrefabs.PainKillers,
+            cam.transform.position + cam.transform.forward * 1.5f, Quaternion.identity);
+        NetworkServer.Spawn(thing);
+        GameHost.Frame();
+        cam.transform.LookAt(thing.GetComponent<Collider>().bounds.center);
+        Other.chestAndDoorController.SetKeyValue(1);
+
+        GameHost.Press(KeyCode.E);
+        GameHost.Wait(0.2f);
+        Assert.True(thing.activeSelf);
+        Assert.Equal(1, Other.chestAndDoorController.KeyAmount);
+        GameRun.NoExceptions();
+    }
+
     [Fact]
     public void TheTierTableGivesTierZeroUpToSixtyTierOneUpToNinetyThenTierTwo()
     {
