@@ -546,6 +546,7 @@ public class GrannyAI : MonoBehaviour
         if (aIPath.remainingDistance < 3f)
         {
             LerpToValue(0f);
+            if (aIPath.target == null) ProgressTask();
             // Interaction is tried only once the path is finished, so she does not interact with a
             // target while it is still changing.
             if (aIPath.target != null)

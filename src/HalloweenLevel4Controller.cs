@@ -422,7 +422,7 @@ if(p.PlayerType == TaskType.Toddler && targetType == TaskType.Granny)
                 {
                     foreach (var item in GameManager.playersList)
                     {
-                        if (item.Value.PlayerType == TaskType.Granny)
+                        if (item.Value.PlayerType == TaskType.Granny && item.Value.CharacterMeleeDemo.GetComponent<Pathfinding.AIDestinationSetter>().target != null)
                         {
                             item.Value.CharacterMeleeDemo.GetComponent<Pathfinding.AIDestinationSetter>().target.gameObject.SetActive(false);
                         }

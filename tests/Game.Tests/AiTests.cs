@@ -97,6 +97,21 @@ public class AiTests
     }
 
     [Fact]
+    public void AiGrannyWhoKicksWhileWaitingForTheCookiesStillTurnsOffTheOven()
+    {
+        Player toddler = GameRun.SinglePlayer(4);
+        Player granny = GameRun.AiGranny;
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 6, 60f);
+        GameHost.Wait(2f);
+        InFrontOf(granny, toddler, 1.2f);
+        GameRun.WaitUntil(() => toddler.puppet.state == BehaviourPuppet.State.Unpinned, 3f);
+        Assert.Equal(6, TaskManager.instance.GrannyTaskIndex);
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 8, 40f);
+        Assert.False(HalloweenLevel4Controller.instance.ovenText.gameObject.activeSelf);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
     public void AiGrannyThatHasNotMovedForAboutFortySecondsIsPutBackAtHerStart()
     {
         GameRun.SinglePlayer(3);
