@@ -87,6 +87,8 @@ public class GrannyAI : MonoBehaviour
         player.CharacterMeleeDemo.transform.position = player.StartPos;
         player.PM.Teleport(player.StartPos, Quaternion.identity, false);
         player.OnReplayGame();
+        player.health.MaxHealth = 300f;
+        player.health.AddHealth(200f);
         player.stunController.OnReplay();
     }
     void GetComponents()

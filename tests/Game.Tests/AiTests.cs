@@ -127,6 +127,22 @@ public class AiTests
     }
 
     [Fact]
+    public void AiGrannyStartsAReplayWithTheThreeHundredHealthOfTheFirstRound()
+    {
+        Player toddler = GameRun.SinglePlayer(1);
+        Player granny = GameRun.AiGranny;
+        granny.health.TakeDamage(toddler.name, 50f, "", "");
+        toddler.health.TakeDamage(granny.name, 1000f, "", "");
+        GameHost.Frame();
+        GameHost.Click("ReplayButton");
+        GameHost.Wait(1f);
+
+        Assert.Equal(300f, granny.health.MaxHealth);
+        Assert.Equal(300f, granny.health.CurrentHealth);
+        Assert.Equal("300", GameObject.Find("HealthText").GetComponent<TMPro.TextMeshProUGUI>().text);
+    }
+
+    [Fact]
     public void CopsWithNoLivingGrannyWaitUntilOneIsBackThenWalkUpAndShootHer()
     {
         GameRun.SinglePlayer(3);
