@@ -83,6 +83,7 @@ public class KeyboardEventSystem : MonoBehaviour
         PlayerPrefs.Save();
 
         SetButtonTextToCorrespondingKeyBindings();
+        if (GameManager.GetLocalPlayer() != null) { GameManager.GetLocalPlayer().SetUCTPKeyBindings(); }
     }
 
     private void OnDisable()

@@ -320,6 +320,27 @@ public class MatchTests
     }
 
     [Fact]
+    public void ResetInTheMatchGivesTheCharacterBackItsDefaultCrouchKey()
+    {
+        Player me = GameRun.SinglePlayer(1);
+        GameHost.Press(KeyCode.Escape);
+        GameHost.Click("KeyBindingsButton");
+        GameHost.Click("CrouchKeyButton");
+        GameHost.Press(KeyCode.X);
+        GameHost.Click("ResetKeyBindingsButton");
+        GameHost.Press(KeyCode.Escape);
+
+        Input.SetKey(KeyCode.X, true);
+        GameHost.Frame();
+        Assert.False(me.UCTP.state.crouch);
+        Input.SetKey(KeyCode.X, false);
+        Input.SetKey(KeyCode.C, true);
+        GameHost.Frame();
+        Assert.True(me.UCTP.state.crouch);
+        Input.SetKey(KeyCode.C, false);
+    }
+
+    [Fact]
     public void ChatShowsSentLinesOnTopKeepsSixAndFadesWhenIdle()
     {
         Player me = LoadedIn(Lobby(1, "Toddler"));
