@@ -87,6 +87,8 @@ public class GrannyAI : MonoBehaviour
         player.CharacterMeleeDemo.transform.position = player.StartPos;
         player.PM.Teleport(player.StartPos, Quaternion.identity, false);
         player.OnReplayGame();
+        player.health.MaxHealth = 300f;
+        player.health.AddHealth(200f);
         player.stunController.OnReplay();
     }
     void GetComponents()
@@ -546,6 +548,7 @@ public class GrannyAI : MonoBehaviour
         if (aIPath.remainingDistance < 3f)
         {
             LerpToValue(0f);
+            if (aIPath.target == null) ProgressTask();
             // Interaction is tried only once the path is finished, so she does not interact with a
             // target while it is still changing.
             if (aIPath.target != null)

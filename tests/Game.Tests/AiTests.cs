@@ -97,6 +97,21 @@ public class AiTests
     }
 
     [Fact]
+    public void AiGrannyWhoKicksWhileWaitingForTheCookiesStillTurnsOffTheOven()
+    {
+        Player toddler = GameRun.SinglePlayer(4);
+        Player granny = GameRun.AiGranny;
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 6, 60f);
+        GameHost.Wait(2f);
+        InFrontOf(granny, toddler, 1.2f);
+        GameRun.WaitUntil(() => toddler.puppet.state == BehaviourPuppet.State.Unpinned, 3f);
+        Assert.Equal(6, TaskManager.instance.GrannyTaskIndex);
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 8, 40f);
+        Assert.False(HalloweenLevel4Controller.instance.ovenText.gameObject.activeSelf);
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
     public void AiGrannyThatHasNotMovedForAboutFortySecondsIsPutBackAtHerStart()
     {
         GameRun.SinglePlayer(3);
@@ -109,6 +124,22 @@ public class AiTests
         GameHost.Wait(35f);
         Assert.True(Vector3.Distance(idle, granny.CharacterMeleeDemo.transform.position) < 0.1f);
         GameRun.WaitUntil(() => Vector3.Distance(granny.CharacterMeleeDemo.transform.position, granny.StartPos) < 0.5f, 20f);
+    }
+
+    [Fact]
+    public void AiGrannyStartsAReplayWithTheThreeHundredHealthOfTheFirstRound()
+    {
+        Player toddler = GameRun.SinglePlayer(1);
+        Player granny = GameRun.AiGranny;
+        granny.health.TakeDamage(toddler.name, 50f, "", "");
+        toddler.health.TakeDamage(granny.name, 1000f, "", "");
+        GameHost.Frame();
+        GameHost.Click("ReplayButton");
+        GameHost.Wait(1f);
+
+        Assert.Equal(300f, granny.health.MaxHealth);
+        Assert.Equal(300f, granny.health.CurrentHealth);
+        Assert.Equal("300", GameObject.Find("HealthText").GetComponent<TMPro.TextMeshProUGUI>().text);
     }
 
     [Fact]

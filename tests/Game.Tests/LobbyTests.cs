@@ -112,6 +112,7 @@ public class LobbyTests
     [InlineData("Toddler", 0, 1, "DiverseCharacterText")]
     [InlineData("Granny", 1, 0, "DiverseCharacterText")]
     [InlineData("Granny", 4, 1, "CanOnlyPlayWithAMaximumOf4GranniesAnd4Toddlers")]
+    [InlineData("Toddler", 0, 4, "CanOnlyPlayWithAMaximumOf4GranniesAnd4Toddlers")]
     public void AStartAgainstTheRulesShowsItsMessageForFourSecondsAndUnreadies(string mine, int grannies, int toddlers, string message)
     {
         CSteamID lobby = HostLobby();
@@ -205,6 +206,38 @@ public class LobbyTests
         GameHost.Wait(0.1f);
         Assert.Equal(3, holder.childCount);
         Shows("Page: 2/3", 1);
+    }
+
+    [Fact]
+    public void ThePageFitsTheListWhenLobbiesGoAndPagingWithNoneStaysOnOne()
+    {
+        GameRun.Start();
+        CSteamID[] lobbies = Enumerable.Range(0, 23).Select(i => OthersLobby("Owner " + i, GSimSteamLobby.instance.GAME_ID)).ToArray();
+        GameHost.Click("JoinLobbyButton");
+        GameHost.Wait(0.1f);
+        GameHost.Click("PreviousPageButton");
+        Assert.Equal("Page: 3/3", GSimMainMenu.instance.currentPageText.text);
+
+        foreach (CSteamID lobby in lobbies.Skip(5))
+        {
+            SteamStandIn.LeaveAs(SteamMatchmaking.GetLobbyOwner(lobby), lobby);
+        }
+        GameHost.Click("JoinableLobbiesBackButton");
+        GameHost.Click("JoinLobbyButton");
+        GameHost.Wait(0.1f);
+        Assert.Equal("Page: 1/1", GSimMainMenu.instance.currentPageText.text);
+        Assert.True(GSimMainMenu.instance.LobbyHolder.GetChild(0).gameObject.activeSelf);
+
+        foreach (CSteamID lobby in lobbies.Take(5))
+        {
+            SteamStandIn.LeaveAs(SteamMatchmaking.GetLobbyOwner(lobby), lobby);
+        }
+        GameHost.Click("RefreshLobbiesButton");
+        GameHost.Wait(0.1f);
+        GameHost.Click("NextPageButton");
+        GameHost.Click("PreviousPageButton");
+        Assert.Equal("1/1", GSimMainMenu.instance.currentPageText.text);
+        GameRun.NoExceptions();
     }
 
     static int Count(string text, string line) => text.Split('\n').Count(l => l.Trim() == line);
