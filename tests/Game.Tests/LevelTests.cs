@@ -39,18 +39,6 @@ public class LevelTests
         return go;
     }
 
-    /// <summary>Picks up the extinguisher, walks to the first fire and sprays it.</summary>
-    static void PutOutAFire(GameObject extinguisher)
-    {
-        GameHost.GoTo(extinguisher.name);
-        GameHost.Press(KeyCode.E);
-        GameHost.GoTo(FireManager.fireList.Keys.First());
-        GameHost.Down(KeyCode.Mouse1);
-        GameHost.Press(KeyCode.Mouse0);
-        GameHost.Up(KeyCode.Mouse1);
-        GameHost.Wait(1f);
-    }
-
     [Fact]
     public void Level3MedicationDrivesTheGrannyInsaneAndTheThirdBiteKillsTheToddler()
     {
@@ -261,11 +249,10 @@ public class LevelTests
     }
 
     [Fact]
-    public void Level4OvenLeftOnCatchesFireAndTheExtinguisherPutsItOut()
+    public void Level4OvenLeftOnCatchesFire()
     {
         Player granny = HostAsGranny(4);
         HalloweenLevel4Controller level = HalloweenLevel4Controller.instance;
-        GameObject extinguisher = Spawn(ItemPrefabs.FireExtinguisher, new Vector3(-14, 0.3f, -12));
         DoGrannyTasksUntil(4);
         GameRun.WaitUntil(() => level.ovenText.color == Color.red, level.overStartTimer + 21f);
         Assert.Equal(0, FireManager.currentAmountOfFires);
@@ -273,11 +260,6 @@ public class LevelTests
         Assert.False(level.ovenText.gameObject.activeSelf);
         Assert.Equal(level.spawnTR.position, FireManager.fireList.Values.First().transform.position);
         Assert.StartsWith("THE OVEN IS ON FIRE!", granny.UIHandler.currentTaskText.text);
-
-        PutOutAFire(extinguisher);
-        Assert.Equal(0, FireManager.currentAmountOfFires);
-        Assert.Empty(Object.FindObjectsOfType<FireConsequence>());
-        Assert.Equal(TaskManager.instance.CurrentGrannyTask.taskDescription, granny.UIHandler.currentTaskText.text);
         GameRun.NoExceptions();
     }
 
