@@ -2327,8 +2327,8 @@ namespace UnityEngine
         /// <summary>Not a Unity member: the last clip started, for the host and tests to read.</summary>
         public AudioClip lastPlayed { get; private set; }
 
-        /// <summary>Not a Unity member: raised for each clip an active, enabled source starts, so the
-        /// host can count the sounds.</summary>
+        /// <summary>Not a Unity member: raised for each clip an active, enabled source starts at a volume
+        /// above zero, so the host can count the sounds that are heard.</summary>
         public static event Action<AudioClip> played;
 
         public bool isPlaying => playingUntil >= Time.time && enabled && gameObject.activeInHierarchy;
@@ -2341,7 +2341,7 @@ namespace UnityEngine
             }
             lastPlayed = clip;
             playingUntil = loop ? float.MaxValue : Time.time + clip.length;
-            if (isActiveAndEnabled)
+            if (isActiveAndEnabled && volume > 0)
             {
                 played?.Invoke(clip);
             }
@@ -2357,7 +2357,7 @@ namespace UnityEngine
             }
             lastPlayed = clip;
             playingUntil = Math.Max(playingUntil, Time.time + clip.length);
-            if (isActiveAndEnabled)
+            if (isActiveAndEnabled && volume * volumeScale > 0)
             {
                 played?.Invoke(clip);
             }
