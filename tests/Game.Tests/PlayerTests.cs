@@ -48,14 +48,14 @@ public class PlayerTests
     }
 
     /// <summary>The single-player toddler picks up the item and throws it over the still granny's head,
-    /// aimed so that the arc meets her head.</summary>
-    static ThrowableObject ThrowAtGrannysHead(GameObject prefab, out Player granny)
+    /// aimed so that the arc meets her head. The prefab is read once the game has started and built it.</summary>
+    static ThrowableObject ThrowAtGrannysHead(System.Func<GameObject> prefab, out Player granny)
     {
         Player toddler = GameRun.SinglePlayer(1);
         Player target = granny = StillGranny();
         Place(granny, new Vector3(-12, 0.05f, 17));
         Place(toddler, new Vector3(-12, 0.05f, 11));
-        ThrowableObject item = PickUp(prefab).GetComponent<ThrowableObject>();
+        ThrowableObject item = PickUp(prefab()).GetComponent<ThrowableObject>();
         toddler.cam.transform.LookAt(granny.PM.muscles[2].transform.position + Vector3.up * 1.2f);
         GameHost.Hold(KeyCode.Mouse0, 0.5f);
         GameRun.WaitUntil(() => target.puppet.state != BehaviourPuppet.State.Puppet, 1f);
@@ -69,7 +69,7 @@ public class PlayerTests
     [Fact]
     public void RockOnTheGrannysHeadCountsDoubleAndStunsHer()
     {
-        ThrowableObject rock = ThrowAtGrannysHead(ItemPrefabs.Rock, out Player granny);
+        ThrowableObject rock = ThrowAtGrannysHead(() => ItemPrefabs.Rock, out Player granny);
 
         Assert.Equal(300f - 2f * rock.Damage, granny.health.CurrentHealth, 3);
         Assert.Equal(PuppetMaster.State.Dead, granny.PM.state);
@@ -247,7 +247,7 @@ public class PlayerTests
     [Fact]
     public void BottleOnTheHeadKnocksTheGrannysHeadAlongTheThrow()
     {
-        ThrowAtGrannysHead(ItemPrefabs.BeerBottle, out Player granny);
+        ThrowAtGrannysHead(() => ItemPrefabs.BeerBottle, out Player granny);
         GameHost.Frame();
         Assert.Equal(BehaviourPuppet.State.Unpinned, granny.puppet.state);
         Assert.True(granny.PM.muscles[2].transform.position.z > 18.5f);
