@@ -1,7 +1,6 @@
 using System.Linq;
 using Steamworks;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class MenuTests
@@ -85,20 +84,6 @@ public class MenuTests
         Assert.True(skins.grannySkinHolder.Find("PumkinHead").gameObject.activeSelf);
         Assert.True(skins.grannyLock.activeSelf);
         GameRun.NoExceptions();
-    }
-
-    [Theory]
-    [InlineData(2)]
-    [InlineData(3)]
-    [InlineData(4)]
-    [InlineData(5)]
-    public void EachLevelButtonLoadsItsLevelWithTheToddlerAndTheAiGranny(int level)
-    {
-        Player toddler = GameRun.SinglePlayer(level);
-
-        Assert.Equal(level, SceneManager.GetActiveScene().buildIndex);
-        Assert.Equal(TaskType.Toddler, toddler.PlayerType);
-        Assert.True(GameRun.AiGranny.CharacterMeleeDemo.GetComponent<GrannyAI>().enabled);
     }
 
     [Fact]

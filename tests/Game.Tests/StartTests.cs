@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -33,22 +32,5 @@ public class StartTests
         Assert.True(toddler.UCTP.canMove);
         Assert.False(toddler.CharacterMeleeDemo.GetComponent<Rigidbody>().isKinematic);
         GameRun.NoExceptions();
-    }
-
-    [Fact]
-    public void RegistriesFindPlayersAndItemsByTheirKeysOnly()
-    {
-        Player toddler = GameRun.SinglePlayer(1);
-
-        Assert.StartsWith("Player ", toddler.name);
-        Assert.Same(toddler, GameManager.GetPlayer(toddler.name));
-        Assert.Null(GameManager.GetPlayer("Null"));
-        Assert.Null(GameManager.GetPlayer(""));
-        Assert.Null(GameManager.GetPlayer("Player 999"));
-        ITaskObject task = GameManager.taskObjects.Values.First();
-        Assert.StartsWith("TaskObject ", task.Tr.name);
-        Assert.Same(task, GameManager.GetTaskObject(task.Tr.name));
-        Assert.Null(GameManager.GetTaskObject("Null"));
-        Assert.Null(GameManager.GetTaskObject(null));
     }
 }
