@@ -218,6 +218,7 @@ public class ItemTests
         Assert.Same(taser.clip, taser.AudioSource.lastPlayed);
 
         GameRun.WaitUntil(() => toddler.puppet.state == State.Puppet, 10f);
+        Assert.True(toddler.UCTP.canMove);
         ShootableItem mace = Take<ShootableItem>(ItemPrefabs.Mace);
         GameHost.Press(KeyCode.E);
         GameHost.GoTo(Body(toddler));
@@ -225,6 +226,7 @@ public class ItemTests
         GameHost.Wait(0.2f);
         Assert.Equal(2, mace.ammo);
         Assert.Equal("Maced", toddler.fallAnimationController.FallBehaviour.stateName);
+        Assert.True(toddler.transform.Find("Canvas/GreenMaceScreen").gameObject.activeSelf);
         Assert.True(mace._particleSystem.gameObject.activeInHierarchy);
         GameRun.NoExceptions();
     }

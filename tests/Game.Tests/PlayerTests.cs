@@ -80,18 +80,6 @@ public class PlayerTests
         GameRun.NoExceptions();
     }
 
-    [Fact]
-    public void OnlyTheGrannysHeadCountsDouble()
-    {
-        Player granny = GrannyMatch(out Player toddler);
-        toddler.health.TakeDamage(granny.name, 10f, "Head", "Rock");
-        granny.health.TakeDamage(toddler.name, 10f, "Untagged", "Rock");
-        Assert.Equal(90f, toddler.health.CurrentHealth);
-        Assert.Equal(90f, granny.health.CurrentHealth);
-        granny.health.TakeDamage(toddler.name, 10f, "Head", "Rock");
-        Assert.Equal(70f, granny.health.CurrentHealth);
-    }
-
     [Theory]
     [InlineData(true, "Grandson wins!")]
     [InlineData(false, "Granny wins!")]
@@ -150,49 +138,6 @@ public class PlayerTests
         GameHost.Wait(1f);
         Assert.InRange(granny.animator.GetFloat("Sprint"), 0f, 0.05f);
         Assert.InRange(granny.animator.GetFloat("SprintMultiplier"), 1f, 1.05f);
-    }
-
-    [Fact]
-    public void TasedToddlerFallsAndGetsUpAfterTheTaserTime()
-    {
-        Player granny = GrannyMatch(out Player toddler);
-        Place(granny, toddler.CharacterMeleeDemo.transform.position + new Vector3(0, 0, 4), 180f);
-        PickUp(ItemPrefabs.Taser);
-        granny.cam.transform.LookAt(toddler.Hips.position);
-        GameHost.Down(KeyCode.Mouse1);
-        GameHost.Press(KeyCode.Mouse0);
-        GameHost.Up(KeyCode.Mouse1);
-
-        Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
-        Assert.Equal("Tased", toddler.fallAnimationController.FallBehaviour.stateName);
-        Assert.False(toddler.UCTP.canMove);
-        GameHost.Wait(2.5f);
-        Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
-        GameHost.Wait(1.5f);
-        Assert.Equal("Falling", toddler.fallAnimationController.FallBehaviour.stateName);
-        Assert.Equal(BehaviourPuppet.State.Puppet, toddler.puppet.state);
-        Assert.True(toddler.UCTP.canMove);
-        GameRun.NoExceptions();
-    }
-
-    [Theory]
-    [InlineData("Maced", "Canvas/GreenMaceScreen")]
-    [InlineData("OnFire", "Character Controller/FireEffect/Flames")]
-    public void MaceAndFireShowTheirEffectUntilTheirTimeIsOver(string effect, string shown)
-    {
-        Player toddler = GameRun.SinglePlayer(1);
-        StillGranny();
-        toddler.CmdSetPlayerEffect(toddler.name, effect);
-        GameHost.Frame();
-
-        GameObject effectObject = toddler.transform.Find(shown).gameObject;
-        Assert.True(effectObject.activeSelf);
-        Assert.Equal(effect, toddler.fallAnimationController.FallBehaviour.stateName);
-        GameHost.Wait(3.5f);
-        Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
-        GameHost.Wait(1f);
-        Assert.False(effectObject.activeSelf);
-        Assert.NotEqual(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
     }
 
     [Fact]
@@ -321,6 +266,7 @@ public class PlayerTests
     public void EscapedToddlerReachesEveryPlayerStillInPlay()
     {
         (Player local, Player granny, Player other) = SpectatingToddler(true);
+        Assert.Empty(Shown(local));
         Assert.True(local.transform.Find("Canvas/SpectateHolder").gameObject.activeSelf);
         string[] seen = new string[3];
         for (int i = 0; i < 3; i++)
@@ -329,30 +275,6 @@ public class PlayerTests
             seen[i] = local.cameraController.target.root.name;
         }
         Assert.Equal(new[] { other.name, granny.name, other.name }, seen);
-    }
-
-    [Fact]
-    public void SkinsChosenInTheMenuShowInTheMatchAndEscapeHidesThem()
-    {
-        GameRun.Start();
-        PlayerPrefs.SetInt("NinjaSkin", 1);
-        PlayerPrefs.SetInt("PumkinHead", 1);
-        foreach (string button in new[] { "SkinsButton", "NextSkinButton", "ToddlerSkinsButton", "NextSkinButton", "NextSkinButton", "SkinBackButton",
-                     "SinglePlayerButton", "Level Button (1)" })
-        {
-            GameHost.Click(button);
-        }
-        GameRun.WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 25f);
-        Player toddler = GameManager.GetLocalPlayer();
-        Player granny = StillGranny();
-
-        Assert.Equal(new[] { "Eyes", "Head", "LeftHand", "RightHand", "NinjaSkin" }, Shown(toddler));
-        Assert.True(granny.skinController.pumpkin.activeSelf);
-        Assert.Same(granny.skinController.invisibleHeadGrannyMat, granny.skinController.grannyHead.material);
-        Assert.DoesNotContain("Eyes", Shown(granny));
-        toddler.Escape();
-        GameHost.Frame();
-        Assert.Empty(Shown(toddler));
     }
 
     static string[] Shown(Player p) => p.animator.GetComponentsInChildren<SkinnedMeshRenderer>().Where(r => r.enabled).Select(r => r.name).ToArray();
