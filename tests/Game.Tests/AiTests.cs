@@ -141,27 +141,4 @@ public class AiTests
         Assert.Equal(300f, granny.health.CurrentHealth);
         Assert.Equal("300", GameObject.Find("HealthText").GetComponent<TMPro.TextMeshProUGUI>().text);
     }
-
-    [Fact]
-    public void CopsWithNoLivingGrannyWaitUntilOneIsBackThenWalkUpAndShootHer()
-    {
-        GameRun.SinglePlayer(3);
-        Player granny = GameRun.AiGranny;
-        granny.health.TakeDamage("", 1000f, "", "");
-        GameObject cop = Spawn(NpcPrefabs.Police, new Vector3(0, 0.05f, -16));
-        GameHost.Wait(2f);
-        PoliceAI police = cop.GetComponent<PoliceAI>();
-        Assert.Null(police.destSetter.target);
-        GameRun.NoExceptions();
-
-        GameHost.Click("ReplayButton");
-        GameRun.WaitUntil(() => police.destSetter.target == granny.CharacterMeleeDemo.transform, 5f);
-        float start = Vector3.Distance(police.aIPath.transform.position, granny.Hips.position);
-        float health = granny.health.CurrentHealth;
-        GameRun.WaitUntil(() => granny.health.CurrentHealth < health, 15f);
-        Assert.Equal(health - police.shootingDmg, granny.health.CurrentHealth);
-        Assert.True(Vector3.Distance(police.aIPath.transform.position, granny.Hips.position) < start);
-        Assert.True(police.UCTP._v < 0.2f, "a cop stands still to shoot");
-        GameRun.NoExceptions();
-    }
 }

@@ -108,6 +108,7 @@ public class LevelTests
         Player granny = GameRun.AiGranny;
         float health = granny.health.CurrentHealth;
         GameRun.WaitUntil(() => granny.health.CurrentHealth < health, 30f);
+        Assert.Equal(health - Object.FindObjectOfType<PoliceAI>().shootingDmg, granny.health.CurrentHealth);
         GameRun.NoExceptions();
     }
 
