@@ -47,13 +47,14 @@ public class ToolkitTests
         Input.SetKey(KeyCode.Mouse1, false);
         GameHost.Frame();
 
-        Vector3 v = Projectile.VelocityByTime(Vector3.zero, target.position, 3f);
-        Assert.True(Vector3.Distance(v, character.velocity) < 1e-3f);
+        // From (0, 0, 0) to (6, 0, 8) in 3 s with gravity 9.81 down: 6 / 3 and 8 / 3 across, and
+        // 0 = vy * 3 - 9.81 * 3 * 3 / 2 up, so vy = 14.715.
+        Assert.True(Vector3.Distance(new Vector3(2f, 14.715f, 8f / 3f), character.velocity) < 1e-3f, "jump " + character.velocity);
         GameHost.Frame();
         Assert.Equal(16, line.positionCount);
         Assert.Equal(Vector3.zero, line.GetPosition(0));
-        // point 5 of 15 is one second into the 3 s flight
-        Assert.True(Vector3.Distance(v + Physics.gravity * 0.5f, line.GetPosition(5)) < 1e-3f, "the height follows gravity");
+        // Point 5 of 15 is one second into the 3 s flight: (2, 14.715 - 9.81 / 2, 8 / 3).
+        Assert.True(Vector3.Distance(new Vector3(2f, 9.81f, 8f / 3f), line.GetPosition(5)) < 1e-3f, "one second in: " + line.GetPosition(5));
         Vector3 last = line.GetPosition(15);
         Assert.True(Vector3.Distance(target.position, last) < 0.05f, "the arc ends on the target: " + last);
     }
