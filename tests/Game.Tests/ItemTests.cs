@@ -270,14 +270,18 @@ public class ItemTests
         GameRun.WaitUntil(() => granny.puppet.state == State.Puppet, 10f);
         Molotov molotov = Take<Molotov>(ItemPrefabs.Molotov);
         StandBack(1f);
+        float health = granny.health.CurrentHealth;
         GameHost.Hold(KeyCode.Mouse0, 2.5f);
         GameHost.Wait(0.3f);
         Assert.True(molotov.GetComponent<RayFire.RayfireRigid>().demolished);
         Assert.Equal("OnFire", granny.fallAnimationController.FallBehaviour.stateName);
-        Assert.True(granny.CharacterMeleeDemo.transform.Find("FireEffect").GetChild(0).gameObject.activeSelf);
-        Assert.True(molotov.IsInvoking("DealDamgeOverTime"));
+        GameObject flames = granny.CharacterMeleeDemo.transform.Find("FireEffect").GetChild(0).gameObject;
+        Assert.True(flames.activeSelf);
+        // The burn's ticks hurt only a player of type PLAYER, which neither side is: she burns
+        // unhurt until the fire's time is over.
         GameHost.Wait(molotov.tickAmount * molotov.tickDelay);
-        Assert.False(molotov.IsInvoking("DealDamgeOverTime"));
+        Assert.Equal(health, granny.health.CurrentHealth);
+        Assert.False(flames.activeSelf);
         GameRun.NoExceptions();
     }
 
