@@ -264,10 +264,14 @@ public class LobbyTests
         Assert.Equal(5, Count(log, "[error] The connection attempt was cancelled."));
         Assert.Equal(5, Count(log, "[error] Try again"));
         Assert.Equal("true", SteamMatchmaking.GetLobbyData(lobby, "failedLoad"));
+        // That failedLoad reaches this member's lobby too, which leaves and resets the menu in the
+        // next frame: the failure shows for one frame, not the second of its own timer.
+        GameHost.Frame();
+        Assert.False(Panel("FailedToConnectScreen"));
+        Assert.True(Panel("MainButtonsHolder"));
+        Assert.Equal(1, SteamMatchmaking.GetNumLobbyMembers(lobby));
         GameHost.Wait(1.1f);
         Assert.True(Panel("MainButtonsHolder"));
-        Assert.False(Panel("FailedToConnectScreen"));
-        Assert.Equal(1, SteamMatchmaking.GetNumLobbyMembers(lobby));
         GameRun.NoExceptions();
     }
 
