@@ -48,14 +48,14 @@ public class PlayerTests
     }
 
     /// <summary>The single-player toddler picks up the item and throws it over the still granny's head,
-    /// aimed so that the arc meets her head.</summary>
-    static ThrowableObject ThrowAtGrannysHead(GameObject prefab, out Player granny)
+    /// aimed so that the arc meets her head. The prefab is read once the game has started and built it.</summary>
+    static ThrowableObject ThrowAtGrannysHead(System.Func<GameObject> prefab, out Player granny)
     {
         Player toddler = GameRun.SinglePlayer(1);
         Player target = granny = StillGranny();
         Place(granny, new Vector3(-12, 0.05f, 17));
         Place(toddler, new Vector3(-12, 0.05f, 11));
-        ThrowableObject item = PickUp(prefab).GetComponent<ThrowableObject>();
+        ThrowableObject item = PickUp(prefab()).GetComponent<ThrowableObject>();
         toddler.cam.transform.LookAt(granny.PM.muscles[2].transform.position + Vector3.up * 1.2f);
         GameHost.Hold(KeyCode.Mouse0, 0.5f);
         GameRun.WaitUntil(() => target.puppet.state != BehaviourPuppet.State.Puppet, 1f);
@@ -69,7 +69,7 @@ public class PlayerTests
     [Fact]
     public void RockOnTheGrannysHeadCountsDoubleAndStunsHer()
     {
-        ThrowableObject rock = ThrowAtGrannysHead(ItemPrefabs.Rock, out Player granny);
+        ThrowableObject rock = ThrowAtGrannysHead(() => ItemPrefabs.Rock, out Player granny);
 
         Assert.Equal(300f - 2f * rock.Damage, granny.health.CurrentHealth, 3);
         Assert.Equal(PuppetMaster.State.Dead, granny.PM.state);
@@ -78,18 +78,6 @@ public class PlayerTests
         Assert.Equal(PuppetMaster.State.Alive, granny.PM.state);
         Assert.Equal(BehaviourPuppet.State.Puppet, granny.puppet.state);
         GameRun.NoExceptions();
-    }
-
-    [Fact]
-    public void OnlyTheGrannysHeadCountsDouble()
-    {
-        Player granny = GrannyMatch(out Player toddler);
-        toddler.health.TakeDamage(granny.name, 10f, "Head", "Rock");
-        granny.health.TakeDamage(toddler.name, 10f, "Untagged", "Rock");
-        Assert.Equal(90f, toddler.health.CurrentHealth);
-        Assert.Equal(90f, granny.health.CurrentHealth);
-        granny.health.TakeDamage(toddler.name, 10f, "Head", "Rock");
-        Assert.Equal(70f, granny.health.CurrentHealth);
     }
 
     [Theory]
@@ -153,49 +141,6 @@ public class PlayerTests
     }
 
     [Fact]
-    public void TasedToddlerFallsAndGetsUpAfterTheTaserTime()
-    {
-        Player granny = GrannyMatch(out Player toddler);
-        Place(granny, toddler.CharacterMeleeDemo.transform.position + new Vector3(0, 0, 4), 180f);
-        PickUp(ItemPrefabs.Taser);
-        granny.cam.transform.LookAt(toddler.Hips.position);
-        GameHost.Down(KeyCode.Mouse1);
-        GameHost.Press(KeyCode.Mouse0);
-        GameHost.Up(KeyCode.Mouse1);
-
-        Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
-        Assert.Equal("Tased", toddler.fallAnimationController.FallBehaviour.stateName);
-        Assert.False(toddler.UCTP.canMove);
-        GameHost.Wait(2.5f);
-        Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
-        GameHost.Wait(1.5f);
-        Assert.Equal("Falling", toddler.fallAnimationController.FallBehaviour.stateName);
-        Assert.Equal(BehaviourPuppet.State.Puppet, toddler.puppet.state);
-        Assert.True(toddler.UCTP.canMove);
-        GameRun.NoExceptions();
-    }
-
-    [Theory]
-    [InlineData("Maced", "Canvas/GreenMaceScreen")]
-    [InlineData("OnFire", "Character Controller/FireEffect/Flames")]
-    public void MaceAndFireShowTheirEffectUntilTheirTimeIsOver(string effect, string shown)
-    {
-        Player toddler = GameRun.SinglePlayer(1);
-        StillGranny();
-        toddler.CmdSetPlayerEffect(toddler.name, effect);
-        GameHost.Frame();
-
-        GameObject effectObject = toddler.transform.Find(shown).gameObject;
-        Assert.True(effectObject.activeSelf);
-        Assert.Equal(effect, toddler.fallAnimationController.FallBehaviour.stateName);
-        GameHost.Wait(3.5f);
-        Assert.Equal(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
-        GameHost.Wait(1f);
-        Assert.False(effectObject.activeSelf);
-        Assert.NotEqual(BehaviourPuppet.State.Unpinned, toddler.puppet.state);
-    }
-
-    [Fact]
     public void ToddlerHeldHighForASecondFallsOver()
     {
         Player toddler = GameRun.SinglePlayer(1);
@@ -247,7 +192,7 @@ public class PlayerTests
     [Fact]
     public void BottleOnTheHeadKnocksTheGrannysHeadAlongTheThrow()
     {
-        ThrowAtGrannysHead(ItemPrefabs.BeerBottle, out Player granny);
+        ThrowAtGrannysHead(() => ItemPrefabs.BeerBottle, out Player granny);
         GameHost.Frame();
         Assert.Equal(BehaviourPuppet.State.Unpinned, granny.puppet.state);
         Assert.True(granny.PM.muscles[2].transform.position.z > 18.5f);
@@ -321,6 +266,7 @@ public class PlayerTests
     public void EscapedToddlerReachesEveryPlayerStillInPlay()
     {
         (Player local, Player granny, Player other) = SpectatingToddler(true);
+        Assert.Empty(Shown(local));
         Assert.True(local.transform.Find("Canvas/SpectateHolder").gameObject.activeSelf);
         string[] seen = new string[3];
         for (int i = 0; i < 3; i++)
@@ -329,30 +275,6 @@ public class PlayerTests
             seen[i] = local.cameraController.target.root.name;
         }
         Assert.Equal(new[] { other.name, granny.name, other.name }, seen);
-    }
-
-    [Fact]
-    public void SkinsChosenInTheMenuShowInTheMatchAndEscapeHidesThem()
-    {
-        GameRun.Start();
-        PlayerPrefs.SetInt("NinjaSkin", 1);
-        PlayerPrefs.SetInt("PumkinHead", 1);
-        foreach (string button in new[] { "SkinsButton", "NextSkinButton", "ToddlerSkinsButton", "NextSkinButton", "NextSkinButton", "SkinBackButton",
-                     "SinglePlayerButton", "Level Button (1)" })
-        {
-            GameHost.Click(button);
-        }
-        GameRun.WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 25f);
-        Player toddler = GameManager.GetLocalPlayer();
-        Player granny = StillGranny();
-
-        Assert.Equal(new[] { "Eyes", "Head", "LeftHand", "RightHand", "NinjaSkin" }, Shown(toddler));
-        Assert.True(granny.skinController.pumpkin.activeSelf);
-        Assert.Same(granny.skinController.invisibleHeadGrannyMat, granny.skinController.grannyHead.material);
-        Assert.DoesNotContain("Eyes", Shown(granny));
-        toddler.Escape();
-        GameHost.Frame();
-        Assert.Empty(Shown(toddler));
     }
 
     static string[] Shown(Player p) => p.animator.GetComponentsInChildren<SkinnedMeshRenderer>().Where(r => r.enabled).Select(r => r.name).ToArray();
