@@ -405,30 +405,17 @@ public static class GameHost
     public static void Member(string argument)
     {
         string[] words = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-        if (words.Length < 2 || words.Length > 3)
-        {
-            throw new ArgumentException("member NAME SIDE [LEVEL]");
-        }
-        string side = Enum.GetNames(typeof(GSimNetworkManager.CharacterType)).FirstOrDefault(n => n.Equals(words[1], StringComparison.OrdinalIgnoreCase))
-            ?? throw new ArgumentException("SIDE is Toddler or Granny");
-        int level = words.Length == 3 ? int.Parse(words[2], CultureInfo.InvariantCulture) : 0;
-        if (words.Length == 3 && (level < 1 || level > 5))
-        {
-            throw new ArgumentException("LEVEL is 1 to 5");
-        }
+        GSimNetworkManager.CharacterType side = Enum.Parse<GSimNetworkManager.CharacterType>(words[1], true);
+        int level = words.Length > 2 ? int.Parse(words[2], CultureInfo.InvariantCulture) : 0;
         // A frame first, so that a lobby asked for by the last command has been entered.
         Frame();
-        LobbyMembers.Join(words[0], Enum.Parse<GSimNetworkManager.CharacterType>(side), level);
+        LobbyMembers.Join(words[0], side, level);
         Frame();
     }
 
     /// <summary>A stand-in user hosts a public lobby of this game, listed in the browser under its id.</summary>
     public static void Lobby(string name)
     {
-        if (name == "")
-        {
-            throw new ArgumentException("lobby NAME");
-        }
         Out.WriteLine("[steam lobby] " + LobbyMembers.Host(name) + " hosted by " + name);
         Frame();
     }

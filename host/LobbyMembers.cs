@@ -21,18 +21,14 @@ public static class LobbyMembers
 
     /// <summary>A user joins the local user's lobby, enters it as the game does, then picks the side,
     /// votes for the level (1 to 5; 0 for no vote) and readies up, as the lobby screen's buttons write.</summary>
-    public static CSteamID Join(string name, GSimNetworkManager.CharacterType side, int level)
+    public static void Join(string name, GSimNetworkManager.CharacterType side, int level)
     {
         CSteamID lobby = GSimSteamLobby.instance.LobbyID;
-        if (!InLobby(lobby, SteamUser.GetSteamID()))
-        {
-            throw new InvalidOperationException("the local user is in no lobby");
-        }
         CSteamID user = SteamStandIn.AddUser(name);
         SteamStandIn.JoinAs(user, lobby);
         if (!InLobby(lobby, user))
         {
-            throw new InvalidOperationException("the lobby takes nobody in");
+            throw new InvalidOperationException("the local user is in no lobby that takes " + name + " in");
         }
         Enter(user, lobby, name);
         SteamStandIn.SetMemberDataAs(user, lobby, "CharacterType", side.ToString());
@@ -42,7 +38,6 @@ public static class LobbyMembers
         }
         SteamStandIn.SetMemberDataAs(user, lobby, "ready", "true");
         members[user] = side;
-        return user;
     }
 
     /// <summary>A user hosts a public lobby of this game, writing what the game's own host writes.</summary>

@@ -264,8 +264,8 @@ public static class PlayerPrefabs
         }
         Make.Add<Rigidbody>(go);
         Make.Add<BoxCollider>(go, c => c.size = size);
-        Make.Add<AudioSource>(go);
-        Make.Add<Impact.Triggers.ImpactCollisionTriggerWithCooldown3D>(go, t => t.impactClip = Make.Clip("RagdollImpact", 0.3f));
+        Make.Add<AudioSource>(go, s => s.clip = Make.Clip("RagdollImpact", 0.3f));
+        Make.Add<Impact.Triggers.ImpactCollisionTriggerWithCooldown3D>(go);
         return new Muscle { transform = go.transform, target = bone, props = new Muscle.Props { group = group } };
     }
 
