@@ -109,6 +109,7 @@ public class Chat : MonoBehaviour
             {
                 SetPlayerState(true);
                 inputfield.DeactivateInputField();
+                localPlayer.CharacterMeleeDemo.GetComponent<Rigidbody>().isKinematic = false;
             }
         }
         if (IsTyping)
@@ -117,11 +118,6 @@ public class Chat : MonoBehaviour
             localPlayer.UCTP.state.move = Vector3.zero;
             localPlayer.UCTP._v = 0;
             localPlayer.animator.SetFloat("Forward", 0);
-        }
-        else
-        {
-            localPlayer.CharacterMeleeDemo.GetComponent<Rigidbody>().isKinematic = false;
-
         }
 
     }

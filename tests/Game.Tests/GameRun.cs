@@ -40,6 +40,15 @@ public static class GameRun
     /// with the members ("NAME SIDE") that the member command adds, waiting until the players can move.</summary>
     public static Player LobbyMatch(int level, string side, params string[] members)
     {
+        Ready(level, side, members);
+        WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
+        GameHost.Wait(1.2f);
+        return GameManager.GetLocalPlayer();
+    }
+
+    /// <summary>Hosts the lobby with the members, votes for the level and readies up on the side.</summary>
+    public static void Ready(int level, string side, params string[] members)
+    {
         Start();
         GameHost.Click("HostPublicButton");
         foreach (string member in members)
@@ -49,9 +58,6 @@ public static class GameRun
         GameHost.Click(side + "Button");
         GameHost.Click("Level Button (" + level + ")");
         GameHost.Click("ReadyButton");
-        WaitUntil(() => GameStartManager.instance != null && !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
-        GameHost.Wait(1.2f);
-        return GameManager.GetLocalPlayer();
     }
 
     /// <summary>The first player that another member's client asked for.</summary>

@@ -33,4 +33,22 @@ public class StartTests
         Assert.False(toddler.CharacterMeleeDemo.GetComponent<Rigidbody>().isKinematic);
         GameRun.NoExceptions();
     }
+
+    [Fact]
+    public void LobbyLevelHoldsTheLocalPlayerStillBehindTheFadeEvenWithTheChatOn()
+    {
+        GameRun.Ready(1, "Toddler", "Gran Granny");
+        GameRun.WaitUntil(() => GameManager.GetLocalPlayer() != null, 10f);
+        Transform me = GameManager.GetLocalPlayer().CharacterMeleeDemo.transform;
+        GameHost.Wait(1.2f);
+        Vector3 start = me.position;
+        GameHost.Hold(KeyCode.S, 1f);
+        Assert.True(GameStartManager.instance.fadeScreen.gameObject.activeSelf);
+        Assert.True(Vector3.Distance(start, me.position) < 0.1f);
+
+        GameRun.WaitUntil(() => !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 10f);
+        start = me.position;
+        GameHost.Hold(KeyCode.S, 1f);
+        Assert.True(Vector3.Distance(start, me.position) > 1f);
+    }
 }
