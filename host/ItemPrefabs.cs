@@ -22,7 +22,7 @@ public static class ItemPrefabs
     public static GameObject OvenTopDoor, OvenBottomDoor, FridgeTopDoor, FridgeBottomDoor;
     public static GameObject ToddlerKey;
     public static GameObject BreakableWindow, BreakableDoor;
-    public static GameObject TimedToddlerTask, TimedGrannyTask, OneTimeToddlerTask, OneTimeGrannyTask;
+    public static GameObject TimedToddlerTask, TimedGrannyTask, OneTimeToddlerTask, OneTimeGrannyTask, ScriptedToddlerTask, ScriptedGrannyTask;
     public static GameObject Candle, Lantern, CookingTray, Cookie, Level3Gate, InsanityMedication, DementiaBottle;
     public static GameObject RedCar, GreyCar, StoreWindow;
     public static GameObject HauntedDoll;
@@ -194,6 +194,11 @@ public static class ItemPrefabs
         OneTimeToddlerTask = TaskPrefab<TaskObject>("OneTimeToddlerTask", TaskType.Toddler, true, new Vector3(0.3f, 0.3f, 0.3f), "PickUp").gameObject;
         OneTimeGrannyTask = TaskPrefab<TaskObject>("OneTimeGrannyTask", TaskType.Granny, true, new Vector3(0.1f, 0.15f, 0.1f), "PickUp").gameObject;
         OneTimeGrannyTask.GetComponent<TaskObject>().audioSound = "PillBottle";
+        // The objects of the tasks that the level's scripts move on: they carry the task's text and
+        // tracker. The lantern's task object leaves its collider off when enabled, so no key press and
+        // no computer granny can do them.
+        ScriptedToddlerTask = TaskPrefab<LanternTask>("ScriptedToddlerTask", TaskType.Toddler, true, new Vector3(0.1f, 0.1f, 0.1f), "PickUp").gameObject;
+        ScriptedGrannyTask = TaskPrefab<LanternTask>("ScriptedGrannyTask", TaskType.Granny, true, new Vector3(0.1f, 0.1f, 0.1f), "PickUp").gameObject;
 
         CandleTask candle = TaskPrefab<CandleTask>("Candle", TaskType.Granny, true, new Vector3(0.1f, 0.3f, 0.1f), "Match");
         GameObject flame = Make.Object("CandleLight", candle.transform, new Vector3(0, 0.2f, 0));

@@ -17,7 +17,7 @@ public static class Level3Scene
         LevelScene.AddTask(tasks, TaskType.Granny, "Take your medication", 1, new[] { new Vector3(0, 0.5f, 12) }, ItemPrefabs.InsanityMedication);
         for (int i = 0; i < 3; i++)
         {
-            LevelScene.AddTask(tasks, TaskType.Granny, "Eat a toddler", 0, new Vector3[0]);
+            LevelScene.AddTask(tasks, TaskType.Granny, "Eat a toddler", 1, new[] { new Vector3(0, 0.5f, 12) }, ItemPrefabs.ScriptedGrannyTask);
         }
         LevelScene.AddTask(tasks, TaskType.Toddler, "Find grandma's hidden things", 2,
             new[] { new Vector3(-8, 0.5f, -4), new Vector3(8, 0.5f, -4) }, ItemPrefabs.TimedToddlerTask);

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Level 4, Halloween: the granny's tasks carry cookie trays to the oven and, once baked, out again;
-/// every granny task moves the toddlers' task on, and each toddler task has an object of its own. An
+/// every granny task moves the toddlers' task on, and each task has an object of its own. An
 /// oven left on too long starts a fire that spreads over the kitchen's paper garlands (children of the
 /// fire manager, on the fire layer); the cookies she keeps decide whom the demon from the dungeon
 /// hunts. Glowing pumpkins decorate it.
@@ -27,11 +27,11 @@ public static class Level4Scene
         Granny(tasks, "Put the cookies in the oven", ItemPrefabs.OneTimeGrannyTask, oven);
         Granny(tasks, "Decorate the porch", ItemPrefabs.TimedGrannyTask, new Vector3(0, 0.5f, 16));
         Granny(tasks, "Put out the candy bowl", ItemPrefabs.OneTimeGrannyTask, new Vector3(4, 0.5f, 16));
-        Granny(tasks, "Wait for the cookies", null);
+        Granny(tasks, "Wait for the cookies", ItemPrefabs.ScriptedGrannyTask, oven);
         Granny(tasks, "Turn off the oven", ItemPrefabs.OneTimeGrannyTask, oven + new Vector3(0, 0, 1));
         Granny(tasks, "Take the cookies out of the oven", ItemPrefabs.CookingTray, oven + new Vector3(1, 0, -1), oven + new Vector3(2, 0, -1));
         Granny(tasks, "Set the cookies out for the demon", ItemPrefabs.CookingTray, new Vector3(14, 0.5f, -14));
-        Granny(tasks, "Survive the night", null);
+        Granny(tasks, "Survive the night", ItemPrefabs.ScriptedGrannyTask, new Vector3(14, 0.5f, -14));
         for (int i = 0; i < ToddlerTasks.Length; i++)
         {
             LevelScene.AddTask(tasks, TaskType.Toddler, ToddlerTasks[i], 1, new[] { new Vector3(-10.5f + 1.5f * i, 0.5f, -9) }, ItemPrefabs.OneTimeToddlerTask);
@@ -94,6 +94,6 @@ public static class Level4Scene
 
     static void Granny(TaskManager tasks, string description, GameObject prefab, params Vector3[] points)
     {
-        LevelScene.AddTask(tasks, TaskType.Granny, description, points.Length, points, prefab == null ? new GameObject[0] : new[] { prefab });
+        LevelScene.AddTask(tasks, TaskType.Granny, description, points.Length, points, prefab);
     }
 }

@@ -21,7 +21,7 @@ public static class Level5Scene
         LevelScene.AddTask(tasks, TaskType.Granny, "Lift the weights", 2,
             new[] { new Vector3(-8, 0.5f, 8), new Vector3(8, 0.5f, 8) }, ItemPrefabs.TimedGrannyTask);
         LevelScene.AddTask(tasks, TaskType.Granny, "Drink your protein shake", 1, new[] { new Vector3(-4, 0.5f, 4) }, ItemPrefabs.OneTimeGrannyTask);
-        LevelScene.AddTask(tasks, TaskType.Granny, "Throw the toddlers out", 0, new Vector3[0]);
+        LevelScene.AddTask(tasks, TaskType.Granny, "Throw the toddlers out", 1, new[] { new Vector3(0, 0.5f, -18) }, ItemPrefabs.ScriptedGrannyTask);
         LevelScene.AddTask(tasks, TaskType.Toddler, "Find grandma's hidden things", 2,
             new[] { new Vector3(-8, 0.5f, -4), new Vector3(8, 0.5f, -4) }, ItemPrefabs.TimedToddlerTask);
         string[] errands = { "Grab the door key", "Find the store key", "Hide grandma's pills", "Sneak into the store" };
@@ -31,7 +31,7 @@ public static class Level5Scene
         }
         foreach (string wait in new[] { "Set off the alarms", "Hide from grandma", "Wait for the cops" })
         {
-            LevelScene.AddTask(tasks, TaskType.Toddler, wait, 0, new Vector3[0]);
+            LevelScene.AddTask(tasks, TaskType.Toddler, wait, 1, new[] { new Vector3(12, 0.5f, 14) }, ItemPrefabs.ScriptedToddlerTask);
         }
 
         GameObject go = Make.Object("Level5Controller");

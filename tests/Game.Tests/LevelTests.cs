@@ -46,6 +46,7 @@ public class LevelTests
         Player toddler = Toddler;
         InsanitySceneController scene = Object.FindObjectOfType<InsanitySceneController>();
         DoGrannyTasksUntil(2);
+        Assert.Equal("Eat a toddler", granny.UIHandler.currentTaskText.text);
         Assert.True(granny.GetComponent<GrannyCannibleController>().InsanityEnabled);
         Assert.True(scene.HasInsanityStarted);
         GameHost.Wait(12f);
