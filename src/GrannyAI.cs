@@ -424,7 +424,7 @@ public class GrannyAI : MonoBehaviour
 
         if (aIPath.remainingDistance < 7f && Vector3.Distance(toddler.Hips.position, player.Hips.position) < 10f)
         {
-            player.GetComponent<GrannyKickingScript>().CmdKickPlayer(player.name, toddler.name, player.GetComponent<GrannyKickingScript>().IsWearingSteelToes);
+            player.GetComponent<GrannyKickingScript>().CmdKickPlayer(toddler.name);
             destinationSetter.target = currentTaskObject;
             aiState = AIState.PURSUETASK;
             // Search is pushed back 4.5 seconds so the target search does not switch her straight

@@ -103,7 +103,7 @@ public class GrannyKickingScript : NetworkBehaviour
             CancelInvoke("ResetKicking");
             Invoke("ResetKicking", 2f);
 
-            CmdKickPlayer(player.name, closestToddler.name, IsWearingSteelToes);
+            CmdKickPlayer(closestToddler.name);
         }
     }
 
@@ -112,11 +112,15 @@ public class GrannyKickingScript : NetworkBehaviour
         isKicking = false;
     }
 
+    // The kicking granny is this object and her boots are the server's own; a client other than her
+    // owner is refused (the computer granny has no owner: the server kicks for her).
     [Command(requiresAuthority = false)]
-    public void CmdKickPlayer(string grannyID, string toddlerID, bool _IsWearingSteelToes)
+    public void CmdKickPlayer(string toddlerID, NetworkConnectionToClient sender = null)
     {
-        float f = _IsWearingSteelToes == true ? steelToeKickForce : kickForce;
-        RpcKickPlayer(grannyID, toddlerID, f);
+        if (sender != null && sender.identity != GetComponent<NetworkIdentity>() && !player.IsAI) { return; }
+
+        float f = IsWearingSteelToes == true ? steelToeKickForce : kickForce;
+        RpcKickPlayer(player.name, toddlerID, f);
     }
 
     [ClientRpc]
