@@ -58,7 +58,9 @@ public class StunController : NetworkBehaviour
         }
     }
     
-    [Command(requiresAuthority = false)]
+    // Server only: its callers (Health.TakeDamage, BigThrowable) run on the server with its own
+    // damage, so no client names the player or the damage.
+    [Server]
     private void CmdStunPlayer(string playerID, float _damage)
     {
         if(_damage > maxDamage)_damage = maxDamage;
