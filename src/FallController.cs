@@ -84,8 +84,8 @@ public class FallController : NetworkBehaviour
                     // if it is then you may be falling!
                     if (heightOffset > heightThreshold)
                     {
-                        // fallTime only grows while over a gap and is never cleared by landing,
-                        // only by the balance events or by reaching the threshold.
+                        // fallTime grows while over a gap; landing, the balance events or reaching
+                        // the threshold clear it.
                         fallTime += Time.deltaTime;
 
                         if (fallTime >= fallTimeThreshold)
@@ -94,6 +94,10 @@ public class FallController : NetworkBehaviour
                             // fall over!
                             player.puppet.SetState(BehaviourPuppet.State.Unpinned);
                         }
+                    }
+                    else
+                    {
+                        fallTime = 0f;
                     }
                 }
             }

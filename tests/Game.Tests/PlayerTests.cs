@@ -144,6 +144,11 @@ public class PlayerTests
     public void ToddlerHeldHighForASecondFallsOver()
     {
         Player toddler = GameRun.SinglePlayer(1);
+        // a shorter hop first: landing starts the count again
+        Place(toddler, new Vector3(0, 10, 0));
+        GameHost.Wait(0.6f);
+        Place(toddler, new Vector3(0, 0.05f, 0));
+        GameHost.Wait(0.2f);
         Place(toddler, new Vector3(0, 10, 0));
         GameHost.Wait(0.9f);
         Assert.Equal(BehaviourPuppet.State.Puppet, toddler.puppet.state);
