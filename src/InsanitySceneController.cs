@@ -92,6 +92,7 @@ public class InsanitySceneController : NetworkBehaviour
     public void OnGameReplay()
     {
         isGateEnabled = false;
+        isGateOpened = false;
         HasInsanityStarted = false;
         insanityLevel = 0f;
         switchAudio = false;

@@ -110,6 +110,19 @@ public class LevelTests
         float health = granny.health.CurrentHealth;
         GameRun.WaitUntil(() => granny.health.CurrentHealth < health, 30f);
         Assert.Equal(health - Object.FindObjectOfType<PoliceAI>().shootingDmg, granny.health.CurrentHealth);
+
+        // after a replay the gate is shut again: the next cops wait until it is opened
+        GameRun.DoCurrentToddlerTask();
+        GameHost.Click("ReplayButton");
+        GameHost.Wait(8f);
+        while (TaskManager.instance.ToddlerTaskIndex < 3)
+        {
+            GameRun.DoCurrentToddlerTask();
+        }
+        gate = Object.FindObjectOfType<Level3GateTaskObject>();
+        GameRun.WaitUntil(() => gate.GetComponent<Collider>().enabled, scene.copsETA);
+        GameHost.Wait(1f);
+        Assert.Empty(Object.FindObjectsOfType<PoliceAI>());
         GameRun.NoExceptions();
     }
 
