@@ -394,6 +394,7 @@ public class InsanitySceneController : NetworkBehaviour
         RpcKillAllToddlers();
     }
 
+    [ClientRpc]
     private void RpcKillAllToddlers()
     {
         foreach (KeyValuePair<string, Player> playersList in GameManager.playersList)
