@@ -147,8 +147,8 @@ public class Level5Controller : NetworkBehaviour
         steroidDoor.GetComponent<Animation>().Play("Level5SteroidDoorClose");
         gate.GetComponent<Animation>().Play("Level5GateClose");
 
-        // Sends the ragdoll reset to all clients; the server then runs EnforceRagDolls from
-        // Update.
+        // Sends the ragdoll reset to all clients; each then runs EnforceRagDolls from Update for its
+        // own player.
         CmdSetRagDolls();
 
         CmdStoreAlarm(false);
@@ -200,8 +200,8 @@ public class Level5Controller : NetworkBehaviour
                 {
                     if (p.Value.isLocalPlayer)
                     {
-                        // Runs only for the player that is local to this instance, so on the
-                        // server that means the host's own player.
+                        // Runs only for the player that is local to this instance: each client
+                        // resets its own player, the server the host's.
                         p.Value.ragDollEnforcer.CmdHardReset(p.Key,p.Value.StartPos);
                     }
                 }
@@ -222,12 +222,9 @@ public class Level5Controller : NetworkBehaviour
 
     private void Update()
     {
-        if (isServer)
+        if (setRagDoll)
         {
-            if (setRagDoll)
-            {
-                EnforceRagDolls();
-            }
+            EnforceRagDolls();
         }
 
         // Runs on every client, so each one counts copsETA down locally; only the server spawns
