@@ -196,7 +196,7 @@ public class RagDollEnforcer : NetworkBehaviour
         player.CharacterMeleeDemo.transform.position = closestTransform.position;
         player.PM.Teleport(closestTransform.position, Quaternion.identity, false);
 
-        player.puppet.Reset(pos, Quaternion.identity);
+        player.puppet.Reset(closestTransform.position, Quaternion.identity);
 
         foreach (Muscle muscle in PM.muscles)
         {
