@@ -321,6 +321,8 @@ public class GrannyCannibleController : NetworkBehaviour
 
             toddler.animator.SetBool("IsMaced", false);
 
+            _toddler = "";
+
             if (player.isServer) { TaskManager.instance.EnableNextGrannyTask(); }
         }    
     }

@@ -86,6 +86,7 @@ public class SteroidHandler : NetworkBehaviour
     private void RpcForceDropToddler(string grannyID, string toddlerID)
     {
         Player grannyPlayer = GameManager.GetPlayer(grannyID);
+        if (grannyPlayer == null)return;
         Player toddlerPlayer = GameManager.GetPlayer(grannyPlayer.GetComponent<SteroidHandler>()._toddler);
 
         if (grannyPlayer != null && toddlerPlayer != null)
