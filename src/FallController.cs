@@ -33,6 +33,14 @@ public class FallController : NetworkBehaviour
         GameEndManager.instance.onGameReplay.AddListener(OnReplayGame);
     }
 
+    private void OnDestroy()
+    {
+        if (GameEndManager.instance != null)
+        {
+            GameEndManager.instance.onGameReplay.RemoveListener(OnReplayGame);
+        }
+    }
+
     bool canFall = true;
     /// <summary>
     /// Blocks fall checks for one second after a replay so repositioned players are not knocked

@@ -30,6 +30,19 @@ public class RagDollEnforcer : NetworkBehaviour
         player.health.onHealthChangedEvent.AddListener(OnKnockedDown);
     }
 
+    private void OnDestroy()
+    {
+        if (GameEndManager.instance != null)
+        {
+            GameEndManager.instance.onGameReplay.RemoveListener(OnReplayLevel);
+        }
+        if (GameStartManager.instance != null)
+        {
+            GameStartManager.instance.onPlayersUnFrozen.RemoveListener(OnUnfrozen);
+            GameStartManager.instance.onPlayersUnFrozen.RemoveListener(ResetPM);
+        }
+    }
+
     void ResetPM()
     {
         Player localPlayer = GameManager.GetLocalPlayer();

@@ -56,6 +56,14 @@ public class SteroidHandler : NetworkBehaviour
         player.health.onDied.AddListener(OnDie);
     }
 
+    private void OnDestroy()
+    {
+        if (GameEndManager.instance != null)
+        {
+            GameEndManager.instance.onGameReplay.RemoveListener(OnReplay);
+        }
+    }
+
     private void OnDie()
     {
         OnReplay();
