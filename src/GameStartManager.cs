@@ -312,12 +312,12 @@ public class GameStartManager : NetworkBehaviour
 
     protected IEnumerator FadeToGameScreen()
     {
-        // CrossFadeAlpha is called again every frame with a 3 second duration. fadeTimer only
-        // decides when the loop ends, which is after about 3 seconds.
+        // CrossFadeAlpha starts one 3 second fade to clear. fadeTimer only decides when the loop
+        // ends, which is after about 3 seconds, when the fade is done.
+        fadeScreen.CrossFadeAlpha(0.0f, 3f, false);
         while (fadeTimer > 0.0f)
         {
             fadeTimer -= Time.deltaTime;
-            fadeScreen.CrossFadeAlpha(0.0f, 3f, false);
             yield return null;
         }
 
