@@ -50,9 +50,9 @@ public class GameEndManager : NetworkBehaviour
                 playerEntry.Value.OnEndGame();
                 canvas.gameObject.SetActive(true);
                 isOnEndScreen = true;
-                onGameEnd.Invoke();
             }
         }
+        onGameEnd.Invoke();
 
     }
 
