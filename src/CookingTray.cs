@@ -109,7 +109,9 @@ public class CookingTray : TaskObject
             amountOfCookies = 0;
         }
 
-        if (cookieHolder.childCount <= 0)
+        // Lost cookies are only switched off, from the first child on, so the last child tells
+        // whether any cookie is left on the tray.
+        if (cookieHolder.childCount <= 0 || !cookieHolder.GetChild(cookieHolder.childCount - 1).gameObject.activeSelf)
         {
             return;
         }
