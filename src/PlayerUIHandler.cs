@@ -65,12 +65,14 @@ public class PlayerUIHandler : NetworkBehaviour
 
             Player player = GameManager.GetPlayer(playerIDs[i]);
             //If player exists then set the healthbar text to their name, and activate the healthbar
+            //Known players fill the bars in order, so one not known yet leaves no gap before the hidden ones
             if (player != null)
             {
+                GameObject healthBar = healthBars[activatedHealthBars];
                 activatedHealthBars++;
-                healthBars[i].gameObject.SetActive(true);
-                healthBars[i].name = playerIDs[i];
-                healthBars[i].transform.GetChild(0).Find("HealthTitleText").GetComponent<TextMeshProUGUI>().text = player.PlayersSteamName;
+                healthBar.gameObject.SetActive(true);
+                healthBar.name = playerIDs[i];
+                healthBar.transform.GetChild(0).Find("HealthTitleText").GetComponent<TextMeshProUGUI>().text = player.PlayersSteamName;
             }
         }
         //Deactivates the healthbars not to participate int the game
