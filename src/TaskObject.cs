@@ -107,7 +107,10 @@ public class TaskObject : NetworkBehaviour, ITaskObject
 
     void ResetAudio()
     {
-        audioSource.Stop();
+        if (audioSource != null)
+        {
+            audioSource.Stop();
+        }
     }
 
     void ResetUI()
