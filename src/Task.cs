@@ -45,6 +45,8 @@ public class Task : MonoBehaviour
         {
             return;
         }
+        // Each spawn point takes one object, so the task asks for no more objects than it has points.
+        spawnAmount = Mathf.Min(spawnAmount, genericList.Count);
 
         for (int i = 0; i < spawnAmount; i++)
         {
@@ -102,9 +104,13 @@ public class Task : MonoBehaviour
         List<GameObject> newList = new List<GameObject>();
         foreach (var item in objectList)
         {
-            newList.Add(item);
+            if (item != null)
+            {
+                newList.Add(item);
+            }
         }
-        objectList = newList;
+        objectList.Clear();
+        objectList.AddRange(newList);
     }
 
     public void EnableTasks()
