@@ -7,6 +7,7 @@ public class ColliderManager : MonoBehaviour
     public static List<string> _playerIDs = new List<string>();
     public static List<string> _holdableIDs = new List<string>();
     public static List<bool> _collisionState = new List<bool>();
+    public static List<float> _applyTimes = new List<float>();
     public static int currentIndex;
 
     private void Awake()
@@ -52,9 +53,12 @@ public class ColliderManager : MonoBehaviour
     #region Coroutine Collider Management
     public void SetColliderStateBetweenEntitiesWithDelay(string playerID, string holdableID, bool collisionState, float delay)
     {
-        _playerIDs.Add(playerID);
-        _holdableIDs.Add(holdableID);
-        _collisionState.Add(collisionState);
+        // Kept in the order the delays run out, which is the order the Delay calls come in.
+        int index = _applyTimes.FindLastIndex(t => t <= Time.time + delay) + 1;
+        _applyTimes.Insert(index, Time.time + delay);
+        _playerIDs.Insert(index, playerID);
+        _holdableIDs.Insert(index, holdableID);
+        _collisionState.Insert(index, collisionState);
         Invoke("Delay", delay);
         CancelInvoke("ClearLogs");
         Invoke("ClearLogs", 10);
@@ -72,7 +76,7 @@ public class ColliderManager : MonoBehaviour
 
             Collider[] h1 = h.Tr.GetComponentsInChildren<Collider>();
 
-            if (h.Tr.childCount > 0)
+            if (h1.Length > 0)
             {
                 foreach (Collider holdableCollider in h1)
                 {
@@ -97,6 +101,7 @@ public class ColliderManager : MonoBehaviour
         _playerIDs.Clear();
         _holdableIDs.Clear();
         _collisionState.Clear();
+        _applyTimes.Clear();
         currentIndex = 0;
     }
     #endregion
