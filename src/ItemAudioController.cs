@@ -21,7 +21,8 @@ public class ItemAudioController : MonoBehaviour
     void OnCollisionEnter(Collision coll)
     {
         lastHitObject = coll.gameObject;
-        CheckVelocityForImpact();
+        if (CheckVelocityForImpact())
+            ForcePlayAudio(lastHitObject);
         
         if (isMainMenuItem)
             ForcePlayAudio(lastHitObject);

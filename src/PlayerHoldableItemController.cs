@@ -154,7 +154,7 @@ public class PlayerHoldableItemController : NetworkBehaviour
     {
         if (player.HoldableItemManager.IsHoldingObject)
         {
-            Vector3 directionToThrow = Vector3.zero;
+            Vector3 directionToThrow = player.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)).direction;
 
             if (Physics.Raycast(player.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)).origin,
             player.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)).direction, out RaycastHit hit, 10000f,

@@ -206,6 +206,26 @@ public class ItemTests
     }
 
     [Fact]
+    public void ADroppedRockSoundsWhereItLandsAndOneThrownAtTheSkyFliesUp()
+    {
+        Player toddler = GameRun.SinglePlayer(1);
+        ThrowableObject rock = Item<ThrowableObject>("Rock");
+        GameHost.GoTo(rock.name);
+        GameHost.Press(KeyCode.E);
+        GameHost.Aim(rock.name);
+        GameHost.Press(KeyCode.E);
+        GameHost.Wait(1f);
+        Assert.Contains(rock.GetComponent<AudioSource>().lastPlayed, rock.GetComponent<ItemAudioController>().defaultAudioClips);
+
+        GameHost.GoTo(rock.name);
+        GameHost.Press(KeyCode.E);
+        toddler.cam.transform.rotation = Quaternion.Euler(-80, 0, 0);
+        GameHost.Hold(KeyCode.Mouse0, 1f);
+        GameHost.Wait(0.3f);
+        Assert.True(rock.transform.position.y > 3f);
+    }
+
+    [Fact]
     public void ATaserTasesTheToddlerInLineAndMaceMacesOneInFront()
     {
         Match(1, TaskType.Granny);
