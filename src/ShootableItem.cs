@@ -115,7 +115,6 @@ public class ShootableItem : ThrowableObject
                 AudioSource.loop = true;
                 AudioSource.PlayOneShot(clip);
             }
-            GetComponent<AudioSource>().PlayOneShot(clip);
 
             sprayTime -= Time.deltaTime;
             scanRate -= Time.deltaTime;

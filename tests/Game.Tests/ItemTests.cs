@@ -252,6 +252,21 @@ public class ItemTests
     }
 
     [Fact]
+    public void MaceSprayPlaysItsClipAgainOnlyWhenItHasEnded()
+    {
+        Match(1, TaskType.Granny);
+        ShootableItem mace = Take<ShootableItem>(ItemPrefabs.Mace);
+        GameHost.Aim("WallNorth");
+        int plays = 0;
+        System.Action<AudioClip> count = clip => plays += clip == mace.clip ? 1 : 0;
+        AudioSource.played += count;
+        Shoot();
+        GameHost.Wait(1f);
+        AudioSource.played -= count;
+        Assert.InRange(plays, 1, 3);
+    }
+
+    [Fact]
     public void TheExtinguisherSpraysForFiveSecondsAndPutsOutTheFireItReaches()
     {
         Match(4, TaskType.Toddler);
