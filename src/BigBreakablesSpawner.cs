@@ -94,7 +94,7 @@ public class BigBreakablesSpawner : NetworkBehaviour
 
         //Check if the child component doesn't exist, Return if true.
         if (transform.Find(childName) == null)
-            return null;
+            return list;
 
         //Add child gameobjects to the list.
         foreach (Transform child in transform.Find(childName))

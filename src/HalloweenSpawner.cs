@@ -26,7 +26,7 @@ public class HalloweenSpawner : NetworkBehaviour
 		List<GameObject> list = new List<GameObject>();
 		if (base.transform.Find(childName) == null)
 		{
-			return null;
+			return list;
 		}
 		foreach (object obj in base.transform.Find(childName))
 		{

@@ -451,6 +451,17 @@ public class ItemTests
     }
 
     [Fact]
+    public void FurnitureWithSpawnPointsSpawnsWhenAnotherKindHasNone()
+    {
+        GameRun.Ready(1, "Toddler", "Friend Granny");
+        GameRun.WaitUntil(() => GameObject.Find("BigBreakablesSpawner") != null, 20f);
+        GameObject.Find("BigBreakablesSpawner").transform.Find("ConsoleSpawnPoints").name = "Gone";
+        GameHost.Wait(5f);
+        Assert.Equal(4, GameManager.holdables.Values.Count(h => h.Tr.GetComponent<BigThrowable>() != null));
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
     public void AKeySpentOnAHauntedDollRollsAndSpawnsAnItemAtItsSide()
     {
         Player toddler = Match(4, TaskType.Toddler);
