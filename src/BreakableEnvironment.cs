@@ -71,7 +71,7 @@ public class BreakableEnvironment : NetworkBehaviour
             }
             else if (rb.velocity.magnitude >= maxRagDollMag && player != null && player.puppet.state == RootMotion.Dynamics.BehaviourPuppet.State.Unpinned)
             {
-                CmdBreakWindow(name, Vector3.zero);
+                CmdBreakWindow(name, rb.transform.position);
                 checkOnce = true;
             }
         }
