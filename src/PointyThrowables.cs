@@ -60,7 +60,7 @@ public class PointyThrowables : ThrowableObject
         if (RB.velocity.magnitude > 10f)
         {          
             Player player = GameManager.GetPlayer(coll.transform.root.name);            
-            if (coll.transform.root.tag == "Player")
+            if (player != null && coll.transform.root.tag == "Player")
             {
                 Transform muscle = MuscleTarget(player,coll.transform.name);
 
