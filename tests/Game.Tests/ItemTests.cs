@@ -206,6 +206,26 @@ public class ItemTests
     }
 
     [Fact]
+    public void ADroppedRockSoundsWhereItLandsAndOneThrownAtTheSkyFliesUp()
+    {
+        Player toddler = GameRun.SinglePlayer(1);
+        ThrowableObject rock = Item<ThrowableObject>("Rock");
+        GameHost.GoTo(rock.name);
+        GameHost.Press(KeyCode.E);
+        GameHost.Aim(rock.name);
+        GameHost.Press(KeyCode.E);
+        GameHost.Wait(1f);
+        Assert.Contains(rock.GetComponent<AudioSource>().lastPlayed, rock.GetComponent<ItemAudioController>().defaultAudioClips);
+
+        GameHost.GoTo(rock.name);
+        GameHost.Press(KeyCode.E);
+        toddler.cam.transform.rotation = Quaternion.Euler(-80, 0, 0);
+        GameHost.Hold(KeyCode.Mouse0, 1f);
+        GameHost.Wait(0.3f);
+        Assert.True(rock.transform.position.y > 3f);
+    }
+
+    [Fact]
     public void ATaserTasesTheToddlerInLineAndMaceMacesOneInFront()
     {
         Match(1, TaskType.Granny);
@@ -229,6 +249,21 @@ public class ItemTests
         Assert.True(toddler.transform.Find("Canvas/GreenMaceScreen").gameObject.activeSelf);
         Assert.True(mace._particleSystem.gameObject.activeInHierarchy);
         GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void MaceSprayPlaysItsClipAgainOnlyWhenItHasEnded()
+    {
+        Match(1, TaskType.Granny);
+        ShootableItem mace = Take<ShootableItem>(ItemPrefabs.Mace);
+        GameHost.Aim("WallNorth");
+        int plays = 0;
+        System.Action<AudioClip> count = clip => plays += clip == mace.clip ? 1 : 0;
+        AudioSource.played += count;
+        Shoot();
+        GameHost.Wait(1f);
+        AudioSource.played -= count;
+        Assert.InRange(plays, 1, 3);
     }
 
     [Fact]
@@ -412,6 +447,17 @@ public class ItemTests
         GameHost.Wait(0.5f);
         Assert.False(door.gameObject.activeSelf);
         Assert.True(Played(GenericAudioPlayer.instance.audioObject.doorBreakClip));
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
+    public void FurnitureWithSpawnPointsSpawnsWhenAnotherKindHasNone()
+    {
+        GameRun.Ready(1, "Toddler", "Friend Granny");
+        GameRun.WaitUntil(() => GameObject.Find("BigBreakablesSpawner") != null, 20f);
+        GameObject.Find("BigBreakablesSpawner").transform.Find("ConsoleSpawnPoints").name = "Gone";
+        GameHost.Wait(5f);
+        Assert.Equal(4, GameManager.holdables.Values.Count(h => h.Tr.GetComponent<BigThrowable>() != null));
         GameRun.NoExceptions();
     }
 
