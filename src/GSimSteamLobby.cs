@@ -453,8 +453,7 @@ public class GSimSteamLobby : MonoBehaviour
 
 
 		bool levelWasSelected = true;
-		// levelPick becomes the highest vote count, which is never below zero, so the -1 start is
-		// only replaced by a real count.
+		// levelPick becomes the highest vote count; zero means no member voted for any level.
 		List<int> levelPicks = new() { level1, level2, level3, level4, level5 };
 		int levelPick = -1;
 		foreach (int i in levelPicks)
@@ -462,12 +461,13 @@ public class GSimSteamLobby : MonoBehaviour
 			if (i > levelPick)
 			{
 				// Ties go to the later level because each match overwrites sceneToLoad. For
-				// example, votes of 2,0,2,0,0 load scene3, and votes of all zero load scene5.
+				// example, votes of 2,0,2,0,0 load scene3; votes of all zero set scene5 but start
+				// nothing, as no level was selected.
 				levelPick = i;
 			}
 		}
 
-		if (levelPick == -1)
+		if (levelPick == 0)
 		{
 			levelWasSelected = false;
 		}
@@ -504,8 +504,9 @@ public class GSimSteamLobby : MonoBehaviour
 		{
 			CSteamID steamId = SteamMatchmaking.GetLobbyMemberByIndex(LobbyID, i);
 			string readinessEnum = SteamMatchmaking.GetLobbyMemberData(LobbyID, steamId, "ready");
-			// Only an explicit "false" blocks the start. An empty value does not.
-			if (readinessEnum == "false")
+			// Only "true" counts as ready; a member whose ready value is not yet written blocks
+			// the start too.
+			if (readinessEnum != "true")
 			{
 				allReady = false;
 			}

@@ -157,6 +157,26 @@ public class LobbyTests
     }
 
     [Fact]
+    public void TheStartWaitsForALevelVoteAndForAMemberWhoseReadyIsNotWrittenYet()
+    {
+        CSteamID lobby = HostLobby();
+        GameHost.Execute("member Bob Toddler");
+        GameHost.Click("ReadyButton");
+        GameHost.Wait(1.2f);
+        Assert.True(Panel("LobbyScreen"));
+
+        GameHost.Click("Level Button (2)");
+        CSteamID carl = SteamStandIn.AddUser("Carl");
+        SteamStandIn.JoinAs(carl, lobby);
+        GameHost.Wait(1.2f);
+        Assert.True(Panel("LobbyScreen"));
+
+        SteamStandIn.SetMemberDataAs(carl, lobby, "ready", "true");
+        GameHost.Wait(3.2f);
+        Assert.Equal(2, Scene);
+    }
+
+    [Fact]
     public void TheBrowserListsOnlyThisGamesLobbiesAndJoinsAListedOne()
     {
         GameRun.Start();
@@ -254,6 +274,7 @@ public class LobbyTests
         GameHost.Wait(0.1f);
         Assert.Equal("Bob", Row(bob).GetComponent<TextMeshProUGUI>().text);
         GameHost.Click("ToddlerButton");
+        GameHost.Click("Level Button (1)");
         GameHost.Click("ReadyButton");
         GameHost.Wait(1.2f);
         Assert.Equal(bob.ToString(), GSimNetworkManager.instance.networkAddress);
