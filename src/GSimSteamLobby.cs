@@ -114,6 +114,8 @@ public class GSimSteamLobby : MonoBehaviour
 	{
 		//Everyone
 		if (NetworkServer.active) { return; }
+		// A refused entry (a full, closed or vanished lobby) is answered too, and joins nothing.
+		if (callback.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess) { return; }
 
 		LobbyID = new CSteamID(callback.m_ulSteamIDLobby);
 

@@ -63,9 +63,18 @@ namespace Steamworks
         public ulong m_ulSteamIDLobby;
     }
 
+    public enum EChatRoomEnterResponse
+    {
+        k_EChatRoomEnterResponseSuccess = 1,
+        k_EChatRoomEnterResponseDoesntExist = 2,
+        k_EChatRoomEnterResponseNotAllowed = 3,
+        k_EChatRoomEnterResponseFull = 4,
+    }
+
     public struct LobbyEnter_t
     {
         public ulong m_ulSteamIDLobby;
+        public uint m_EChatRoomEnterResponse;
     }
 
     public struct LobbyChatUpdate_t
@@ -170,18 +179,19 @@ namespace Steamworks
             }
             StandInLobby lobby = SteamStandIn.NewLobby(Local, eLobbyType, cMaxMembers);
             SteamStandIn.Post(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = lobby.Id }, call);
-            SteamStandIn.Post(new LobbyEnter_t { m_ulSteamIDLobby = lobby.Id });
+            SteamStandIn.Post(new LobbyEnter_t { m_ulSteamIDLobby = lobby.Id, m_EChatRoomEnterResponse = (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess });
             return call;
         }
 
-        /// <summary>LobbyEnter_t when the lobby exists, is joinable and has room; nothing otherwise.</summary>
+        /// <summary>LobbyEnter_t, with success when the lobby exists, is joinable and has room, else the reason.</summary>
         public static SteamAPICall_t JoinLobby(CSteamID steamIDLobby)
         {
             SteamAPICall_t call = SteamStandIn.NewCall();
-            if (SteamStandIn.Join(SteamStandIn.Find(steamIDLobby), Local))
-            {
-                SteamStandIn.Post(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID }, call);
-            }
+            StandInLobby lobby = SteamStandIn.Find(steamIDLobby);
+            EChatRoomEnterResponse response = SteamStandIn.Join(lobby, Local) ? EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess
+                : lobby == null ? EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist
+                : lobby.Joinable ? EChatRoomEnterResponse.k_EChatRoomEnterResponseFull : EChatRoomEnterResponse.k_EChatRoomEnterResponseNotAllowed;
+            SteamStandIn.Post(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_EChatRoomEnterResponse = (uint)response }, call);
             return call;
         }
 

@@ -199,6 +199,26 @@ public class LobbyTests
     }
 
     [Fact]
+    public void AListedLobbyThatIsFullWhenClickedLeavesTheMenuAsItWas()
+    {
+        GameRun.Start();
+        CSteamID lobby = OthersLobby("Bob", GSimSteamLobby.instance.GAME_ID);
+        GameHost.Click("JoinLobbyButton");
+        GameHost.Wait(0.1f);
+        for (int i = 0; i < 7; i++)
+        {
+            SteamStandIn.JoinAs(SteamStandIn.AddUser("Other" + i), lobby);
+        }
+        GameHost.Click(lobby.ToString());
+        GameHost.Wait(0.1f);
+
+        Assert.True(Panel("MainButtonsHolder"));
+        Assert.False(Panel("LobbyScreen"));
+        Assert.Equal(8, SteamMatchmaking.GetNumLobbyMembers(lobby));
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
     public void TwentyThreeLobbiesMakePagesOfTenTenAndThreeThatWrapBothWays()
     {
         GameRun.Start();
