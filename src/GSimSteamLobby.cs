@@ -239,7 +239,7 @@ public class GSimSteamLobby : MonoBehaviour
 		// The player rows are reached by fixed child positions under LobbyScreen, so reordering
 		// the hierarchy breaks every view update.
 		GameObject players =
-			GameObject.Find("LobbyScreen").transform.GetChild(0).GetChild(3)
+			GameObject.Find("LobbyScreen")?.transform.GetChild(0).GetChild(3)
 				.gameObject;
 		if (players == null) { return; }
 
@@ -287,7 +287,7 @@ public class GSimSteamLobby : MonoBehaviour
 
 
 		GameObject players =
-			GameObject.Find("LobbyScreen").transform.GetChild(0).GetChild(3)
+			GameObject.Find("LobbyScreen")?.transform.GetChild(0).GetChild(3)
 				.gameObject;
 		if (players == null) { return; }
 
@@ -324,7 +324,7 @@ public class GSimSteamLobby : MonoBehaviour
 	{
 		CSteamID lobbyId = LobbyID;
 		GameObject players =
-			GameObject.Find("LobbyScreen").transform.GetChild(0).GetChild(3)
+			GameObject.Find("LobbyScreen")?.transform.GetChild(0).GetChild(3)
 				.gameObject;
 		if (players == null) { return; }
 
