@@ -86,6 +86,7 @@ public class GSimSteamLobby : MonoBehaviour
 		else
 		{
 			Destroy(gameObject);
+			return;
 		}
 
 		DontDestroyOnLoad(gameObject);
