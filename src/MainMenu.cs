@@ -84,6 +84,8 @@ public class MainMenu : MonoBehaviour
     }
 
     public void JoinLobby() {
+        currentPageIndex = 0;
+
         foreach (Transform child in friendsLobbyHolder.transform) {
             Destroy(child.gameObject);
         }
@@ -197,7 +199,7 @@ public class MainMenu : MonoBehaviour
                 // set before the first entry goes on it.
                 if (currentPageAmount == 0) {
                     cPage = Instantiate(lobbyPage, friendsLobbyHolder);
-                    cPage.gameObject.SetActive(true);
+                    cPage.gameObject.SetActive(false);
                 }
 
                 CSteamID lobbyID = SteamMatchmaking.GetLobbyByIndex(i);
