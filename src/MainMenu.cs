@@ -58,7 +58,7 @@ public class MainMenu : MonoBehaviour
 
         if(!SteamAPI.Init()) {
             ResetMainMenu();
-            searchingForPlayersScreen.gameObject.SetActive(true);
+            GameObject.Find("MustBeConnectedToSteamHolder").transform.GetChild(0).gameObject.SetActive(true);
             return;
         }
 
