@@ -270,9 +270,9 @@ public class SteamLobby : MonoBehaviour
         bool isEveryoneIsReady = true;
         foreach (string isReady in listOfBools)
         {
-            // Only the exact string "false" blocks the start, and a single not-ready member is
-            // enough. Example: with values "true", "false" and "true", nobody starts.
-            if (isReady == "false")
+            // Only "true" counts as ready, and a single not-ready member is enough to block the
+            // start. Example: with values "true", "" (not yet written) and "true", nobody starts.
+            if (isReady != "true")
             {
                 isEveryoneIsReady = false;
             }
