@@ -108,6 +108,8 @@ public class SteamLobby : MonoBehaviour
     {
         // Lobby entries are ignored while this instance is already running the Mirror server.
         if (NetworkServer.active) { return; }
+        // A refused entry (a full, closed or vanished lobby) is answered too, and joins nothing.
+        if (callback.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess) { return; }
         LobbyID = new CSteamID(callback.m_ulSteamIDLobby);
         
         //If you are owner, set up the lobby
