@@ -107,6 +107,9 @@ public class SkinController : MonoBehaviour
             grannySkinIndex = 1;
         }
 
+        // The menu opens in the granny view, so the chooser starts from her saved skin.
+        skinIndex = grannySkinIndex;
+
         string toddlerSkin = PlayerPrefs.GetString("ChosenToddlerSkin");
 
         if (toddlerSkin == "DefaultSkin")
