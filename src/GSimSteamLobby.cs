@@ -86,6 +86,7 @@ public class GSimSteamLobby : MonoBehaviour
 		else
 		{
 			Destroy(gameObject);
+			return;
 		}
 
 		DontDestroyOnLoad(gameObject);
@@ -114,6 +115,8 @@ public class GSimSteamLobby : MonoBehaviour
 	{
 		//Everyone
 		if (NetworkServer.active) { return; }
+		// A refused entry (a full, closed or vanished lobby) is answered too, and joins nothing.
+		if (callback.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess) { return; }
 
 		LobbyID = new CSteamID(callback.m_ulSteamIDLobby);
 
@@ -237,7 +240,7 @@ public class GSimSteamLobby : MonoBehaviour
 		// The player rows are reached by fixed child positions under LobbyScreen, so reordering
 		// the hierarchy breaks every view update.
 		GameObject players =
-			GameObject.Find("LobbyScreen").transform.GetChild(0).GetChild(3)
+			GameObject.Find("LobbyScreen")?.transform.GetChild(0).GetChild(3)
 				.gameObject;
 		if (players == null) { return; }
 
@@ -285,7 +288,7 @@ public class GSimSteamLobby : MonoBehaviour
 
 
 		GameObject players =
-			GameObject.Find("LobbyScreen").transform.GetChild(0).GetChild(3)
+			GameObject.Find("LobbyScreen")?.transform.GetChild(0).GetChild(3)
 				.gameObject;
 		if (players == null) { return; }
 
@@ -322,7 +325,7 @@ public class GSimSteamLobby : MonoBehaviour
 	{
 		CSteamID lobbyId = LobbyID;
 		GameObject players =
-			GameObject.Find("LobbyScreen").transform.GetChild(0).GetChild(3)
+			GameObject.Find("LobbyScreen")?.transform.GetChild(0).GetChild(3)
 				.gameObject;
 		if (players == null) { return; }
 
@@ -453,8 +456,7 @@ public class GSimSteamLobby : MonoBehaviour
 
 
 		bool levelWasSelected = true;
-		// levelPick becomes the highest vote count, which is never below zero, so the -1 start is
-		// only replaced by a real count.
+		// levelPick becomes the highest vote count; zero means no member voted for any level.
 		List<int> levelPicks = new() { level1, level2, level3, level4, level5 };
 		int levelPick = -1;
 		foreach (int i in levelPicks)
@@ -462,12 +464,13 @@ public class GSimSteamLobby : MonoBehaviour
 			if (i > levelPick)
 			{
 				// Ties go to the later level because each match overwrites sceneToLoad. For
-				// example, votes of 2,0,2,0,0 load scene3, and votes of all zero load scene5.
+				// example, votes of 2,0,2,0,0 load scene3; votes of all zero set scene5 but start
+				// nothing, as no level was selected.
 				levelPick = i;
 			}
 		}
 
-		if (levelPick == -1)
+		if (levelPick == 0)
 		{
 			levelWasSelected = false;
 		}
@@ -504,8 +507,9 @@ public class GSimSteamLobby : MonoBehaviour
 		{
 			CSteamID steamId = SteamMatchmaking.GetLobbyMemberByIndex(LobbyID, i);
 			string readinessEnum = SteamMatchmaking.GetLobbyMemberData(LobbyID, steamId, "ready");
-			// Only an explicit "false" blocks the start. An empty value does not.
-			if (readinessEnum == "false")
+			// Only "true" counts as ready; a member whose ready value is not yet written blocks
+			// the start too.
+			if (readinessEnum != "true")
 			{
 				allReady = false;
 			}

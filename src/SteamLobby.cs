@@ -108,6 +108,8 @@ public class SteamLobby : MonoBehaviour
     {
         // Lobby entries are ignored while this instance is already running the Mirror server.
         if (NetworkServer.active) { return; }
+        // A refused entry (a full, closed or vanished lobby) is answered too, and joins nothing.
+        if (callback.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess) { return; }
         LobbyID = new CSteamID(callback.m_ulSteamIDLobby);
         
         //If you are owner, set up the lobby
@@ -270,9 +272,9 @@ public class SteamLobby : MonoBehaviour
         bool isEveryoneIsReady = true;
         foreach (string isReady in listOfBools)
         {
-            // Only the exact string "false" blocks the start, and a single not-ready member is
-            // enough. Example: with values "true", "false" and "true", nobody starts.
-            if (isReady == "false")
+            // Only "true" counts as ready, and a single not-ready member is enough to block the
+            // start. Example: with values "true", "" (not yet written) and "true", nobody starts.
+            if (isReady != "true")
             {
                 isEveryoneIsReady = false;
             }

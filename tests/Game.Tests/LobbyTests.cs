@@ -157,6 +157,26 @@ public class LobbyTests
     }
 
     [Fact]
+    public void TheStartWaitsForALevelVoteAndForAMemberWhoseReadyIsNotWrittenYet()
+    {
+        CSteamID lobby = HostLobby();
+        GameHost.Execute("member Bob Toddler");
+        GameHost.Click("ReadyButton");
+        GameHost.Wait(1.2f);
+        Assert.True(Panel("LobbyScreen"));
+
+        GameHost.Click("Level Button (2)");
+        CSteamID carl = SteamStandIn.AddUser("Carl");
+        SteamStandIn.JoinAs(carl, lobby);
+        GameHost.Wait(1.2f);
+        Assert.True(Panel("LobbyScreen"));
+
+        SteamStandIn.SetMemberDataAs(carl, lobby, "ready", "true");
+        GameHost.Wait(3.2f);
+        Assert.Equal(2, Scene);
+    }
+
+    [Fact]
     public void TheBrowserListsOnlyThisGamesLobbiesAndJoinsAListedOne()
     {
         GameRun.Start();
@@ -176,6 +196,26 @@ public class LobbyTests
         Assert.Equal(entries[0].name, GSimSteamLobby.instance.LobbyID.ToString());
         Assert.Equal(2, SteamMatchmaking.GetNumLobbyMembers(GSimSteamLobby.instance.LobbyID));
         Assert.Equal("Player", Row(Me).GetComponent<TextMeshProUGUI>().text);
+    }
+
+    [Fact]
+    public void AListedLobbyThatIsFullWhenClickedLeavesTheMenuAsItWas()
+    {
+        GameRun.Start();
+        CSteamID lobby = OthersLobby("Bob", GSimSteamLobby.instance.GAME_ID);
+        GameHost.Click("JoinLobbyButton");
+        GameHost.Wait(0.1f);
+        for (int i = 0; i < 7; i++)
+        {
+            SteamStandIn.JoinAs(SteamStandIn.AddUser("Other" + i), lobby);
+        }
+        GameHost.Click(lobby.ToString());
+        GameHost.Wait(0.1f);
+
+        Assert.True(Panel("MainButtonsHolder"));
+        Assert.False(Panel("LobbyScreen"));
+        Assert.Equal(8, SteamMatchmaking.GetNumLobbyMembers(lobby));
+        GameRun.NoExceptions();
     }
 
     [Fact]
@@ -254,6 +294,7 @@ public class LobbyTests
         GameHost.Wait(0.1f);
         Assert.Equal("Bob", Row(bob).GetComponent<TextMeshProUGUI>().text);
         GameHost.Click("ToddlerButton");
+        GameHost.Click("Level Button (1)");
         GameHost.Click("ReadyButton");
         GameHost.Wait(1.2f);
         Assert.Equal(bob.ToString(), GSimNetworkManager.instance.networkAddress);
