@@ -705,6 +705,8 @@ public class GrannyAI : MonoBehaviour
             //Confirm player is still not yet 140 hp, because they can pick up other health packs
             if (player.health.CurrentHealth >= 140f)
             {
+                destinationSetter.target = null;
+                FindTaskObject();
                 aiState = AIState.PURSUETASK;
                 return;
             }
@@ -753,10 +755,12 @@ public class GrannyAI : MonoBehaviour
                         }
                     }
                 }
-                // With no pack left she returns to PURSUETASK, but her target is not changed here.
+                // With no pack left she returns to PURSUETASK and heads for her task.
                 if (bestHealthObject == null)
                 {
                     //if there are no health pickup, just go back to regular tasking
+                    destinationSetter.target = null;
+                    FindTaskObject();
                     aiState = AIState.PURSUETASK;
                 }
                 else

@@ -59,6 +59,20 @@ public class AiTests
     }
 
     [Fact]
+    public void HurtAiGrannyWhoseLastPainKillersLeaveHerBelowTheThresholdGoesBackToHerTask()
+    {
+        GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        granny.health.TakeDamage("", 200f, "", "");
+        GameRun.WaitUntil(() => granny.health.CurrentHealth == 200f, 15f);
+        granny.health.TakeDamage("", 170f, "", "");
+        GameRun.WaitUntil(() => granny.health.CurrentHealth == 130f, 20f);
+        Vector3 pack = granny.Hips.position;
+        GameRun.WaitUntil(() => Vector3.Distance(pack, granny.Hips.position) > 5f, 10f);
+        Assert.Equal(GrannyAI.AIState.PURSUETASK, Ai(granny).aiState);
+    }
+
+    [Fact]
     public void AiGrannyPicksUpAShootableAndTasesTheToddler()
     {
         Player toddler = GameRun.SinglePlayer(3);
