@@ -808,6 +808,11 @@ public class GrannyAI : MonoBehaviour
                     }
                 }
             }
+            else
+            {
+                // The buff was picked up or deactivated by someone else.
+                FindTaskObject();
+            }
         }
         else
         {

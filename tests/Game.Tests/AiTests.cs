@@ -73,6 +73,18 @@ public class AiTests
     }
 
     [Fact]
+    public void AiGrannyGivesUpBootsThatAreGoneAndGoesBackToTasking()
+    {
+        GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 2, 30f);
+        GameObject boots = Spawn(ItemPrefabs.SteelToeBoots, new Vector3(8, 0.15f, 11));
+        GameRun.WaitUntil(() => Ai(granny).aiState == GrannyAI.AIState.PURSUEBUFF, 2f);
+        boots.SetActive(false);
+        GameRun.WaitUntil(() => Ai(granny).aiState == GrannyAI.AIState.PURSUETASK, 2f);
+    }
+
+    [Fact]
     public void AiGrannyPicksUpAShootableAndTasesTheToddler()
     {
         Player toddler = GameRun.SinglePlayer(3);
