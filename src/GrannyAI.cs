@@ -713,7 +713,7 @@ public class GrannyAI : MonoBehaviour
             taskSearchTimer = 1f;
             bool findNewHealth = true;
             //we have found a Health pickup
-            if (destinationSetter.target != null && destinationSetter.target.gameObject.activeInHierarchy && destinationSetter.target.GetComponent<BuffObject>() != null)
+            if (destinationSetter.target != null && destinationSetter.target.gameObject.activeInHierarchy && destinationSetter.target.GetComponent<BuffObject>() != null && destinationSetter.target.GetComponent<BuffObject>().BuffName == "Health")
             {
                 //so dont find a new health pickup
                 findNewHealth = false;
