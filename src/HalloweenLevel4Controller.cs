@@ -244,9 +244,9 @@ if(p.PlayerType == TaskType.Toddler && targetType == TaskType.Granny)
         endGameCookies.gameObject.SetActive(true);
         Transform cookieHolder = endGameCookies.GetChild(0);
         int count = Mathf.Min(amount, cookieHolder.childCount);
-        for (int i = 0; i < count; i++)
+        for (int i = 0; i < cookieHolder.childCount; i++)
         {
-            cookieHolder.GetChild(i).gameObject.SetActive(true);
+            cookieHolder.GetChild(i).gameObject.SetActive(i < count);
         }
     }
     [Command(requiresAuthority = false)]

@@ -251,6 +251,36 @@ public class LevelTests
     }
 
     [Fact]
+    public void Level4ReplayedWithFewerCookiesShowsOnlyTheCookiesOfTheSecondRound()
+    {
+        Player granny = HostAsGranny(4);
+        Transform plate = HalloweenLevel4Controller.instance.endGameCookies.GetChild(0);
+        for (int round = 0; round < 2; round++)
+        {
+            DoGrannyTasksUntil(6);
+            GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 7, 20f);
+            DoGrannyTask();
+            DoGrannyTask(TaskManager.instance.GrannyTaskParent.Find("Task (8)").GetComponent<Task>().spawnedTasks[0].name);
+            for (int fall = 0; fall < 2 * round; fall++)
+            {
+                granny.puppet.SetState(BehaviourPuppet.State.Unpinned);
+                GameHost.Wait(2.5f);
+            }
+            DoGrannyTasksUntil(10);
+            Assert.Equal(round == 0 ? 6 : 2, plate.Cast<Transform>().Count(c => c.gameObject.activeSelf));
+            if (round == 0)
+            {
+                Toddler.health.TakeDamage(granny.name, 1000f, "", "");
+                GameHost.Frame();
+                GameHost.Click("ReplayButton");
+                GameRun.WaitUntil(() => !GameStartManager.instance.fadeScreen.gameObject.activeSelf, 20f);
+                GameHost.Wait(1.2f);
+            }
+        }
+        GameRun.NoExceptions();
+    }
+
+    [Fact]
     public void Level4OvenLeftOnCatchesFire()
     {
         Player granny = HostAsGranny(4);
