@@ -63,13 +63,13 @@ public class FireConsequence : NetworkBehaviour
     }
 
     /// <summary>
-    /// Each run ignites at most one object; since currentSpreadAmount is reset to 0 first, the
-    /// reschedule only happens when maxSpreadAmount is 1 or less.
+    /// Each run ignites the closest free objects, one after another, until maxSpreadAmount fires
+    /// have spread; then the next run is scheduled.
     /// </summary>
     void SpreadFire()
     {
-        // reset it when the event gets triggered!
-        currentSpreadAmount = 0;
+        // reset it when the event gets triggered after a full run!
+        if (currentSpreadAmount >= maxSpreadAmount) currentSpreadAmount = 0;
 
         // get close colliders
         Collider[] colliders = Physics.OverlapSphere(transform.position, fireSpreadRadius, flammableLayer);
@@ -126,6 +126,9 @@ public class FireConsequence : NetworkBehaviour
                 // finish the method
                 return;
             }
+
+            // fewer than maxSpreadAmount fires have spread in this run: spread the next one now
+            SpreadFire();
         }
     }
 
