@@ -705,13 +705,15 @@ public class GrannyAI : MonoBehaviour
             //Confirm player is still not yet 140 hp, because they can pick up other health packs
             if (player.health.CurrentHealth >= 140f)
             {
+                destinationSetter.target = null;
+                FindTaskObject();
                 aiState = AIState.PURSUETASK;
                 return;
             }
             taskSearchTimer = 1f;
             bool findNewHealth = true;
             //we have found a Health pickup
-            if (destinationSetter.target != null && destinationSetter.target.gameObject.activeInHierarchy && destinationSetter.target.GetComponent<BuffObject>() != null)
+            if (destinationSetter.target != null && destinationSetter.target.gameObject.activeInHierarchy && destinationSetter.target.GetComponent<BuffObject>() != null && destinationSetter.target.GetComponent<BuffObject>().BuffName == "Health")
             {
                 //so dont find a new health pickup
                 findNewHealth = false;
@@ -753,10 +755,12 @@ public class GrannyAI : MonoBehaviour
                         }
                     }
                 }
-                // With no pack left she returns to PURSUETASK, but her target is not changed here.
+                // With no pack left she returns to PURSUETASK and heads for her task.
                 if (bestHealthObject == null)
                 {
                     //if there are no health pickup, just go back to regular tasking
+                    destinationSetter.target = null;
+                    FindTaskObject();
                     aiState = AIState.PURSUETASK;
                 }
                 else
@@ -803,6 +807,11 @@ public class GrannyAI : MonoBehaviour
                         }
                     }
                 }
+            }
+            else
+            {
+                // The buff was picked up or deactivated by someone else.
+                FindTaskObject();
             }
         }
         else

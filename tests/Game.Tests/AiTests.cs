@@ -59,6 +59,32 @@ public class AiTests
     }
 
     [Fact]
+    public void HurtAiGrannyWhoseLastPainKillersLeaveHerBelowTheThresholdGoesBackToHerTask()
+    {
+        GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        granny.health.TakeDamage("", 200f, "", "");
+        GameRun.WaitUntil(() => granny.health.CurrentHealth == 200f, 15f);
+        granny.health.TakeDamage("", 170f, "", "");
+        GameRun.WaitUntil(() => granny.health.CurrentHealth == 130f, 20f);
+        Vector3 pack = granny.Hips.position;
+        GameRun.WaitUntil(() => Vector3.Distance(pack, granny.Hips.position) > 5f, 10f);
+        Assert.Equal(GrannyAI.AIState.PURSUETASK, Ai(granny).aiState);
+    }
+
+    [Fact]
+    public void AiGrannyGivesUpBootsThatAreGoneAndGoesBackToTasking()
+    {
+        GameRun.SinglePlayer(3);
+        Player granny = GameRun.AiGranny;
+        GameRun.WaitUntil(() => TaskManager.instance.GrannyTaskIndex == 2, 30f);
+        GameObject boots = Spawn(ItemPrefabs.SteelToeBoots, new Vector3(8, 0.15f, 11));
+        GameRun.WaitUntil(() => Ai(granny).aiState == GrannyAI.AIState.PURSUEBUFF, 2f);
+        boots.SetActive(false);
+        GameRun.WaitUntil(() => Ai(granny).aiState == GrannyAI.AIState.PURSUETASK, 2f);
+    }
+
+    [Fact]
     public void AiGrannyPicksUpAShootableAndTasesTheToddler()
     {
         Player toddler = GameRun.SinglePlayer(3);
