@@ -136,7 +136,7 @@ public class InteractablesSpawnManager : NetworkBehaviour
     {
         List<GameObject> newList = new List<GameObject>();
         
-        if (transform.Find(childName) == null) return null;
+        if (transform.Find(childName) == null) return newList;
         
         foreach (Transform child in transform.Find(childName))
         {
