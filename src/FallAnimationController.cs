@@ -58,7 +58,7 @@ public class FallAnimationController : NetworkBehaviour
         {
             ResetToddlersSettings();
         }
-        else if ((int)player.PlayerType == (int)TaskType.Granny)
+        else if (player.PlayerType == TaskType.Granny)
         {
             ResetGrannysSettings();
         }
