@@ -172,16 +172,16 @@ public class Health : NetworkBehaviour
 		{
 			return;
 		}
-		bool flag = true;
+		bool allGranniesDead = true;
 		foreach (KeyValuePair<string, Player> keyValuePair in GameManager.playersList)
 		{
 			if (keyValuePair.Value.PlayerType == TaskType.Granny && !keyValuePair.Value.health.IsDead)
 			{
-				flag = false;
+				allGranniesDead = false;
 				break;
 			}
 		}
-		if (flag)
+		if (allGranniesDead)
 		{
 			GameEndManager.instance.CmdOnGameEnded(TaskType.Toddler);
 		}
@@ -228,16 +228,16 @@ public class Health : NetworkBehaviour
 		{
 			return;
 		}
-		bool flag = true;
+		bool allToddlersDead = true;
 		foreach (KeyValuePair<string, Player> keyValuePair in GameManager.playersList)
 		{
 			if (keyValuePair.Value.PlayerType == TaskType.Toddler && !keyValuePair.Value.health.IsDead)
 			{
-				flag = false;
+				allToddlersDead = false;
 				break;
 			}
 		}
-		if (flag)
+		if (allToddlersDead)
 		{
 			GameEndManager.instance.CmdOnGameEnded(TaskType.Granny);
 		}
