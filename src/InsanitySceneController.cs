@@ -236,9 +236,9 @@ public class InsanitySceneController : NetworkBehaviour
                 insanityLevel = maxInsanityLevel;
             }
         }
-        float num = maxInsanityLevel / 2f;
+        float halfMaxInsanityLevel = maxInsanityLevel / 2f;
         float volume = GenericAudioPlayer.instance.transform.GetComponent<AudioSource>().volume;
-        if (insanityLevel < num)
+        if (insanityLevel < halfMaxInsanityLevel)
         {
             GenericAudioPlayer.instance.transform.GetComponent<AudioSource>().volume = Mathf.Lerp(volume, 0f, Time.deltaTime * slowlySiwtchSongsLerp);
             return;
@@ -256,12 +256,12 @@ public class InsanitySceneController : NetworkBehaviour
     {
         foreach (Light light in lights)
         {
-            float num = 1f - insanityLevel / maxInsanityLevel + minLightLevel;
-            if (num > 1f)
+            float intensity = 1f - insanityLevel / maxInsanityLevel + minLightLevel;
+            if (intensity > 1f)
             {
-                num = 1f;
+                intensity = 1f;
             }
-            light.intensity = num;
+            light.intensity = intensity;
         }
     }
 
