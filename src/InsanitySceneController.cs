@@ -397,11 +397,11 @@ public class InsanitySceneController : NetworkBehaviour
     [ClientRpc]
     private void RpcKillAllToddlers()
     {
-        foreach (KeyValuePair<string, Player> playersList in GameManager.playersList)
+        foreach (KeyValuePair<string, Player> pair in GameManager.playersList)
         {
-            if (playersList.Value != null && playersList.Value.PlayerType == TaskType.Toddler)
+            if (pair.Value != null && pair.Value.PlayerType == TaskType.Toddler)
             {
-                playersList.Value.PM.state = RootMotion.Dynamics.PuppetMaster.State.Dead;
+                pair.Value.PM.state = RootMotion.Dynamics.PuppetMaster.State.Dead;
             }
         }
     }
