@@ -64,7 +64,7 @@ public class SkinnedMeshController : MonoBehaviour
         SkinnedMeshRenderer leftArm = player.animator.transform.Find("LeftArm").GetComponent<SkinnedMeshRenderer>();
         SkinnedMeshRenderer leftShoulder = player.animator.transform.Find("Shoulder").GetComponent<SkinnedMeshRenderer>();
         SkinnedMeshRenderer head = player.animator.transform.Find("Head").GetComponent<SkinnedMeshRenderer>();
-        SkinnedMeshRenderer necessaryEyes = player.animator.transform.Find("Eyes").GetComponent<SkinnedMeshRenderer>();
+        SkinnedMeshRenderer eyes = player.animator.transform.Find("Eyes").GetComponent<SkinnedMeshRenderer>();
 
         if (EatenIndex == 0)
         {
@@ -78,7 +78,7 @@ public class SkinnedMeshController : MonoBehaviour
         if (EatenIndex == 2)
         {
             head.enabled = false;
-            necessaryEyes.enabled = false;
+            eyes.enabled = false;
         }
 
         EatenIndex++;
