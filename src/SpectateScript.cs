@@ -22,12 +22,12 @@ public class SpectateScript : MonoBehaviour
 
         spectateCanvas = transform.Find("Canvas").Find("SpectateHolder");
 
-        var buttonL = spectateCanvas.Find("NextPlayerButton").GetComponent<TextMeshProUGUI>();
+        var nextPlayerText = spectateCanvas.Find("NextPlayerButton").GetComponent<TextMeshProUGUI>();
         // Hint labels are read from the current key bindings only once, in Start.
-        buttonL.text = $"Press \"{KeyBindings.RightKey}\" to spectate the next player";
+        nextPlayerText.text = $"Press \"{KeyBindings.RightKey}\" to spectate the next player";
 
-        var buttonR = spectateCanvas.Find("PreviousPlayer").GetComponent<TextMeshProUGUI>();
-        buttonR.text = $"Press \"{KeyBindings.LeftKey}\" to spectate the previous player";
+        var previousPlayerText = spectateCanvas.Find("PreviousPlayer").GetComponent<TextMeshProUGUI>();
+        previousPlayerText.text = $"Press \"{KeyBindings.LeftKey}\" to spectate the previous player";
 
         // Saved so a replay can restore the player's own camera offset after spectating changed
         // it.
