@@ -80,10 +80,10 @@ public class FallController : NetworkBehaviour
                 Vector3 offset = new Vector3(characterTR.position.x, characterTR.position.y + 1f, characterTR.position.z);
                 // get ray hit
                 RaycastHit hit;
-                bool hassed = Physics.Raycast(new Ray(offset, -characterTR.up * 100), out hit, 100f, groundLayer);
+                bool hasHit = Physics.Raycast(new Ray(offset, -characterTR.up * 100), out hit, 100f, groundLayer);
 
                 // only run if the raytrace has hit the ground
-                if (hassed)
+                if (hasHit)
                 {
                     // get the height offset between the raytrace hit and the player
                     float heightOffset = Mathf.Abs((offset.y - hit.point.y));
