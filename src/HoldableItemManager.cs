@@ -150,7 +150,7 @@ public class HoldableItemManager : NetworkBehaviour
     {
         if (h.Tr.GetComponent<BigThrowable>() != null)
         {
-            if (player.PlayerType == TaskType.Senior && player.GetComponent<SteroidHandler>().RoidRaging)
+            if (player.PlayerType == TaskType.Granny && player.GetComponent<SteroidHandler>().RoidRaging)
                 return true;
             else
                 return false;

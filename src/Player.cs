@@ -81,7 +81,7 @@ public class Player : NetworkBehaviour
 
             GameEndManager.instance.onGameReplay.AddListener(OnReplayGame);
         }
-        if (SinglePlayerManager.instance.IsSinglePlayer && PlayerType == TaskType.Grandma) //set the server side name for single player
+        if (SinglePlayerManager.instance.IsSinglePlayer && PlayerType == TaskType.Granny) //set the server side name for single player
         {
             PlayersSteamName = "Granny's Health";
             CmdSetName(name, PlayersSteamName);
@@ -166,7 +166,7 @@ public class Player : NetworkBehaviour
     {
         foreach (var player in GameManager.playersList)
         {
-            if (player.Value != null && player.Value.PlayerType == TaskType.Grandma)
+            if (player.Value != null && player.Value.PlayerType == TaskType.Granny)
             {
                 player.Value.animator.SetBool("IsHoldingLantern", false);
             }
@@ -230,7 +230,7 @@ public class Player : NetworkBehaviour
 
     void SetPlayerSpecificValues()
     {
-        if(PlayerType == TaskType.Grandma)
+        if(PlayerType == TaskType.Granny)
         {
             UCTP.canJump = false;
             UCTP.canCrouch = false;

@@ -5,7 +5,5 @@ public enum TaskType
     Generic,
     Hunter,
     Bully,
-    PLAYER,
-    Grandma = Granny,
-    Senior = Granny
+    PLAYER
 }
