@@ -157,24 +157,24 @@ public class GameStartManager : NetworkBehaviour
         for (int i = 0; i < amount; i++)
         {
             CSteamID player = SteamMatchmaking.GetLobbyMemberByIndex(lobbyID, i);
-            string member = SteamMatchmaking.GetLobbyMemberData(lobbyID, player, "loadedIn");
+            string loadedIn = SteamMatchmaking.GetLobbyMemberData(lobbyID, player, "loadedIn");
 
             
             var ch = children.GetChild(i);
             ch.Find("BlackDot").GetComponent<Image>().enabled = true;
-            string playerName1 = "";
+            string playerName = "";
             // The local player's name comes from GetPersonaName, and other members' names come
             // from GetFriendPersonaName.
             if(player == GSimSteamLobby.instance.SteamID)
             {
-                playerName1 = SteamFriends.GetPersonaName();
+                playerName = SteamFriends.GetPersonaName();
             }
             else
             {
-                playerName1 = SteamFriends.GetFriendPersonaName(player);
+                playerName = SteamFriends.GetFriendPersonaName(player);
             }
-            ch.GetComponent<TextMeshProUGUI>().text = playerName1;
-            if (member == "true")
+            ch.GetComponent<TextMeshProUGUI>().text = playerName;
+            if (loadedIn == "true")
             {
                 ch.Find("ReadyImage").GetChild(0).GetComponent<Image>().enabled = true;
                 ch.Find("ReadyImage").GetChild(1).GetComponent<Image>().enabled = true;
