@@ -73,7 +73,6 @@ public class GameStartManager : NetworkBehaviour
 
             lobbyDataUpdate_t = Callback<LobbyDataUpdate_t>.Create(OnLobbyDataUpdate_t);
 
-            var lobbyID = GSimSteamLobby.instance.LobbyID;
             // Marks this member as loaded in lobby member data; other clients read this flag in
             // UpdateLoadedPlayers.
             SteamMatchmaking.SetLobbyMemberData(GSimSteamLobby.instance.LobbyID, "loadedIn", "true");
