@@ -227,10 +227,8 @@ public class Chat : MonoBehaviour
         gO.SetActive(true);
         gO.transform.SetSiblingIndex(0);
 
-        TextMeshProUGUI moo = gO.GetComponent<TextMeshProUGUI>();
-        string namePlayer = senderName;
-        string textMessage = message;
-        moo.text = namePlayer + ": " + textMessage;
+        TextMeshProUGUI chatLine = gO.GetComponent<TextMeshProUGUI>();
+        chatLine.text = senderName + ": " + message;
         if (textHolder.childCount >= 7)
         {
             Destroy(textHolder.GetChild(6).gameObject);
