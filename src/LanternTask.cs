@@ -20,11 +20,11 @@ public class LanternTask : TaskObject
     protected override void CmdOnInteract(string playerID, string itemID)
     {
         Player p = GameManager.GetPlayer(playerID);
-        var itemTransform = GameManager.GetTaskObject(itemID);
-        if (itemTransform == null || p == null)
+        var taskObject = GameManager.GetTaskObject(itemID);
+        if (taskObject == null || p == null)
             return;
 
-        itemTransform.Tr.GetComponent<TaskObject>().TaskParent.CompleteTask();
+        taskObject.Tr.GetComponent<TaskObject>().TaskParent.CompleteTask();
         
         RpcEnableLanternForGranny(playerID, itemID);
     }
