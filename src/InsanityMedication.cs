@@ -4,11 +4,11 @@ public class InsanityMedication : TaskObject
 {
     public override void OnInteract(string playerID)
     {
-        Player medic = GameManager.GetPlayer(playerID);
-        if (medic == null)
+        Player player = GameManager.GetPlayer(playerID);
+        if (player == null)
             return;
 
-        medic.GetComponent<GrannyCannibleController>().StartInsanity();
+        player.GetComponent<GrannyCannibleController>().StartInsanity();
 
         base.OnInteract(playerID);
     }
