@@ -188,22 +188,22 @@ public class GameManager : NetworkBehaviour
             doll.transform.name = dollKey;
         }
 
-        public static void UnregisterDoll(string playerID)
+        public static void UnregisterDoll(string dollID)
         {
-            dolls.Remove(playerID);
+            dolls.Remove(dollID);
         }
 
-        public static HauntedDoll GetDoll(string playerID)
+        public static HauntedDoll GetDoll(string dollID)
         {
-            if (playerID == "Null")
+            if (dollID == "Null")
                 return null;
 
-            if (string.IsNullOrEmpty(playerID))
+            if (string.IsNullOrEmpty(dollID))
                 return null;
 
-            if (dolls.ContainsKey(playerID))
+            if (dolls.ContainsKey(dollID))
             {
-                return dolls[playerID];
+                return dolls[dollID];
             }
             else
             {
@@ -282,9 +282,9 @@ public class GameManager : NetworkBehaviour
 
         public static void RegisterTaskObject(string taskObjID, ITaskObject taskObject)
         {
-            string holdableKey = "TaskObject " + taskObjID;
-            taskObjects.Add(holdableKey, taskObject);
-            taskObject.Tr.name = holdableKey;
+            string taskObjectKey = "TaskObject " + taskObjID;
+            taskObjects.Add(taskObjectKey, taskObject);
+            taskObject.Tr.name = taskObjectKey;
 
         }
 
@@ -317,9 +317,9 @@ public class GameManager : NetworkBehaviour
         public static void RegisterBuffObject(string buffOBJID, IBuffObject buffOBJ)
         {
             
-            string holdableKey = "BuffObject: " + buffOBJID;
-            buffObjects.Add(holdableKey, buffOBJ);
-            buffOBJ.Tr.name = holdableKey;
+            string buffObjectKey = "BuffObject: " + buffOBJID;
+            buffObjects.Add(buffObjectKey, buffOBJ);
+            buffOBJ.Tr.name = buffObjectKey;
 
         }
 
@@ -351,9 +351,9 @@ public class GameManager : NetworkBehaviour
 
         public static void RegisterBreakableEnvironment(string windowID, BreakableEnvironment w)
         {
-            string playerKey = "Breakable Environment " + windowID;
-            breakableEnvi.Add(playerKey, w);
-            w.transform.name = playerKey;
+            string breakableKey = "Breakable Environment " + windowID;
+            breakableEnvi.Add(breakableKey, w);
+            w.transform.name = breakableKey;
 
         }
 
