@@ -191,7 +191,7 @@ public class MainMenu : MonoBehaviour
 
         GameObject cPage = null;
 
-        for (int i = 0; i < (int)matches; i++) {
+        for (int i = 0; i < matches; i++) {
             // Invalid lobby IDs are skipped without using up a page slot.
             if (SteamMatchmaking.GetLobbyByIndex(i).IsValid()) {
 
