@@ -571,10 +571,10 @@ public class GSimSteamLobby : MonoBehaviour
 			else
 			{
 				SteamMatchmaking.SetLobbyMemberData(LobbyID, "gameStarted", "true");
-				CSteamID lobbyId = SteamMatchmaking.GetLobbyOwner(LobbyID);
+				CSteamID ownerId = SteamMatchmaking.GetLobbyOwner(LobbyID);
 				// Clients connect through the Steam transport by using the owner's Steam ID as the
 				// network address.
-				GSimNetworkManager.instance.networkAddress = lobbyId.m_SteamID.ToString();
+				GSimNetworkManager.instance.networkAddress = ownerId.m_SteamID.ToString();
 			}
 
 			isLoading = true;
