@@ -201,26 +201,23 @@ public class GSimSteamLobby : MonoBehaviour
 
 	public void LeaveLobby()
 	{
-		CSteamID lobbyId = LobbyID;
 		isLoading = false;
-		SteamMatchmaking.LeaveLobby(lobbyId);
+		SteamMatchmaking.LeaveLobby(LobbyID);
 		UpdatePlayersInLobby();
 	}
 
 	public void OnPlayersNotConnected()
 	{
-		CSteamID lobbyId = LobbyID;
 		// Writing this lobby key triggers a data update on every member, which sends them all out
 		// of the lobby.
-		SteamMatchmaking.SetLobbyData(lobbyId, "failedLoad", "true");
+		SteamMatchmaking.SetLobbyData(LobbyID, "failedLoad", "true");
 	}
 
 	public void SelectCharacter(int index)
 	{
-		CSteamID lobbyId = LobbyID;
 		// Any index other than 0 selects Toddler.
 		string value = index == 0 ? "Granny" : "Toddler";
-		SteamMatchmaking.SetLobbyMemberData(lobbyId, "CharacterType", value);
+		SteamMatchmaking.SetLobbyMemberData(LobbyID, "CharacterType", value);
 	}
 
 	public void SetReadyStatus(bool value)
