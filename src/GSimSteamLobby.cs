@@ -222,8 +222,7 @@ public class GSimSteamLobby : MonoBehaviour
 
 	public void SetReadyStatus(bool value)
 	{
-		string value2 = value ? "true" : "false";
-		SteamMatchmaking.SetLobbyMemberData(LobbyID, "ready", value2);
+		SteamMatchmaking.SetLobbyMemberData(LobbyID, "ready", value ? "true" : "false");
 	}
 
 	public void SetPreferedLevel(string value)
