@@ -413,15 +413,15 @@ public class GSimSteamLobby : MonoBehaviour
 	}
 
 	/// <summary>
-	/// index is the number of votes, and that many leading children are shown. For example, 2 votes
-	/// on a button with 4 children shows children 0 and 1 and hides 2 and 3.
+	/// As many leading children are shown as there are votes. For example, 2 votes on a button
+	/// with 4 children shows children 0 and 1 and hides 2 and 3.
 	/// </summary>
-	void SetCheckMarks(Transform t, int index)
+	void SetCheckMarks(Transform t, int votes)
 	{
 		int count = t.childCount;
 		for (int i = 0; i < count; i++)
 		{
-			if (i + 1 <= index)
+			if (i + 1 <= votes)
 			{
 				t.GetChild(i).gameObject.SetActive(true);
 			}
