@@ -81,8 +81,6 @@ public class SteamLobby : MonoBehaviour
 
     private void OnLobbyChatUpdate(LobbyChatUpdate_t callback)
     {
-        CSteamID lobbyId  = LobbyID;
-        
         UpdatePlayersInLobby();
     }
     
@@ -142,7 +140,6 @@ public class SteamLobby : MonoBehaviour
             return;
         }
         
-        CSteamID lobbyId  = LobbyID;
         int numLobbyMembers = SteamMatchmaking.GetNumLobbyMembers(LobbyID);
         // A lone member who isn't the owner leaves the list untouched.
         if(numLobbyMembers == 1)
