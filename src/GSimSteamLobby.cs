@@ -201,32 +201,28 @@ public class GSimSteamLobby : MonoBehaviour
 
 	public void LeaveLobby()
 	{
-		CSteamID lobbyId = LobbyID;
 		isLoading = false;
-		SteamMatchmaking.LeaveLobby(lobbyId);
+		SteamMatchmaking.LeaveLobby(LobbyID);
 		UpdatePlayersInLobby();
 	}
 
 	public void OnPlayersNotConnected()
 	{
-		CSteamID lobbyId = LobbyID;
 		// Writing this lobby key triggers a data update on every member, which sends them all out
 		// of the lobby.
-		SteamMatchmaking.SetLobbyData(lobbyId, "failedLoad", "true");
+		SteamMatchmaking.SetLobbyData(LobbyID, "failedLoad", "true");
 	}
 
 	public void SelectCharacter(int index)
 	{
-		CSteamID lobbyId = LobbyID;
 		// Any index other than 0 selects Toddler.
 		string value = index == 0 ? "Granny" : "Toddler";
-		SteamMatchmaking.SetLobbyMemberData(lobbyId, "CharacterType", value);
+		SteamMatchmaking.SetLobbyMemberData(LobbyID, "CharacterType", value);
 	}
 
 	public void SetReadyStatus(bool value)
 	{
-		string value2 = value ? "true" : "false";
-		SteamMatchmaking.SetLobbyMemberData(LobbyID, "ready", value2);
+		SteamMatchmaking.SetLobbyMemberData(LobbyID, "ready", value ? "true" : "false");
 	}
 
 	public void SetPreferedLevel(string value)
@@ -417,15 +413,15 @@ public class GSimSteamLobby : MonoBehaviour
 	}
 
 	/// <summary>
-	/// index is the number of votes, and that many leading children are shown. For example, 2 votes
-	/// on a button with 4 children shows children 0 and 1 and hides 2 and 3.
+	/// As many leading children are shown as there are votes. For example, 2 votes on a button
+	/// with 4 children shows children 0 and 1 and hides 2 and 3.
 	/// </summary>
-	void SetCheckMarks(Transform t, int index)
+	void SetCheckMarks(Transform t, int votes)
 	{
 		int count = t.childCount;
 		for (int i = 0; i < count; i++)
 		{
-			if (i + 1 <= index)
+			if (i + 1 <= votes)
 			{
 				t.GetChild(i).gameObject.SetActive(true);
 			}
@@ -571,10 +567,10 @@ public class GSimSteamLobby : MonoBehaviour
 			else
 			{
 				SteamMatchmaking.SetLobbyMemberData(LobbyID, "gameStarted", "true");
-				CSteamID lobbyId = SteamMatchmaking.GetLobbyOwner(LobbyID);
+				CSteamID ownerId = SteamMatchmaking.GetLobbyOwner(LobbyID);
 				// Clients connect through the Steam transport by using the owner's Steam ID as the
 				// network address.
-				GSimNetworkManager.instance.networkAddress = lobbyId.m_SteamID.ToString();
+				GSimNetworkManager.instance.networkAddress = ownerId.m_SteamID.ToString();
 			}
 
 			isLoading = true;
