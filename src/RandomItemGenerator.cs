@@ -17,8 +17,7 @@ public class RandomItemGenerator : MonoBehaviour
         if (rnd <= table[0])
         {
             itemTier = 0;
-            GameObject itemMP = GetItemTierMP(itemTier);
-            return itemMP;
+            return GetItemTierMP(itemTier);
         }
         else if (rnd > table[0])
         {
@@ -27,8 +26,7 @@ public class RandomItemGenerator : MonoBehaviour
         if (rnd <= table[1])
         {
             itemTier = 1;
-            GameObject itemMP = GetItemTierMP(itemTier);
-            return itemMP;
+            return GetItemTierMP(itemTier);
         }
         else if (rnd > table[1])
         {
@@ -37,11 +35,9 @@ public class RandomItemGenerator : MonoBehaviour
         if (rnd <= table[2])
         {
             itemTier = 2;
-            GameObject itemMP = GetItemTierMP(itemTier);
-            return itemMP;
+            return GetItemTierMP(itemTier);
         }
-        GameObject itemMP2 = GetItemTierMP(itemTier);
-        return itemMP2;
+        return GetItemTierMP(itemTier);
         
     }
     private GameObject GetItemTierMP(int itemTier)
