@@ -28,13 +28,12 @@ public class HalloweenSpawner : NetworkBehaviour
 		{
 			return list;
 		}
-		foreach (object obj in base.transform.Find(childName))
+		foreach (Transform child in base.transform.Find(childName))
 		{
-			Transform transform = (Transform)obj;
-			list.Add(transform.gameObject);
-			if (transform.transform.childCount > 0)
+			list.Add(child.gameObject);
+			if (child.transform.childCount > 0)
 			{
-				transform.transform.GetChild(0).gameObject.SetActive(false);
+				child.transform.GetChild(0).gameObject.SetActive(false);
 			}
 		}
 		return list;
