@@ -42,9 +42,9 @@ public class HalloweenSpawner : NetworkBehaviour
 	private void RemoveNullObjectsFromList(List<GameObject> objectList)
 	{
 		List<GameObject> list = new List<GameObject>();
-		foreach (GameObject gameObject in objectList)
+		foreach (GameObject obj in objectList)
 		{
-			list.Add(gameObject);
+			list.Add(obj);
 		}
 		objectList = list;
 	}
@@ -54,8 +54,8 @@ public class HalloweenSpawner : NetworkBehaviour
 		this.hauntedDollsSpawnPoints = this.GetNewList("HauntedDollsSpawnLocations");
 		for (int i = 0; i < this.hauntedDollsSpawnPoints.Count; i++)
 		{
-			Transform transform = this.hauntedDollsSpawnPoints[i].transform;
-			NetworkServer.Spawn(UnityEngine.Object.Instantiate<GameObject>(this.hauntedDolls[i], transform.position, transform.rotation), (NetworkConnection)null);
+			Transform spawnPoint = this.hauntedDollsSpawnPoints[i].transform;
+			NetworkServer.Spawn(UnityEngine.Object.Instantiate<GameObject>(this.hauntedDolls[i], spawnPoint.position, spawnPoint.rotation), (NetworkConnection)null);
 		}
 	}
 
