@@ -55,7 +55,7 @@ public class HalloweenSpawner : NetworkBehaviour
 		for (int i = 0; i < this.hauntedDollsSpawnPoints.Count; i++)
 		{
 			Transform spawnPoint = this.hauntedDollsSpawnPoints[i].transform;
-			NetworkServer.Spawn(UnityEngine.Object.Instantiate<GameObject>(this.hauntedDolls[i], spawnPoint.position, spawnPoint.rotation), (NetworkConnection)null);
+			NetworkServer.Spawn(UnityEngine.Object.Instantiate<GameObject>(this.hauntedDolls[i], spawnPoint.position, spawnPoint.rotation));
 		}
 	}
 

@@ -38,7 +38,7 @@ public class HauntedDoll : NetworkBehaviour
 	{
 		if (base.isServer)
 		{
-			NetworkServer.Spawn(UnityEngine.Object.Instantiate<GameObject>(base.GetComponent<RandomItemGenerator>().GetRandomMPItem(), base.transform.Find("LerpToPos").position, Quaternion.identity, null), (NetworkConnection)null);
+			NetworkServer.Spawn(UnityEngine.Object.Instantiate<GameObject>(base.GetComponent<RandomItemGenerator>().GetRandomMPItem(), base.transform.Find("LerpToPos").position, Quaternion.identity, null));
 		}
 		base.CancelInvoke("ActivateBoxCollider");
 		base.Invoke("ActivateBoxCollider", 0.5f);
