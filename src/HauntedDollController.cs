@@ -34,7 +34,7 @@ public class HauntedDollController : NetworkBehaviour
 		}
 		this.cd -= Time.deltaTime;
 		RaycastHit raycastHit;
-		if (Physics.Raycast(this.player.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)), out raycastHit, this.interactDist, (int)this.dollLayer, QueryTriggerInteraction.Ignore) && raycastHit.collider.tag == "HauntedDoll" && this.cd <= 0f)
+		if (Physics.Raycast(this.player.cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)), out raycastHit, this.interactDist, this.dollLayer, QueryTriggerInteraction.Ignore) && raycastHit.collider.tag == "HauntedDoll" && this.cd <= 0f)
 		{
 			HauntedDoll doll = GameManager.GetDoll(raycastHit.collider.name);
 			if (doll == null)
