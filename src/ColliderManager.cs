@@ -29,19 +29,19 @@ public class ColliderManager : MonoBehaviour
         if (p != null && h != null)
         {
 
-            Collider[] p1 = p.GetComponentsInChildren<Collider>();
+            Collider[] playerColliders = p.GetComponentsInChildren<Collider>();
 
-            Collider[] p2 = p.PM.GetComponentsInChildren<Collider>();
+            Collider[] puppetColliders = p.PM.GetComponentsInChildren<Collider>();
 
-            Collider[] h1 = h.Tr.GetComponentsInChildren<Collider>();
+            Collider[] holdableColliders = h.Tr.GetComponentsInChildren<Collider>();
 
-            foreach (Collider holdableCollider in h1)
+            foreach (Collider holdableCollider in holdableColliders)
             {
-                foreach (Collider playerCollider in p1)
+                foreach (Collider playerCollider in playerColliders)
                 {
                     Physics.IgnoreCollision(playerCollider, holdableCollider, collisionState);
                 }
-                foreach (Collider playerCollider in p2)
+                foreach (Collider playerCollider in puppetColliders)
                 {
                     Physics.IgnoreCollision(playerCollider, holdableCollider, collisionState);
                 }
@@ -70,21 +70,21 @@ public class ColliderManager : MonoBehaviour
         if (p != null && h != null)
         {
 
-            Collider[] p1 = p.GetComponentsInChildren<Collider>();
+            Collider[] playerColliders = p.GetComponentsInChildren<Collider>();
 
-            Collider[] p2 = p.PM.GetComponentsInChildren<Collider>();
+            Collider[] puppetColliders = p.PM.GetComponentsInChildren<Collider>();
 
-            Collider[] h1 = h.Tr.GetComponentsInChildren<Collider>();
+            Collider[] holdableColliders = h.Tr.GetComponentsInChildren<Collider>();
 
-            if (h1.Length > 0)
+            if (holdableColliders.Length > 0)
             {
-                foreach (Collider holdableCollider in h1)
+                foreach (Collider holdableCollider in holdableColliders)
                 {
-                    foreach (Collider playerCollider in p1)
+                    foreach (Collider playerCollider in playerColliders)
                     {
                         Physics.IgnoreCollision(playerCollider, holdableCollider, _collisionState[currentIndex]);
                     }
-                    foreach (Collider playerCollider in p2)
+                    foreach (Collider playerCollider in puppetColliders)
                     {
                         Physics.IgnoreCollision(playerCollider, holdableCollider, _collisionState[currentIndex]);
                     }
