@@ -78,22 +78,22 @@ public class BreakableEnvironment : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    void CmdBreakWindow(string windowID, Vector3 useForce)
+    void CmdBreakWindow(string windowID, Vector3 hitPosition)
     {
-        RpcBreakWindow(windowID, useForce);
+        RpcBreakWindow(windowID, hitPosition);
     }
 
     [ClientRpc]
-    void RpcBreakWindow(string windowID, Vector3 useForce)
+    void RpcBreakWindow(string windowID, Vector3 hitPosition)
     {
         BreakableEnvironment be = GameManager.GetWindow(windowID);
         if (be != null)
         {
-            be.BreakWindow(useForce);
+            be.BreakWindow(hitPosition);
         }
     }
 
-    void BreakWindow(Vector3 force)
+    void BreakWindow(Vector3 hitPosition)
     {
         if (isBroken) return;
         onBreakEvent.Invoke();
@@ -113,7 +113,7 @@ public class BreakableEnvironment : NetworkBehaviour
         {
             if(col.GetComponent<Rigidbody>() != null)
             {
-                col.GetComponent<Rigidbody>().AddExplosionForce(explosionForce, force, forceRadius, 0, ForceMode.VelocityChange);
+                col.GetComponent<Rigidbody>().AddExplosionForce(explosionForce, hitPosition, forceRadius, 0, ForceMode.VelocityChange);
             }
         }
     }
