@@ -154,18 +154,18 @@ public class ShootableItem : ThrowableObject
 
     Player GetPlayer()
     {
-        Player closePlayer = GameManager.GetPlayer(Tr.root.name);
+        Player holder = GameManager.GetPlayer(Tr.root.name);
 
-        if (closePlayer == null) return null;
+        if (holder == null) return null;
         Player foundPlayer = null;
         foreach (KeyValuePair<string, Player> pl in GameManager.playersList)
         {
             if (pl.Value != null)
             {
-                if (pl.Value.name == closePlayer.name) continue;
+                if (pl.Value.name == holder.name) continue;
                 if (Vector3.Distance(pl.Value.CharacterMeleeDemo.transform.position, fireTR.position) <= sprayRange)
                 {
-                    float dot = Vector3.Dot(closePlayer.CharacterMeleeDemo.transform.forward, pl.Value.CharacterMeleeDemo.transform.forward);
+                    float dot = Vector3.Dot(holder.CharacterMeleeDemo.transform.forward, pl.Value.CharacterMeleeDemo.transform.forward);
                     if (dot > -0.1f)
                     {
                         continue;
