@@ -157,7 +157,6 @@ public class ShootableItem : ThrowableObject
         Player holder = GameManager.GetPlayer(Tr.root.name);
 
         if (holder == null) return null;
-        Player foundPlayer = null;
         foreach (KeyValuePair<string, Player> pl in GameManager.playersList)
         {
             if (pl.Value != null)
@@ -179,7 +178,7 @@ public class ShootableItem : ThrowableObject
                 }
             }
         }
-        return foundPlayer;
+        return null;
     }
 
     public bool IsPlayerVisible(Ray ray)
