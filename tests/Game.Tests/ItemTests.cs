@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using State = RootMotion.Dynamics.BehaviourPuppet.State;
 
-/// <summary>The item jobs J18-J25 in the level scenes, and the rules they rest on.</summary>
+/// <summary>The item jobs in the level scenes, and the rules they rest on.</summary>
 public class ItemTests
 {
     /// <summary>A lobby match hosted on the side, against a member on the other side.</summary>
