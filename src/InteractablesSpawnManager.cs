@@ -199,6 +199,4 @@ public class InteractablesSpawnManager : NetworkBehaviour
         NetworkServer.Spawn(Instantiate(targetedItem, targetTransform.position, targetTransform.rotation));
         
     }
-
-    public override bool Weaved() => true;
 }

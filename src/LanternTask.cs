@@ -60,6 +60,4 @@ public class LanternTask : TaskObject
     {
         Tr.gameObject.SetActive(true);
     }
-
-    public override bool Weaved() => true;
 }

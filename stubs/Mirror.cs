@@ -61,8 +61,6 @@ namespace Mirror
         public uint netId => Identity != null ? Identity.netId : 0;
         public bool isServer => Identity != null && Identity.isServer;
         public bool isLocalPlayer => Identity != null && Identity.isLocalPlayer;
-
-        public virtual bool Weaved() => false;
     }
 
     public class NetworkTransformBase : NetworkBehaviour
