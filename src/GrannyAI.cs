@@ -97,7 +97,7 @@ public class GrannyAI : MonoBehaviour
         aIPath = GetComponent<AIPath>();
         destinationSetter = GetComponent<AIDestinationSetter>();
 
-        ((CharacterThirdPerson)player.CharacterMeleeDemo).turnSpeed = 0f;
+        player.CharacterMeleeDemo.turnSpeed = 0f;
         player.UCTP.isAI = true;
         aIPath.enabled = true;
         destinationSetter.enabled = true;
