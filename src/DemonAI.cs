@@ -149,12 +149,12 @@ public class DemonAI : MonoBehaviour
 
     void MoveToTarget()
     {
-        float offset = 2.5f;
+        float rotationSpeed = 2.5f;
 
         if (canRotate)
         {
             Quaternion rot = Quaternion.LookRotation(aIPath.targetDirection);
-            transform.rotation = Quaternion.Lerp(transform.rotation, rot, Time.deltaTime * offset);
+            transform.rotation = Quaternion.Lerp(transform.rotation, rot, Time.deltaTime * rotationSpeed);
             transform.localEulerAngles = new Vector3(0, transform.localEulerAngles.y, 0);
         }
 
