@@ -69,10 +69,10 @@ public class FireManager : NetworkBehaviour
         // increment the fire counter
         currentAmountOfFires += 1;
 
-        string newString = "Fire " + netID;
+        string fireID = "Fire " + netID;
         // Dictionary.Add throws on a duplicate netId, so the same fire must never register twice.
-        fireList.Add(newString, fire);
-        fire.transform.name = newString;
+        fireList.Add(fireID, fire);
+        fire.transform.name = fireID;
 
         // check for the fire threshold
         if (currentAmountOfFires >= fireAmountThreshhold)
