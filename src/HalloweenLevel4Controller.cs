@@ -399,7 +399,7 @@ if(p.PlayerType == TaskType.Toddler && targetType == TaskType.Granny)
     void RpcSetOvenState(bool state)
     {
         isOvenOn = state;
-        ovenText.gameObject.gameObject.SetActive(state);
+        ovenText.gameObject.SetActive(state);
     }
 
     private void Update()
